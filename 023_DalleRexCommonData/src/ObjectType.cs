@@ -1,0 +1,49 @@
+using System;
+
+namespace DalleRex.CommonData
+{
+	/// <summary>
+	/// The kind of a node of the object tree. The parts name some kinds in more than one way: those names are aliases
+	/// of one value.
+	/// </summary>
+	public enum ObjectType
+	{
+		Root = 0,
+		PWNetwork,
+		Folder,
+		AreaContainer,
+		Area,
+		SiteContainer,
+		Site,
+		Logger,
+		Channel,
+		LoggingFunction,
+		EventData,
+		AlarmData,
+		AlarmChannel,
+		Meter,
+		Housing,
+		Phase,
+		Measuring_Point,
+		Instrument,
+		Communication,
+		EventLogging,
+		LowFlowClamp,
+		Alarm,
+		UserData,
+		Submain,
+		Front,
+		Group,
+		SubGroup,
+		Customer,
+		BillingCycle,
+		DerivedSite,
+		OutputPort,
+
+		SITE = Site,
+		Event = EventData,
+		ePWObject_LoggingFunction = LoggingFunction,
+		ePWObject_DerivedSite = DerivedSite,
+		ePWObject_OutputPort = OutputPort,
+	}
+}

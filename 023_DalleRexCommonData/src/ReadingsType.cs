@@ -1,0 +1,87 @@
+using System;
+
+namespace DalleRex.CommonData
+{
+	/// <summary>
+	/// How the readings of a logging function relate to their interval. The parts name some kinds in more than one
+	/// way: those names are aliases of one value.
+	/// </summary>
+	public enum ReadingsTypeEnum
+	{
+		None = 0,
+		Average,
+		Cumulative,
+		Instant,
+		Maximum,
+		Minimum,
+		Normal,
+		Flow,
+		Pressure,
+		Volume,
+		DailyIntervalFlowTotal,
+		MaximumIntervalFlow,
+		Differential,
+		Accumulator,
+		ProportionalDifferential,
+		Secondary,
+		rtLogging,
+		StateActualMeasureLogging,
+		StateMeasureLogging,
+		VoltageAcousticCurrentLogging,
+
+		eAverage = Average,
+		ReadingsTypeNonCumulative = Average,
+		eCumulative = Cumulative,
+		Cummulative = Cumulative,
+		ReadingsTypeTotalAtPeriodEnd = Cumulative,
+		ReadingsTypeNonCumulativeMaximum = Maximum,
+		ReadingsTypeNonCumulativeMinimum = Minimum,
+	}
+
+	/// <summary>
+	/// The readings type of a logging function.
+	/// </summary>
+	[Serializable]
+	public class ReadingsType
+	{
+		//----------------------------------------------------------------
+		private ReadingsTypeEnum m_eReadingsType;
+
+		//----------------------------------------------------------------
+		public ReadingsType(ReadingsTypeEnum a_eReadingsType)
+		{
+			m_eReadingsType = a_eReadingsType;
+		}
+
+		//----------------------------------------------------------------
+		public ReadingsTypeEnum ReadingsTypeEnum
+		{
+			get { return m_eReadingsType; }
+		}
+
+		//----------------------------------------------------------------
+		public static explicit operator ReadingsType(ReadingsTypeEnum a_eReadingsType)
+		{
+			return new ReadingsType(a_eReadingsType);
+		}
+
+		//----------------------------------------------------------------
+		public static implicit operator ReadingsTypeEnum(ReadingsType a_objReadingsType)
+		{
+			return a_objReadingsType.m_eReadingsType;
+		}
+
+		//----------------------------------------------------------------
+		public override string ToString()
+		{
+			return ToString(true);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The name of the type; the same in English and in the language of the program.</summary>
+		public string ToString(bool a_bEnglish)
+		{
+			return m_eReadingsType.ToString();
+		}
+	}
+}

@@ -1,0 +1,414 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Xml;
+using DalleRex.CommonData;
+using DalleRex.PlugIn;
+
+namespace DalleRex.DataBaseLibrary
+{
+	/// <summary>
+	/// The program's database: plain files in a data folder. Each folder, site or logger of the object tree is a
+	/// folder holding "object.xml" (its kind and details); each logging function is a file "NAME.lf.xml" in the
+	/// folder of its site, holding its description and readings; each logger configuration is a file
+	/// "SECTION.setup.xml" (or "SECTION.virtual.setup.xml") in the folder of its site.
+	/// </summary>
+	public class DataBase
+	{
+		//----------------------------------------------------------------
+		public const string OBJECT_FILE = "object.xml";
+		public const string LOGGING_FUNCTION_EXTENSION = ".lf.xml";
+		public const string SETUP_EXTENSION = ".setup.xml";
+		public const string VIRTUAL_SETUP_EXTENSION = ".virtual.setup.xml";
+
+		private string m_sDataBaseLocation;
+		private PWObject m_objRoot;
+		private DataBaseManager m_objManager;
+
+		/// <summary>Raised when objects are added to or removed from the tree.</summary>
+		public event EventHandler TreeChanged;
+
+		//----------------------------------------------------------------
+		/// <summary>Opens the database in the folder, which is made when it does not exist.</summary>
+		public DataBase(string a_sDataBaseLocation)
+		{
+			m_sDataBaseLocation = Path.GetFullPath(a_sDataBaseLocation);
+			Directory.CreateDirectory(m_sDataBaseLocation);
+			m_objManager = new DataBaseManager(this);
+			PopulateData(true);
+		}
+
+		#region Tree
+		//----------------------------------------------------------------
+		public string DataBaseLocation
+		{
+			get { return m_sDataBaseLocation; }
+		}
+
+		//----------------------------------------------------------------
+		public PWObject RootPWObject
+		{
+			get { return m_objRoot; }
+		}
+
+		//----------------------------------------------------------------
+		public DataBaseManager Manager
+		{
+			get { return m_objManager; }
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Reads the object tree from the data folder again.</summary>
+		public void PopulateData(bool a_bNotify)
+		{
+			m_objRoot = new PWObject(Path.GetFileName(m_sDataBaseLocation), ObjectType.Root);
+			LoadFolder(m_objRoot, m_sDataBaseLocation);
+			if (a_bNotify)
+			{
+				OnTreeChanged();
+			}
+		}
+
+		//----------------------------------------------------------------
+		private void LoadFolder(PWObject a_objParent, string a_sFolder)
+		{
+			string[] objFolders = Directory.GetDirectories(a_sFolder);
+			Array.Sort(objFolders, StringComparer.OrdinalIgnoreCase);
+			foreach (string sFolder in objFolders)
+			{
+				string sObjectFile = Path.Combine(sFolder, OBJECT_FILE);
+				if (File.Exists(sObjectFile))
+				{
+					XmlDocument objDocument = new XmlDocument();
+					objDocument.Load(sObjectFile);
+					XmlElement objElement = objDocument.DocumentElement;
+					PWObject objChild = new PWObject(Path.GetFileName(sFolder), (ObjectType)Enum.Parse(typeof(ObjectType), objElement.GetAttribute("Type")));
+					objChild.PhoneNumber = objElement.GetAttribute("PhoneNumber");
+					objChild.LoggerFamily = objElement.GetAttribute("LoggerFamily");
+					LoadFolder(a_objParent.AddChild(objChild), sFolder);
+				}
+			}
+			string[] objFiles = Directory.GetFiles(a_sFolder, "*" + LOGGING_FUNCTION_EXTENSION);
+			Array.Sort(objFiles, StringComparer.OrdinalIgnoreCase);
+			foreach (string sFile in objFiles)
+			{
+				string sName = Path.GetFileName(sFile);
+				a_objParent.AddChild(new PWObject(sName.Substring(0, sName.Length - LOGGING_FUNCTION_EXTENSION.Length), ObjectType.LoggingFunction));
+			}
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Adds a folder, site or logger under the parent (the root when null), or finds the one of that name.
+		/// </summary>
+		public PWObject AddPWObject(string a_sName, ObjectType a_eType, PWObject a_objParent)
+		{
+			PWObject objParent = a_objParent == null ? m_objRoot : a_objParent;
+			PWObject objObject = m_objManager.FindObject(a_sName, a_eType, objParent, false);
+			if (objObject == null)
+			{
+				string sName = a_sName;
+				if (!IsLegalPWObjectName(ref sName))
+				{
+					throw new ArgumentException("Illegal object name: " + a_sName);
+				}
+				objObject = objParent.AddChild(new PWObject(sName, a_eType));
+				Directory.CreateDirectory(GetDirectoryPath(objObject));
+				SavePWObject(objObject);
+				OnTreeChanged();
+			}
+			return objObject;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Writes the details of a folder, site or logger (its phone number, logger family).</summary>
+		public void SavePWObject(PWObject a_objObject)
+		{
+			XmlDocument objDocument = new XmlDocument();
+			XmlElement objElement = (XmlElement)objDocument.AppendChild(objDocument.CreateElement("PWObject"));
+			objElement.SetAttribute("Type", a_objObject.DataObjectType.ToString());
+			objElement.SetAttribute("PhoneNumber", a_objObject.PhoneNumber);
+			objElement.SetAttribute("LoggerFamily", a_objObject.LoggerFamily);
+			objDocument.Save(Path.Combine(GetDirectoryPath(a_objObject), OBJECT_FILE));
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The folder of the object; for a logging function, the folder of its site.</summary>
+		public string GetDirectoryPath(PWObject a_objObject)
+		{
+			if (a_objObject == null || a_objObject.DataObjectType == ObjectType.Root)
+			{
+				return m_sDataBaseLocation;
+			}
+			if (a_objObject.IsLoggingFunction())
+			{
+				return GetDirectoryPath(a_objObject.Parent);
+			}
+			return Path.Combine(GetDirectoryPath(a_objObject.Parent), a_objObject.Name);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>True when the name can name an object (and a file); the name is trimmed.</summary>
+		public static bool IsLegalPWObjectName(ref string a_sName)
+		{
+			a_sName = a_sName == null ? "" : a_sName.Trim();
+			return a_sName.Length > 0 && a_sName != "." && a_sName != ".." && a_sName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0
+				&& a_sName.IndexOfAny(new char[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }) < 0;
+		}
+
+		//----------------------------------------------------------------
+		public PWObject FindObject(string a_sName, ObjectType a_eType, PWObject a_objParent, bool a_bDirectChildOnly)
+		{
+			return m_objManager.FindObject(a_sName, a_eType, a_objParent, a_bDirectChildOnly);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The site (or derived site) of a node, or null.</summary>
+		public static PWObject GetAssociatedSite(PWObject a_objObject)
+		{
+			return a_objObject == null ? null : a_objObject.GetAssociatedSite();
+		}
+
+		//----------------------------------------------------------------
+		protected void OnTreeChanged()
+		{
+			if (TreeChanged != null)
+			{
+				TreeChanged(this, EventArgs.Empty);
+			}
+		}
+		#endregion
+
+		#region Logged data
+		//----------------------------------------------------------------
+		/// <summary>The logging function of the node with its readings, or null when the node holds none.</summary>
+		public LoggingFunction GetLoggedData(PWObject a_objObject)
+		{
+			return GetLoggingFunction(a_objObject, true);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The logging function of the node, with or without its readings; null when the node is none.</summary>
+		public LoggingFunction GetLoggingFunction(PWObject a_objObject, bool a_bWithData)
+		{
+			if (a_objObject == null || !a_objObject.IsLoggingFunction())
+			{
+				return null;
+			}
+			string sFile = GetLoggingFunctionFile(a_objObject.Parent, a_objObject.Name);
+			return File.Exists(sFile) ? ReadLoggingFunction(sFile, a_bWithData) : null;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Stores a logging function under its site (made when absent). Its readings replace the stored ones when
+		/// a_bReplace is set; otherwise they are merged into them, new readings winning at the same times.
+		/// </summary>
+		public PWObject AddLoggingFunction(LoggingFunction a_objLoggingFunction, bool a_bReplace)
+		{
+			PWObject objSite = m_objManager.FindObject(a_objLoggingFunction.SiteName, ObjectType.Site, null, false);
+			if (objSite == null)
+			{
+				objSite = AddPWObject(a_objLoggingFunction.SiteName, ObjectType.Site, null);
+			}
+			string sName = a_objLoggingFunction.Name;
+			if (!IsLegalPWObjectName(ref sName))
+			{
+				throw new ArgumentException("Illegal logging function name: " + a_objLoggingFunction.Name);
+			}
+			PWObject objNode = m_objManager.FindObject(sName, ObjectType.LoggingFunction, objSite, true);
+			LoggingFunction objStored = a_objLoggingFunction.Clone();
+			if (objNode != null && !a_bReplace)
+			{
+				objStored = Merge(GetLoggedData(objNode), a_objLoggingFunction);
+			}
+			WriteLoggingFunction(GetLoggingFunctionFile(objSite, sName), objStored);
+			if (objNode == null)
+			{
+				objNode = objSite.AddChild(new PWObject(sName, ObjectType.LoggingFunction));
+				OnTreeChanged();
+			}
+			return objNode;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The readings of both, in blocks of consecutive readings; the new ones win at the same times.</summary>
+		private static LoggingFunction Merge(LoggingFunction a_objStored, LoggingFunction a_objNew)
+		{
+			SortedDictionary<DateTime, double> objReadings = new SortedDictionary<DateTime, double>();
+			foreach (LoggingFunction objFunction in new LoggingFunction[] { a_objStored, a_objNew })
+			{
+				foreach (LoggedDataBlock objBlock in objFunction.GetDataBlocks())
+				{
+					for (int i = 0; i < objBlock.DataReadings.Count; i++)
+					{
+						objReadings[objBlock.GetTime(i)] = LoggingFunction.ConvertReading(objBlock.GetReading(i), objFunction.DataUnits.DataUnitsEnum, a_objNew.DataUnits.DataUnitsEnum);
+					}
+				}
+			}
+			LoggingFunction objMerged = a_objNew.Clone();
+			objMerged.ClearDataBlocks();
+			ArrayList objRun = new ArrayList();
+			DateTime dtRunStart = DateTime.MinValue;
+			DateTime dtNext = DateTime.MinValue;
+			foreach (KeyValuePair<DateTime, double> objReading in objReadings)
+			{
+				if (objRun.Count > 0 && objReading.Key != dtNext)
+				{
+					objMerged.AddLoggedDataBlock(dtRunStart, objRun, objMerged.DataUnits.DataUnitsEnum);
+					objRun = new ArrayList();
+				}
+				if (objRun.Count == 0)
+				{
+					dtRunStart = objReading.Key;
+				}
+				objRun.Add(objReading.Value);
+				dtNext = objReading.Key + objMerged.DataInterval;
+			}
+			if (objRun.Count > 0)
+			{
+				objMerged.AddLoggedDataBlock(dtRunStart, objRun, objMerged.DataUnits.DataUnitsEnum);
+			}
+			return objMerged;
+		}
+
+		//----------------------------------------------------------------
+		private string GetLoggingFunctionFile(PWObject a_objSite, string a_sName)
+		{
+			return Path.Combine(GetDirectoryPath(a_objSite), a_sName + LOGGING_FUNCTION_EXTENSION);
+		}
+
+		//----------------------------------------------------------------
+		private static void WriteLoggingFunction(string a_sFile, LoggingFunction a_objFunction)
+		{
+			XmlDocument objDocument = new XmlDocument();
+			XmlElement objRoot = (XmlElement)objDocument.AppendChild(objDocument.CreateElement("LoggingFunction"));
+			objRoot.SetAttribute("Name", a_objFunction.Name);
+			objRoot.SetAttribute("SiteName", a_objFunction.SiteName);
+			objRoot.SetAttribute("Type", a_objFunction.Type.LoggingFunctionEnum.ToString());
+			objRoot.SetAttribute("ReadingsType", a_objFunction.ReadingsType.ReadingsTypeEnum.ToString());
+			objRoot.SetAttribute("DataUnits", a_objFunction.DataUnits.DataUnitsEnum.ToString());
+			objRoot.SetAttribute("DataInterval", ((long)a_objFunction.DataInterval.TotalSeconds).ToString(CultureInfo.InvariantCulture));
+			foreach (LoggedDataBlock objBlock in a_objFunction.GetDataBlocks())
+			{
+				XmlElement objBlockElement = (XmlElement)objRoot.AppendChild(objDocument.CreateElement("Block"));
+				objBlockElement.SetAttribute("Start", objBlock.DataStart.ToString("s", CultureInfo.InvariantCulture));
+				StringBuilder objValues = new StringBuilder();
+				foreach (object objValue in objBlock.DataReadings)
+				{
+					objValues.Append(objValues.Length == 0 ? "" : " ").Append(Convert.ToDouble(objValue).ToString("R", CultureInfo.InvariantCulture));
+				}
+				objBlockElement.InnerText = objValues.ToString();
+			}
+			objDocument.Save(a_sFile);
+		}
+
+		//----------------------------------------------------------------
+		private static LoggingFunction ReadLoggingFunction(string a_sFile, bool a_bWithData)
+		{
+			XmlDocument objDocument = new XmlDocument();
+			objDocument.Load(a_sFile);
+			XmlElement objRoot = objDocument.DocumentElement;
+			DataUnitsEnum eUnits = (DataUnitsEnum)Enum.Parse(typeof(DataUnitsEnum), objRoot.GetAttribute("DataUnits"));
+			LoggingFunction objFunction = new LoggingFunction(objRoot.GetAttribute("Name"), objRoot.GetAttribute("SiteName"),
+				(LoggingFunctionEnum)Enum.Parse(typeof(LoggingFunctionEnum), objRoot.GetAttribute("Type")),
+				(ReadingsTypeEnum)Enum.Parse(typeof(ReadingsTypeEnum), objRoot.GetAttribute("ReadingsType")),
+				eUnits, TimeSpan.FromSeconds(long.Parse(objRoot.GetAttribute("DataInterval"), CultureInfo.InvariantCulture)));
+			if (a_bWithData)
+			{
+				foreach (XmlElement objBlockElement in objRoot.GetElementsByTagName("Block"))
+				{
+					ArrayList objValues = new ArrayList();
+					foreach (string sValue in objBlockElement.InnerText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+					{
+						objValues.Add(double.Parse(sValue, CultureInfo.InvariantCulture));
+					}
+					objFunction.AddLoggedDataBlock(DateTime.Parse(objBlockElement.GetAttribute("Start"), CultureInfo.InvariantCulture), objValues, eUnits);
+				}
+			}
+			return objFunction;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Answers the host's commands addressed to "DataBase"; true when handled.</summary>
+		public bool Exec(PlugCmd a_objPlugCmd)
+		{
+			switch (a_objPlugCmd.Cmd)
+			{
+				case "saveloggeddata":
+					a_objPlugCmd.ArgOut = AddLoggingFunction((LoggingFunction)a_objPlugCmd.ArgIn, false);
+					return true;
+			}
+			return false;
+		}
+		#endregion
+
+		#region Configuration
+		//----------------------------------------------------------------
+		/// <summary>The stored configuration of that type for the site of the node, or null.</summary>
+		public object GetConfigData(PWObject a_objObject, Type a_objConfigType)
+		{
+			LoggerConfig objConfig = (LoggerConfig)Activator.CreateInstance(a_objConfigType);
+			return GetConfigData(a_objObject, objConfig) ? objConfig : null;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Reads the stored configuration of the site of the node into the config; false when none is stored.</summary>
+		public bool GetConfigData(PWObject a_objObject, LoggerConfig a_objConfig)
+		{
+			PWObject objSite = GetAssociatedSite(a_objObject);
+			if (objSite == null)
+			{
+				return false;
+			}
+			string sFolder = GetDirectoryPath(objSite);
+			string sFile = Path.Combine(sFolder, a_objConfig.GetCustomSectionName() + SETUP_EXTENSION);
+			if (!File.Exists(sFile))
+			{
+				sFile = Path.Combine(sFolder, a_objConfig.GetCustomSectionName() + VIRTUAL_SETUP_EXTENSION);
+			}
+			return GetConfigData(sFile, a_objConfig);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Reads a configuration file into the config; false when the file does not exist.</summary>
+		public bool GetConfigData(string a_sFileName, LoggerConfig a_objConfig)
+		{
+			if (!File.Exists(a_sFileName))
+			{
+				return false;
+			}
+			XmlDocument objDocument = new XmlDocument();
+			objDocument.Load(a_sFileName);
+			a_objConfig.LoadXMLData(objDocument);
+			a_objConfig.FileName = a_sFileName;
+			return true;
+		}
+
+		//----------------------------------------------------------------
+		public void SetConfigData(LoggerConfig a_objConfig)
+		{
+			SetConfigData(a_objConfig, false);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Stores the configuration in the folder of its site (made when absent); a virtual one (a mobile RTU) in
+		/// its own file.
+		/// </summary>
+		public void SetConfigData(LoggerConfig a_objConfig, bool a_bVirtual)
+		{
+			PWObject objSite = m_objManager.FindObject(a_objConfig.SiteName, ObjectType.Site, null, false);
+			if (objSite == null)
+			{
+				objSite = AddPWObject(a_objConfig.SiteName, ObjectType.Site, null);
+			}
+			a_objConfig.FileName = Path.Combine(GetDirectoryPath(objSite), a_objConfig.GetCustomSectionName() + (a_bVirtual ? VIRTUAL_SETUP_EXTENSION : SETUP_EXTENSION));
+			a_objConfig.CreateXmlDoc().Save(a_objConfig.FileName);
+		}
+		#endregion
+	}
+}

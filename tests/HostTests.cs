@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DalleRex.CommonData;
+using DalleRex.DataBaseLibrary;
+using DalleRex.PlugIn;
+using Xunit;
+
+namespace DalleRex.Tests
+{
+	public class HostTests : IDisposable
+	{
+		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexHost" + Guid.NewGuid().ToString("N"));
+
+		public void Dispose()
+		{
+			if (Directory.Exists(m_sFolder))
+			{
+				Directory.Delete(m_sFolder, true);
+			}
+		}
+
+		[Fact]
+		public void StartShowsTheDataFolderTree()
+		{
+			DataBase objDataBase = new DataBase(m_sFolder);
+			PWObject objArea = objDataBase.AddPWObject("North", ObjectType.Folder, null);
+			objDataBase.AddPWObject("Site A", ObjectType.Site, objArea);
+			LoggingFunction objFlow = new LoggingFunction("Flow", "Site A", LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.LitresPerSec, TimeSpan.FromMinutes(15));
+			objFlow.AddLoggedDataBlock(new DateTime(2026, 12, 1), new double[] { 1, 2 }, DataUnitsEnum.LitresPerSec);
+			objDataBase.AddLoggingFunction(objFlow, false);
+
+			using (AppMainForm objForm = new AppMainForm(Program.GetDataFolder(new string[] { m_sFolder })))
+			{
+				TreeNode objRoot = objForm.Tree.Nodes[0];
+				TreeNode objSite = objRoot.Nodes[0].Nodes[0];
+				Assert.Equal("Site A", objSite.Text);
+				Assert.Equal("Flow", objSite.Nodes[0].Text);
+				Assert.True(((PWObject)objSite.Nodes[0].Tag).IsLoggingFunction());
+				Assert.Same(objForm.DataBase, objForm.GetAppInfo().Database);
+			}
+		}
+
+		[Fact]
+		public void StartsOnAMissingFolderAndRoutesCommandsToTheDataBase()
+		{
+			using (AppMainForm objForm = new AppMainForm(m_sFolder))
+			{
+				Assert.Empty(objForm.Tree.Nodes[0].Nodes);
+				LoggingFunction objPressure = new LoggingFunction("Pressure", "Site B", LoggingFunctionEnum.Pressure, ReadingsTypeEnum.Average, DataUnitsEnum.Metres, TimeSpan.FromMinutes(5));
+				objPressure.AddLoggedDataBlock(new DateTime(2026, 12, 1), new double[] { 30.5 }, DataUnitsEnum.Metres);
+
+				Assert.True(objForm.Execute(new PlugCmd(this, "DataBase", "saveloggeddata", objPressure)));
+				objForm.RefreshTree();
+
+				Assert.Equal("Site B", objForm.Tree.Nodes[0].Nodes[0].Text);
+				Assert.True(Directory.Exists(m_sFolder));
+			}
+		}
+	}
+}
