@@ -24,6 +24,8 @@ namespace DalleRex.CommonData
 		private ArrayList m_objDataBlocks = new ArrayList();
 		private int m_nCursorBlock;
 		private int m_nCursorIndex;
+		private DataUnitsEnum m_eCursorUnits = DataUnitsEnum.Undefined;
+		private bool m_bCursorIncludeNoValues = true;
 
 		//----------------------------------------------------------------
 		public LoggingFunction()
@@ -187,27 +189,58 @@ namespace DalleRex.CommonData
 		/// <summary>Puts the cursor on the first reading at or after the time; false when there is none.</summary>
 		public bool GetFirstReading(out double a_dValue, out DateTime a_dtTime, DateTime a_dtStart)
 		{
+			return GetFirstReading(out a_dValue, out a_dtTime, a_dtStart, new DataUnitsType(DataUnitsEnum.Undefined), true);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Puts the cursor on the first reading; the cursor passes over missing readings unless a_bIncludeNoValues.</summary>
+		public bool GetFirstReading(out double a_dValue, out DateTime a_dtTime, bool a_bIncludeNoValues)
+		{
+			return GetFirstReading(out a_dValue, out a_dtTime, DateTime.MinValue, new DataUnitsType(DataUnitsEnum.Undefined), a_bIncludeNoValues);
+		}
+
+		//----------------------------------------------------------------
+		public bool GetFirstReading(out double a_dValue, out DateTime a_dtTime, DateTime a_dtStart, bool a_bIncludeNoValues)
+		{
+			return GetFirstReading(out a_dValue, out a_dtTime, a_dtStart, new DataUnitsType(DataUnitsEnum.Undefined), a_bIncludeNoValues);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Puts the cursor on the first reading at or after the time; it and the readings after it come in the units
+		/// (those of the logging function when Undefined). The cursor passes over missing readings unless
+		/// a_bIncludeNoValues. False when there is no reading.
+		/// </summary>
+		public bool GetFirstReading(out double a_dValue, out DateTime a_dtTime, DateTime a_dtStart, DataUnitsType a_objUnits, bool a_bIncludeNoValues)
+		{
+			m_eCursorUnits = a_objUnits.DataUnitsEnum;
+			m_bCursorIncludeNoValues = a_bIncludeNoValues;
 			for (m_nCursorBlock = 0; m_nCursorBlock < m_objDataBlocks.Count; m_nCursorBlock++)
 			{
 				m_nCursorIndex = CursorBlock.IndexAtOrAfter(a_dtStart);
 				if (m_nCursorIndex < CursorBlock.DataReadings.Count)
 				{
-					return ReadCursor(out a_dValue, out a_dtTime);
+					break;
 				}
 			}
-			return ReadCursor(out a_dValue, out a_dtTime);
+			m_nCursorIndex--;
+			return GetNextReading(out a_dValue, out a_dtTime);
 		}
 
 		//----------------------------------------------------------------
 		/// <summary>Moves the cursor to the next reading; false after the last.</summary>
 		public bool GetNextReading(out double a_dValue, out DateTime a_dtTime)
 		{
-			if (m_nCursorBlock < m_objDataBlocks.Count && ++m_nCursorIndex >= CursorBlock.DataReadings.Count)
+			do
 			{
-				m_nCursorBlock++;
-				m_nCursorIndex = 0;
+				if (m_nCursorBlock < m_objDataBlocks.Count && ++m_nCursorIndex >= CursorBlock.DataReadings.Count)
+				{
+					m_nCursorBlock++;
+					m_nCursorIndex = 0;
+				}
 			}
-			return ReadCursor(out a_dValue, out a_dtTime);
+			while (ReadCursor(out a_dValue, out a_dtTime) && !m_bCursorIncludeNoValues && IsNoValueReading(a_dValue));
+			return m_nCursorBlock < m_objDataBlocks.Count;
 		}
 
 		//----------------------------------------------------------------
@@ -248,7 +281,7 @@ namespace DalleRex.CommonData
 				a_dtTime = DateTime.MaxValue;
 				return false;
 			}
-			a_dValue = CursorBlock.GetReading(m_nCursorIndex);
+			a_dValue = ConvertReading(CursorBlock.GetReading(m_nCursorIndex), m_objDataUnits.DataUnitsEnum, m_eCursorUnits);
 			a_dtTime = CursorBlock.GetTime(m_nCursorIndex);
 			return true;
 		}
