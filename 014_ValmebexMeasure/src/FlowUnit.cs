@@ -172,9 +172,20 @@ namespace Valmebex.Measure
 			feet3persecond = 36,			// feet3persecond
 
             /// <summary>
+            /// Metres per second, the velocity a probe reports; its base value is 1, so it
+            /// converts meaningfully only to itself
+            /// </summary>
+			MetresPerSecond = 37,			// MetresPerSecond
+
+            /// <summary>
             /// No Flow unit selected
             /// </summary>
-			none  = 37
+			none  = 38,
+
+			/// <summary>
+			/// The flow unit of a volume per day: Mega Litres per day
+			/// </summary>
+			VOLUME_PER_DAY = MLperday
 		}
 
 		/// <summary>
@@ -189,10 +200,10 @@ namespace Valmebex.Measure
 			// set to none finds no entry.
 			FlowUnit[] flowUnit = new FlowUnit[]
 			{
-				new FlowUnit( M_ResourceManager.GetString( "srmlperday" ),			M_ResourceManager.GetString( "srml" ) 	  + "/d", Units.MLperday, 		( 60.0 * 60.0 *24.0 ) / 1000000.0 ),
-				new FlowUnit( M_ResourceManager.GetString( "srmlperhour" ),			M_ResourceManager.GetString( "srml" ) 	  + "/h", Units.MLperhour, 		( 60.0 * 60.0 ) / 1000000.0 ),
-				new FlowUnit( M_ResourceManager.GetString( "srmlperminute" ),		M_ResourceManager.GetString( "srml" ) 	  + "/m", Units.MLperminute, 	( 60.0 ) / 1000000.0 ),
-				new FlowUnit( M_ResourceManager.GetString( "srmlpersecond" ),		M_ResourceManager.GetString( "srml" ) 	  + "/s", Units.MLpersecond, 	1.0 / 1000000.0 ),
+				new FlowUnit( M_ResourceManager.GetString( "srmlperday" ),			M_ResourceManager.GetString( "srmegalitre" ) 	  + "/d", Units.MLperday, 		( 60.0 * 60.0 *24.0 ) / 1000000.0 ),
+				new FlowUnit( M_ResourceManager.GetString( "srmlperhour" ),			M_ResourceManager.GetString( "srmegalitre" ) 	  + "/h", Units.MLperhour, 		( 60.0 * 60.0 ) / 1000000.0 ),
+				new FlowUnit( M_ResourceManager.GetString( "srmlperminute" ),		M_ResourceManager.GetString( "srmegalitre" ) 	  + "/m", Units.MLperminute, 	( 60.0 ) / 1000000.0 ),
+				new FlowUnit( M_ResourceManager.GetString( "srmlpersecond" ),		M_ResourceManager.GetString( "srmegalitre" ) 	  + "/s", Units.MLpersecond, 	1.0 / 1000000.0 ),
 				new FlowUnit( M_ResourceManager.GetString( "srcm3perday" ),			M_ResourceManager.GetString( "srcm3" ) 	  + "/d", Units.cm3perday, 		1000.0 * ( 60.0 * 60.0 *24.0 ) ),
 				new FlowUnit( M_ResourceManager.GetString( "srcm3perhour" ),		M_ResourceManager.GetString( "srcm3" ) 	  + "/h", Units.cm3perhour, 	1000.0 * ( 60.0 * 60.0 ) ),
 				new FlowUnit( M_ResourceManager.GetString( "srcm3perminute" ),		M_ResourceManager.GetString( "srcm3" ) 	  + "/m", Units.cm3perminute, 	1000.0 * ( 60.0 ) ),
@@ -225,7 +236,8 @@ namespace Valmebex.Measure
 				new FlowUnit( M_ResourceManager.GetString( "srfeet3perday" ),       M_ResourceManager.GetString( "srft3" )   + "/d", Units.feet3perday,	3051.187204728 ),
 				new FlowUnit( M_ResourceManager.GetString( "srfeet3perhour" ),      M_ResourceManager.GetString( "srft3" )   + "/h", Units.feet3perhour,	127.132800197 ),
 				new FlowUnit( M_ResourceManager.GetString( "srfeet3perminute" ),	M_ResourceManager.GetString( "srft3" )   + "/m", Units.feet3perminute,	2.118880003 ),
-				new FlowUnit( M_ResourceManager.GetString( "srfeet3persecond" ),	M_ResourceManager.GetString( "srft3" )	 + "/s", Units.feet3persecond,	0.035314667 )
+				new FlowUnit( M_ResourceManager.GetString( "srfeet3persecond" ),	M_ResourceManager.GetString( "srft3" )	 + "/s", Units.feet3persecond,	0.035314667 ),
+				new FlowUnit( M_ResourceManager.GetString( "srmetrespersecond" ),	M_ResourceManager.GetString( "srmetre" ) + "/s", Units.MetresPerSecond,	1.0 )
 			};
 			#endregion
 

@@ -21,9 +21,26 @@ namespace Valmebex.Measure
             days = 4
         };
 
+        /// <summary>
+        /// Defaults to seconds, the unit whose base value is 1; Unit.Clone needs it.
+        /// </summary>
+        public TimeUnit()
+        {
+            Initialise(eType.seconds);
+        }
+
         public TimeUnit( eType type )
         {
             Initialise(type);
+        }
+
+        /// <summary>
+        /// Base values here are lengths in seconds, so a value is multiplied by this unit's base
+        /// value to reach seconds and divided by the target's: 2 hours gives 120 minutes.
+        /// </summary>
+        public override double ConvertTo( double dblValue, Unit a_newMeasure )
+        {
+            return (dblValue * m_dblBaseValue) / a_newMeasure.BaseValue;
         }
 
         public eType GetUnit()

@@ -71,8 +71,7 @@ namespace Valmebex.Measure
         }
 
         /// <summary>
-        /// Needs a public constructor with no parameters on the actual subclass; TimeUnit has none,
-        /// so GetConstructor returns null and Invoke fails on it.
+        /// Needs a public constructor with no parameters on the actual subclass.
         /// </summary>
         public Unit Clone()
         {
@@ -202,7 +201,7 @@ namespace Valmebex.Measure
         /// target's. E.g. 2 m3/h to l/s: 2 / 3.6 * 1 is about 0.556. A zero base value, as on an
         /// unfound unit, gives infinity or NaN.
         /// </summary>
-        public double ConvertTo( double dblValue, Unit a_newMeasure )
+        public virtual double ConvertTo( double dblValue, Unit a_newMeasure )
         {
             return (dblValue / m_dblBaseValue) *  a_newMeasure.BaseValue;
         }

@@ -21,7 +21,9 @@ namespace Valmebex.Measure
             ft3 = 7,
             USgal = 8,
             USMgal = 9,
-            none = 10
+            none = 10,
+            ML = 11,
+            VOLUME_TIMES_1E6 = ML
         }
 
         protected VolumeUnit( string a_strName, string a_strAbr, Enum eIndex, double a_dblBaseValue )
@@ -43,7 +45,8 @@ namespace Valmebex.Measure
 				new VolumeUnit( M_ResourceManager.GetString( "srCubicCentimetre"),  M_ResourceManager.GetString( "srcm3" ),     Units.cm3,     1000.0 ),
 				new VolumeUnit( M_ResourceManager.GetString( "srCubicFeet"),        M_ResourceManager.GetString( "srft3" ),     Units.ft3,	    1000.0 / 28316.846593 ),
 				new VolumeUnit( M_ResourceManager.GetString( "srUSGallons"),        M_ResourceManager.GetString( "srUSgal" ),   Units.USgal,	1000.0 / 3785.411784 ),
-				new VolumeUnit( M_ResourceManager.GetString( "srUSMGallons"),       M_ResourceManager.GetString( "srUSMgal" ),  Units.USMgal,   1.0 / 3785411.784 )
+				new VolumeUnit( M_ResourceManager.GetString( "srUSMGallons"),       M_ResourceManager.GetString( "srUSMgal" ),  Units.USMgal,   1.0 / 3785411.784 ),
+				new VolumeUnit( M_ResourceManager.GetString( "srMegaLitres"),       M_ResourceManager.GetString( "srmegalitre" ),      Units.ML,       1.0 / 1000000.0 )
 			};
             #endregion
             M_Instances.Add( typeof( VolumeUnit ).Name, units );
