@@ -542,7 +542,7 @@ namespace Valmebex.SerialComms{
 				else if((eError & ErrorFlags.LPTTimeout) == ErrorFlags.LPTTimeout) {
 					strError="A time-out occurred on a parallel device.";
 				}
-				else if((eError & ErrorFlags.RXOverrun) == ErrorFlags.RXOverrun) {
+				else if((eError & ErrorFlags.RXOver) == ErrorFlags.RXOver) {
 					strError="An input buffer overflow has occurred. There is either no room in the input buffer, or a character was received after the end-of-file (EOF) character.";
 				}
 				else if((eError & ErrorFlags.RXParity) == ErrorFlags.RXParity) {
@@ -1153,7 +1153,7 @@ namespace Valmebex.SerialComms{
 
                 strReturn =string.Format("COM{0}:{1},{2},{3},{4}",
                     objSerialPortSettings.Port.ToString(),
-                    objSerialPortSettings.BaudRate.ToString(),
+                    ((int)objSerialPortSettings.BaudRate).ToString(),
                     strParity,
                     objSerialPortSettings.DataBits.ToString(),
                     strStopBits)+strComplementaryFlowControl; 
@@ -1357,7 +1357,7 @@ namespace Valmebex.SerialComms{
 				bool blnRead=false;
 				if(UseOverlappedIO)
 					{
-					blnRead=ReadFileOverlapped(arByteRead.Length,ref arByteRead,ref iTotalBytesRead);
+					blnRead=ReadFileOverlapped(arByteRead.Length,ref arByteRead,ref dwBytesRead)&&(dwBytesRead==1);
 					}
 				else
 					{
