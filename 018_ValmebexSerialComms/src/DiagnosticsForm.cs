@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -24,6 +25,8 @@ namespace Valmebex.Diagnostics{
 		/// Show each CR that is not followed by LF as the end of a line
 		/// </summary>
 		public bool CR2CRLF=false;
+
+		private List<KeyValuePair<string,Color>> m_listPending=new List<KeyValuePair<string,Color>>();
 
 		public DiagnosticsForm()
 			{
@@ -99,26 +102,57 @@ namespace Valmebex.Diagnostics{
 			}
 
 		/// <summary>
-		/// Add text in the given colour at the end of the traffic. It may be called from any thread.
+		/// Add text in the given colour at the end of the traffic. It may be called from any thread. Until the
+		/// window has been shown the text is kept aside, because the text box only keeps colours once it exists.
 		/// </summary>
 		public void AddString(string strValue,Color objColor)
 			{
-			if(this.IsHandleCreated&&this.InvokeRequired)
+			// The text box ends lines with LF; a CR on its own ends the line only when CR2CRLF is set.
+			strValue=strValue.Replace("\r\n","\n").Replace("\r",CR2CRLF?"\n":"");
+			lock(m_listPending)
 				{
-				this.BeginInvoke(new Action<string,Color>(AddString),new object[]{strValue,objColor});
-				}
-			else if(!this.IsDisposed)
-				{
-				if(CR2CRLF)
+				if(!rtbTraffic.IsHandleCreated)
 					{
-					strValue=strValue.Replace("\r\n","\r").Replace("\r","\r\n");
+					m_listPending.Add(new KeyValuePair<string,Color>(strValue,objColor));
+					return;
 					}
+				}
+			if(this.InvokeRequired)
+				{
+				this.BeginInvoke(new Action<string,Color>(AppendString),new object[]{strValue,objColor});
+				}
+			else
+				{
+				AppendString(strValue,objColor);
+				}
+			}
+
+		private void AppendString(string strValue,Color objColor)
+			{
+			if(!rtbTraffic.IsDisposed)
+				{
 				rtbTraffic.SelectionStart=rtbTraffic.TextLength;
 				rtbTraffic.SelectionLength=0;
 				rtbTraffic.SelectionColor=objColor;
 				rtbTraffic.AppendText(strValue);
 				rtbTraffic.ScrollToCaret();
 				}
+			}
+
+		/// <summary>
+		/// Add the text kept aside before the window was first shown
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+			{
+			lock(m_listPending)
+				{
+				foreach(KeyValuePair<string,Color> objPending in m_listPending)
+					{
+					AppendString(objPending.Key,objPending.Value);
+					}
+				m_listPending.Clear();
+				}
+			base.OnLoad(e);
 			}
 
 		/// <summary>

@@ -13,6 +13,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/file.h>
 #include <sys/ioctl.h>
 #include <termios.h>
 #include <time.h>
@@ -98,8 +99,8 @@ HANDLE CreateFileA(const char *name, DWORD access, DWORD share, void *security, 
 
 	int fd = open(path, O_RDWR | O_NOCTTY | O_NONBLOCK);
 	if (fd < 0) { g_lastError = errnoToWin32(errno); return (HANDLE)-1; }
-	/* share mode 0 is exclusive: a second open of the same tty fails with EBUSY */
-	if (share == 0 && ioctl(fd, TIOCEXCL) != 0 && errno != ENOTTY) { g_lastError = errnoToWin32(errno); close(fd); return (HANDLE)-1; }
+	/* share mode 0 is exclusive: while the lock is held, another open of the same tty fails as on Windows */
+	if (share == 0 && flock(fd, LOCK_EX | LOCK_NB) != 0) { g_lastError = ERROR_ACCESS_DENIED; close(fd); return (HANDLE)-1; }
 	struct termios t;
 	if (tcgetattr(fd, &t) == 0) {
 		cfmakeraw(&t);
