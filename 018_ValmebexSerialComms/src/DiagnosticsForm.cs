@@ -156,7 +156,8 @@ namespace Valmebex.Diagnostics{
 			}
 
 		/// <summary>
-		/// The user's close only hides the window; the port closes it for good
+		/// Closing a shown window only hides it, so that Ctrl+Alt+F8 can show it again. (Mono reports the port's own
+		/// Close as a user's close too, so there the window is hidden and goes with its port.)
 		/// </summary>
 		protected override void OnFormClosing(FormClosingEventArgs e)
 			{
