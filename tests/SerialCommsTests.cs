@@ -53,9 +53,13 @@ namespace DalleRex.Tests
 			Directory.Delete(m_sFolder, true);
 		}
 
-		[Fact]
-		public void RoundTrip_LinesAndBytesBothWays()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void RoundTrip_LinesAndBytesBothWays(bool a_bOverlapped)
 		{
+			m_objA.UseOverlappedIO = a_bOverlapped;
+			m_objB.UseOverlappedIO = a_bOverlapped;
 			m_objA.SendString("HELLO LOGGER\r");
 			Assert.Equal("HELLO LOGGER", m_objB.ReadString());
 
