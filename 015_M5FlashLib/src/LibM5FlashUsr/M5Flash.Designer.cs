@@ -6,8 +6,8 @@ using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using M5FlashLib;
-using M5FlashLib.Board;
-using M5FlashLib.FSMFlash;
+using static M5FlashLib.Board;
+using static M5FlashLib.FSMFlash;
 using SmoothProgressBar;
 
 

@@ -4,8 +4,8 @@ using System.Windows.Forms;
 using Microsoft.VisualBasic;
 
 using M5FlashLib;
-using M5FlashLib.Board;
-using M5FlashLib.FSMFlash;
+using static M5FlashLib.Board;
+using static M5FlashLib.FSMFlash;
 
 
 namespace LibM5FlashUsr
@@ -42,8 +42,8 @@ namespace LibM5FlashUsr
         public M5Flash()
         {
             Load += M5Boot_Main;
-            vfM5Flash = new M5FlashLib.M5FlashLib(PrintStatus, COMHandle);
             COMHandle = new COMHandle(PrintStatus);
+            vfM5Flash = new M5FlashLib.M5FlashLib(PrintStatus, COMHandle);
             InitializeComponent();
         }
 

@@ -141,6 +141,19 @@ namespace M5FlashLib
         {
             this.Stampa = Stampa;
             this.vfCOMHandle = COMHandle;
+            // Exit, error and abort states the driver compares with, the file parser and the
+            // receive buffer, as FSMFlash sets them up.
+            vfExitState = cfFSM_END;
+            vfErrorState = cfFSM_INIT;
+            vfAbortState = cfFSM_ABORT;
+            vfActualState = cfFSM_INIT;
+            vfProgrammingBaudRate = cfINQ_BR_115200;
+            vfMOTHandle = new MOTHandle();
+            vfRxBuffer = new RxBufferMot();
+            // Board crystal for the new bit rate command, in units of 10 kHz (16 MHz).
+            cf_QuartzFreq = 1600;
+            vfBootModeActive = eBootModes.cfCOMPLETE;
+            BootProgramCaller = EnumProgramCaller.TESTBENCH;
         }
 
         //********************************** RX64M Area Erase **************************************'

@@ -2265,7 +2265,7 @@ namespace M5FlashLib
                         if (state_temp == cf_OK)
                         {
                             state_temp = fCheckTransferEnd(ref vfProgramData.StartDataAddr, ref vfProgramData.LengthData);
-                            if (state_temp == cf_OK)
+                            if (state_temp == cf_OK | state_temp == cf_END)
                             {
                                 vfWaitTime = cfWAITSTATEREAD;
                                 vNextState = cfPRG_REQDATAPROGRAM;
@@ -2292,7 +2292,7 @@ namespace M5FlashLib
                         if (state_temp == cf_OK)
                         {
                             state_temp = fCheckTransferEnd(ref vfProgramData.StartDataAddr, ref vfProgramData.LengthData);
-                            if (state_temp == cf_OK)
+                            if (state_temp == cf_OK | state_temp == cf_END)
                             {
                                 vfWaitTime = cfWAITSTATEREAD;
                                 vNextState = cfPRG_REQDATAPROGRAM;
