@@ -1,8 +1,8 @@
 // Stand-in for FTDI's managed D2XX wrapper (FTD2XX_NET.FTDI), only the members M5FlashLib.COMHandle calls.
 // It holds one simulated FT-X USB serial bridge: its location id, its 128-word EEPROM (kept in the file
 // <port>.eeprom, so it survives like the chip's), the four modem lines wired by the board (board code, read
-// through the EEPROM invert bits) and the four CBUS pins in bit-bang mode (written to <port>.cbus, where the
-// simulated board reads its reset/mode lines). Settings: FTD2XX_PORT = the serial port (pty) the bridge's
+// through the EEPROM invert bits) and the four CBUS pins in bit-bang mode (each state appended to <port>.cbus,
+// where the simulated board follows its reset and mode lines). Settings: FTD2XX_PORT = the serial port (pty) the bridge's
 // virtual COM port is; FTD2XX_BOARD = board code 0..15 on the modem lines (default 0); FTD2XX_LOCID.
 using System;
 using System.IO;
@@ -203,7 +203,9 @@ namespace FTD2XX_NET
 			} else {
 				return FT_STATUS.FT_INVALID_PARAMETER;
 			}
-			File.WriteAllBytes(Port + ".cbus", new byte[] { m_Pins });
+			using ( FileStream cbus = new FileStream(Port + ".cbus", FileMode.Append, FileAccess.Write) ) {
+				cbus.WriteByte(m_Pins);
+			}
 			return FT_STATUS.FT_OK;
 		}
 

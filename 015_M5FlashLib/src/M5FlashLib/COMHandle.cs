@@ -1912,7 +1912,8 @@ namespace M5FlashLib {
 			try {
 				ResetInbuff();
 				if ( ! Information.IsNothing(vfObjSerial) ) {
-					vfObjSerial.ReceivedBytesThreshold = 1;
+					// Mono's SerialPort does not implement ReceivedBytesThreshold (1 is the default anyway).
+					try { vfObjSerial.ReceivedBytesThreshold = 1; } catch ( NotImplementedException ) { }
 					vfObjSerial.Write(aByteBuffer, 0, aByteBuffer.Length);
 				}
 			} catch ( Exception EX ) {
@@ -1930,7 +1931,7 @@ namespace M5FlashLib {
 				byte[] vByteArray = new byte[1];
 				vByteArray[0] = aOneByte;
 				if ( ! Information.IsNothing(vfObjSerial) ) {
-					vfObjSerial.ReceivedBytesThreshold = 1;
+					try { vfObjSerial.ReceivedBytesThreshold = 1; } catch ( NotImplementedException ) { }
 					vfObjSerial.Write(vByteArray, 0, 1);
 				}
 			} catch ( Exception EX ) {
