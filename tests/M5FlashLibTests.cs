@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using M5BoardSim;
+using M5FlashLib;
+using Xunit;
+
+namespace DalleRex.Tests
+{
+	/// <summary>
+	/// 015: frame CRC, the .m5f and S-record parsers, and flash / boot programming runs against the simulated
+	/// board (socat pty pair, board in this process, the example programs as the host side).
+	/// </summary>
+	public class M5FlashLibTests
+	{
+		[Fact]
+		public void FrameChecksum_IsCrc16WithoutFinalXor()
+		{
+			FSMFlash fsm = new FSMFlash(null, null);
+			fsm.sPrg_InitVar();
+			MethodInfo crc = typeof(FSMFlash).GetMethod("fCheckSumCalc", BindingFlags.NonPublic | BindingFlags.Instance);
+			byte[] data = Encoding.ASCII.GetBytes("123456789");
+			object[] args = { data, data.Length };
+			Assert.Equal((ushort)0x6F91, (ushort)crc.Invoke(fsm, args));
+			Assert.Equal(M5Board.Crc16(data, data.Length), (ushort)crc.Invoke(fsm, args));
+		}
+
+		[Theory]
+		[InlineData("fw.m5f", "MV110_P2 V1.00  ", 5000, true, 0, 1)]
+		[InlineData("fw.m5t", "MV252_P1 T2     ", 300, true, 1, 0)]
+		[InlineData("fw.m5f", "MV110_P2 V1.00  ", 100, false, 0, 0)]
+		[InlineData("fw.bin", "MV110_P2 V1.00  ", 5000, false, 0, 0)]
+		public void M5fParser_ReadsTypeCardAndFamily(string name, string id, int size, bool ok, byte type, byte family)
+		{
+			string dir = TempDir();
+			string file = Path.Combine(dir, name);
+			File.WriteAllBytes(file, M5fImage(id, size));
+			M5FHandle m5f = new M5FHandle { vfPathNameFileName = file };
+			Assert.Equal(ok, m5f.M5FHandleMain());
+			if ( ok ) {
+				Assert.Equal(type, m5f.vfFileType);
+				Assert.Equal(family, m5f.vfProcFamilyM5f);
+				Assert.Equal(id.Substring(0, 5), m5f.vfCardM5f);
+				Assert.Equal(File.ReadAllBytes(file), m5f.vfFileData);
+			}
+			Directory.Delete(dir, true);
+		}
+
+		[Theory]
+		[InlineData("", null)]
+		[InlineData("checksum", "MOT data checksum is wrong")]
+		[InlineData("nos7", "termiantion line")]
+		[InlineData("order", "MOT data index")]
+		[InlineData("family", "Bootloader not compatible with RX21A")]
+		public void MotParser_LoadsImageOrNamesTheFault(string fault, string error)
+		{
+			string dir = TempDir();
+			byte[] image = BootImage(4096);
+			string file = Path.Combine(dir, "boot.mot");
+			File.WriteAllText(file, Mot(image, fault == "family" ? "M5LDR_C0" : "M5LDR_B3", fault));
+			MOTHandle mot = new MOTHandle { vfPathNameFileName = file, micro = 0 };
+			Assert.Equal(error == null, mot.MotHandleMain());
+			if ( error == null ) {
+				Assert.Equal(3, mot.BoardFromHeaderMot);
+				Assert.Equal(image.Length, mot.vfDataLength);
+				Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
+				Assert.Equal(M5Board.Sum32(image), mot.vfUserBootChecksum);
+			} else {
+				Assert.Contains(error, mot.vfMOTErrorHandle);
+			}
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void FlashPanel_FlashesFirmwareIntoTheBoard()
+		{
+			using ( SimulatedBoard sim = new SimulatedBoard() ) {
+				byte[] firmware = M5fImage("MV110_P2 V2.01  ", 5000);	// not a whole number of 2048-byte blocks
+				string file = Path.Combine(sim.Dir, "app.m5f");
+				File.WriteAllBytes(file, firmware);
+				Assert.Equal(0, sim.RunHost("M5FlashPanel.exe", file, "--close"));
+				Assert.Equal(firmware, sim.Board.Firmware);
+			}
+		}
+
+		[Theory]
+		[InlineData("M5LDR_B0", 0)]
+		[InlineData("M5LDR_B1", 1)]
+		public void BootProgram_ProgramsTheUserBootAreaOfTheMatchingBoard(string header, int exitCode)
+		{
+			using ( SimulatedBoard sim = new SimulatedBoard() ) {
+				byte[] image = BootImage(16384);
+				string file = Path.Combine(sim.Dir, "boot.mot");
+				File.WriteAllText(file, Mot(image, header, ""));
+				Assert.Equal(exitCode, sim.RunHost("M5BootProgram.exe", file));
+				if ( exitCode == 0 ) {
+					Assert.Equal(image, sim.Board.UserBootArea);
+				} else {
+					Assert.Equal("M5 USER BOOT LOADER", Encoding.ASCII.GetString(sim.Board.UserBootArea, 0, 19));	// not erased
+				}
+			}
+		}
+
+		#region files
+		private static string TempDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "m5test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		private static byte[] M5fImage(string id, int size)
+		{
+			byte[] data = new byte[size];
+			new Random(size).NextBytes(data);
+			Encoding.ASCII.GetBytes("M5F\0" + id).Take(Math.Min(20, size)).ToArray().CopyTo(data, 0);
+			return data;
+		}
+
+		private static byte[] BootImage(int size)
+		{
+			byte[] data = new byte[size];
+			new Random(size).NextBytes(data);
+			return data;
+		}
+
+		private static string Record(int type, string address, byte[] data)
+		{
+			byte[] bytes = Enumerable.Range(0, address.Length / 2).Select(i => Convert.ToByte(address.Substring(2 * i, 2), 16)).Concat(data).ToArray();
+			int count = bytes.Length + 1;
+			int sum = ~(count + bytes.Sum(b => b)) & 0xFF;
+			return "S" + type + count.ToString("X2") + address + string.Concat(data.Select(b => b.ToString("X2"))) + sum.ToString("X2");
+		}
+
+		/// <summary>
+		/// S-record file of the image at the RX21A user boot area, 16 bytes a record; fault "checksum", "nos7"
+		/// or "order" spoils it.
+		/// </summary>
+		private static string Mot(byte[] image, string header, string fault)
+		{
+			List<string> lines = new List<string> { Record(0, "0000", Encoding.ASCII.GetBytes(header)) };
+			for ( int off = 0 ; off < image.Length ; off += 16 ) lines.Add(Record(3, (0xFF7FC000u + (uint)off).ToString("X8"), image.Skip(off).Take(16).ToArray()));
+			if ( fault == "checksum" ) lines[5] = lines[5].Substring(0, lines[5].Length - 2) + (lines[5].EndsWith("00") ? "01" : "00");
+			if ( fault == "order" ) {
+				string l = lines[3];
+				lines[3] = lines[4];
+				lines[4] = l;
+			}
+			if ( fault != "nos7" ) lines.Add(Record(7, "FF7FC000", new byte[0]));
+			return string.Join("\r\n", lines) + "\r\n";
+		}
+		#endregion
+
+		/// <summary>
+		/// A socat pty pair: the simulated board serves one end in this process, the host program gets the
+		/// other (as its serial port and as the FTD2XX_NET bridge's port).
+		/// </summary>
+		private sealed class SimulatedBoard : IDisposable
+		{
+			public readonly string Dir = TempDir();
+			public readonly M5Board Board;
+			private readonly Process m_Socat;
+			private readonly FileStream m_In, m_Out;
+			private readonly Thread m_Thread;
+
+			private string HostPort { get { return Path.Combine(Dir, "host"); } }
+
+			public SimulatedBoard()
+			{
+				string board = Path.Combine(Dir, "board");
+				m_Socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + board + " pty,raw,echo=0,link=" + HostPort) { UseShellExecute = false });
+				for ( int i = 0 ; i < 50 && !(File.Exists(board) && File.Exists(HostPort)) ; i++ ) Thread.Sleep(100);
+				m_In = new FileStream(board, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+				m_Out = new FileStream(board, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+				Program.MakeRaw(m_In);
+				Board = new M5Board(HostPort + ".cbus");
+				m_Thread = new Thread(() => Board.Run(m_In, m_Out)) { IsBackground = true };
+				m_Thread.Start();
+			}
+
+			/// <summary>
+			/// Runs an example program on the host port (60 s at most) and returns its exit code.
+			/// </summary>
+			public int RunHost(string exe, params string[] args)
+			{
+				string root = AppDomain.CurrentDomain.BaseDirectory;
+				while ( !Directory.Exists(Path.Combine(root, "stubs")) ) root = Path.GetDirectoryName(root.TrimEnd('/'));
+				ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" \"" + HostPort + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\""))) {
+					UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+				};
+				psi.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(root, "stubs", "ptyserial", "bin", "libptyserial.so");
+				psi.EnvironmentVariables["FTD2XX_PORT"] = HostPort;
+				using ( Process p = Process.Start(psi) ) {
+					p.StandardError.ReadToEndAsync();
+					System.Threading.Tasks.Task<string> output = p.StandardOutput.ReadToEndAsync();
+					if ( !p.WaitForExit(60000) ) {
+						p.Kill();
+						throw new TimeoutException(exe + " did not finish");
+					}
+					Console.WriteLine(output.Result);
+					return p.ExitCode;
+				}
+			}
+
+			public void Dispose()
+			{
+				if ( !m_Socat.HasExited ) m_Socat.Kill();
+				m_Socat.WaitForExit(5000);
+				m_Thread.Join(5000);
+				m_In.Dispose();
+				m_Out.Dispose();
+				Directory.Delete(Dir, true);
+			}
+		}
+	}
+}
