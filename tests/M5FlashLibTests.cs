@@ -177,7 +177,7 @@ namespace DalleRex.Tests
 				for ( int i = 0 ; i < 50 && !(File.Exists(board) && File.Exists(HostPort)) ; i++ ) Thread.Sleep(100);
 				m_In = new FileStream(board, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
 				m_Out = new FileStream(board, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-				Program.MakeRaw(m_In);
+				M5BoardSim.Program.MakeRaw(m_In);
 				Board = new M5Board(HostPort + ".cbus");
 				m_Thread = new Thread(() => Board.Run(m_In, m_Out)) { IsBackground = true };
 				m_Thread.Start();
