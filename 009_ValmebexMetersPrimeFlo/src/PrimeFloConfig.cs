@@ -296,10 +296,9 @@ namespace Valmebex.Meters.PrimeFlo
             Mode = objLoggerConfigElement.GetAttribute("Mode");
 
             XmlElement objStart = (objLoggerConfigElement.GetElementsByTagName("Start")[0] as XmlElement);
-            // The date is parsed with lc.NumberFormat, while Save writes it as dd/MM/yyyy with
-            // lc.DateTimeFormat. Both must agree on the day and month order for the value to
-            // survive a save and load.
-            StartDate = DateTime.Parse(objStart.GetAttribute("Date"), lc.NumberFormat);
+            // The date is parsed with lc.DateTimeFormat, the format Save writes it with
+            // (dd/MM/yyyy), so the day and month order survives a save and load.
+            StartDate = DateTime.Parse(objStart.GetAttribute("Date"), lc.DateTimeFormat);
             StartTime = TimeSpan.Parse(objStart.GetAttribute("Time"));
 
             XmlElement objParameters = (objLoggerConfigElement.GetElementsByTagName("Parameters")[0] as XmlElement);
