@@ -13,9 +13,9 @@ namespace DalleRex.Tests
 {
 	/// <summary>
 	/// 009 Valmebex.Meters.PrimeFlo: the stored-data dump parser and the meter settings kept in the logger config.
-	/// Mono opens no pty as a SerialPort and never raises SerialPort.DataReceived, so the read-back through the
-	/// simulated meter cannot run here; the dump is handed line by line to the Comms event that the port's handler
-	/// would raise.
+	/// Mono never raises SerialPort.DataReceived (and opens a pty only with the ptyserial stand-in preloaded), so the
+	/// read-back through the simulated meter cannot run here; the dump is handed line by line to the Comms event that
+	/// the port's handler would raise.
 	/// </summary>
 	public class PrimeFloTests
 	{
