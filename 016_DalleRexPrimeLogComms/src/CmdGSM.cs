@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using RxTx = DalleRex.Comms;
 
 namespace DalleRex.PrimeLogComms
 {
@@ -136,9 +135,7 @@ namespace DalleRex.PrimeLogComms
               }
 
 
-              // GetBytes on a UInt64 gives 8 bytes here, whereas Decode reads 4, so later fields
-              // in the frame shift.
-              bytinteger = BitConverter.GetBytes(m_ulScheduleStartDateTime);
+              bytinteger = BitConverter.GetBytes((uint)m_ulScheduleStartDateTime);
               for (i = 0; i < bytinteger.Length; i++)
               {
                   SetByte(inx++, bytinteger[i]);

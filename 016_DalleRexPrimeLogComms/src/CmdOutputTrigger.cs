@@ -1,6 +1,4 @@
 using System;
-using RxTx = DalleRex.Comms;
-using CommonLib;
 
 namespace DalleRex.PrimeLogComms
 {

@@ -1,5 +1,4 @@
 using System;
-using RxTx = DalleRex.Comms;
 
 namespace DalleRex.PrimeLogComms
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalleRex.Comms;
-using DalleRex.ModemComms;
-using DalleRex.PrimeComms;
 
 namespace DalleRex.PrimeLogComms
 {
@@ -354,6 +351,7 @@ namespace DalleRex.PrimeLogComms
         public CmdDateTime() : base(CommandByte.Read_Time_And_Date, 
             CommandByte.Set_Time_And_Date)
         {
+            setcommandLength = 7;
         }
 
         internal override byte[] SetCommand(CmdAddress commandAdd)
@@ -456,9 +454,7 @@ namespace DalleRex.PrimeLogComms
         // SetCommand: overriden function for sending command.
         internal override byte[] SetCommand(CmdAddress commandAdd)
         {
-            // Writing starts at offset 3, not 4 as the read command does, so the section byte
-            // comes before the 64 table bytes.
-            int intArrLoc = 3;
+            int intArrLoc = 4;
 
             SetByte(intArrLoc++, Convert.ToByte(m_intSection));
             for (int intLoop = 0; intLoop < m_shtLookup.Length; intLoop++)

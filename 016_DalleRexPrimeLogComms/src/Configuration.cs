@@ -1,7 +1,4 @@
 using System;
-using DalleRex.Comms;
-using DalleRex.ModemComms;
-using DalleRex.PrimeComms;
 
 namespace DalleRex.PrimeLogComms
 {

@@ -1,6 +1,5 @@
 using System;
 
-using RxTx = DalleRex.Comms;
 
 namespace DalleRex.PrimeLogComms
 {
@@ -209,6 +208,7 @@ namespace DalleRex.PrimeLogComms
             this.m_SetCommand = CommandByte.Stop_Logging_Function;
 
             SetByte(4, a_bytParam);
+            setcommandLength = 4;
             
             byte[] lrc = base.SetCommand(commandAdd);
 

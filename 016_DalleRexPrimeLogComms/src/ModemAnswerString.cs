@@ -1,4 +1,3 @@
-using RxTx = DalleRex.Comms;
 
 namespace DalleRex.PrimeLogComms
 {

@@ -1,4 +1,3 @@
-using RxTx = DalleRex.Comms;
 
 
 namespace DalleRex.PrimeLogComms
@@ -13,13 +12,12 @@ namespace DalleRex.PrimeLogComms
         {
         }
         /// <summary>
-        /// Sends a bare hang-up frame through the read path under the hang-up command byte, then
-        /// restores the set command byte.
+        /// Builds the set frame under the hang-up command byte, then restores the set command byte.
         /// </summary>
         public byte[] HangUp(CmdAddress commandAdd)
         {
             this.m_SetCommand = CommandByte.Modem_HangUp;
-            byte[] lrc = base.ReadCommand(commandAdd);
+            byte[] lrc = base.SetCommand(commandAdd);
 
             this.m_SetCommand = CommandByte.Set_Modem_Hangup_String;
 

@@ -158,11 +158,12 @@ namespace DalleRex.PrimeLogComms
                     {
                         if( (m_objCmdAdd.PackedValues & 0x7) == 0 )
                         {
-                            // This value is replaced on the next line, so every reply is read with
-                            // the 5000 ms slave timeout.
                             TimeOut = m_intCmdMasterTOut;
                         }
-                        TimeOut = m_intCmdSlaveTOut;
+                        else
+                        {
+                            TimeOut = m_intCmdSlaveTOut;
+                        }
 
                         // The receive buffer is sized to the command's expected length; a longer
                         // reply hits the overflow check in GetReply.
