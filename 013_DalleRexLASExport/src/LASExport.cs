@@ -87,10 +87,13 @@ namespace DalleRex.LASExport
 
         public void GetSettings(XmlElement objXmlNode)
         {
+            // The folder of the LAS database file, ending in a separator.
+            LASFile.DataBaseFilePath = objXmlNode.GetAttribute("DataBasePath");
         }
 
         public void SaveSettings(XmlElement objXmlNode)
         {
+            objXmlNode.SetAttribute("DataBasePath", LASFile.DataBaseFilePath);
         }
 
         public string OutputPath
@@ -256,8 +259,7 @@ namespace DalleRex.LASExport
                 // ExportObject callback, sharing one ExportInfo so the range and database apply to
                 // all of them.
                 objPWObject.RecurseObjects(new PWObject.RecurseObjectsHandler(ExportObject), objExportInfo);
-                // SuccessfulExportCount is never incremented in this class, so the value returned
-                // depends on what the host or the recursion does with ExportInfo.
+                // Each logging function written adds one to SuccessfulExportCount.
                 iReturnValue += objExportInfo.SuccessfulExportCount;
             }
             finally
@@ -290,7 +292,15 @@ namespace DalleRex.LASExport
             if (objLoggingFunction.DataInterval == new TimeSpan(0, 15, 0))
             {
                 LASFile objLASFile = new LASFile(((IPlugInFileFormat)this).TextEncoding);
-                objLASFile.WriteFile(this, objExportInfo, objLoggingFunction);
+                // The lines are written in en-GB here too, as an auto export comes without the public
+                // ExportObject's culture (WriteFile catches its own errors).
+                CultureInfo objUserCulture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+                if (objLASFile.WriteFile(this, objExportInfo, objLoggingFunction))
+                {
+                    objExportInfo.SuccessfulExportCount++;
+                }
+                Thread.CurrentThread.CurrentCulture = objUserCulture;
             }
         }
 

@@ -52,11 +52,11 @@ namespace DalleRex.LASExport
 
             try
             {
-                // The site check compares SiteName, but the lines written use Name. The permitted
-                // list must therefore hold site names.
+                // The site check compares SiteName, and the lines written name the site too. The
+                // permitted list must therefore hold site names.
                 if (CheckPermissibleSite(objLoggingFunction.SiteName) && CheckExportFiles(a_objIPlugInFileFormat))
                 {
-                    m_strSiteName = objLoggingFunction.Name;
+                    m_strSiteName = objLoggingFunction.SiteName;
                     if (objLoggingFunction.Type.LoggingFunctionEnum == LoggingFunctionEnum.Flow)
                     {
                         // The file names are appended directly to OutputPath, so OutputPath needs
@@ -116,7 +116,8 @@ namespace DalleRex.LASExport
 
         private static void LoadSiteNamesFromLASDatabase()
         {
-            File.OpenRead(DataBaseFilePath + LAS_DATABASE_FILE);
+            // The database file names one permitted site a line.
+            m_arlPermissibleSites = new ArrayList(File.ReadAllLines(DataBaseFilePath + LAS_DATABASE_FILE));
         }
 
         private String FormatLine(DateTime a_objDateTime)

@@ -21,9 +21,8 @@ namespace Valmebex.Export.SchneiderCitectFormat
 
         public static string GetFileName(string sitename)
         {
-            // Format "hh" is a 12-hour clock with no AM/PM, so 01:00 and 13:00 give the same name;
-            // a second export to the same site within the same second also reuses the name.
-            return string.Format("{0} {1:yyyyMMdd hhmmss}.csv", sitename, DateTime.Now);
+            // A second export to the same site within the same second reuses the name.
+            return string.Format("{0} {1:yyyyMMdd HHmmss}.csv", sitename, DateTime.Now);
         }
 
         public SchneiderCitectFile(Encoding encoding)

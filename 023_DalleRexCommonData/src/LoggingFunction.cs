@@ -251,6 +251,15 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>As GetNextReading with the finish; a_bValid tells whether the reading is a real one (not missing).</summary>
+		public bool GetNextReading(out double a_dValue, out DateTime a_dtTime, DateTime a_dtFinish, ref bool a_bValid)
+		{
+			bool bMore = GetNextReading(out a_dValue, out a_dtTime, a_dtFinish);
+			a_bValid = !IsNoValueReading(a_dValue);
+			return bMore;
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>The reading of the interval that holds the time; false when there is none.</summary>
 		public bool GetReadingContaining(DateTime a_dtTime, out double a_dValue)
 		{

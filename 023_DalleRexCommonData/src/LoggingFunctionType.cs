@@ -80,9 +80,19 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The name of the kind; the same in English and in the language of the program.</summary>
+		/// <summary>
+		/// The name of the kind (the first declared of its names, where it has aliases); the same in English and in
+		/// the language of the program.
+		/// </summary>
 		public string ToString(bool a_bEnglish)
 		{
+			foreach (System.Reflection.FieldInfo objField in typeof(LoggingFunctionEnum).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+			{
+				if ((LoggingFunctionEnum)objField.GetValue(null) == m_eType)
+				{
+					return objField.Name;
+				}
+			}
 			return m_eType.ToString();
 		}
 	}

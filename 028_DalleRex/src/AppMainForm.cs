@@ -365,10 +365,13 @@ namespace DalleRex
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>Exports the object with the format into the folder; the number of files written.</summary>
+		/// <summary>
+		/// Exports the object with the format into the folder; the number of files written. The format gets the
+		/// folder with a closing separator, as formats that put their file names straight after it need.
+		/// </summary>
 		public int Export(IPlugInFileFormat a_objFormat, PWObject a_objObject, string a_sOutputPath)
 		{
-			a_objFormat.OutputPath = a_sOutputPath;
+			a_objFormat.OutputPath = a_sOutputPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			return a_objFormat.ExportObject(a_objObject, m_objExportPlugIn);
 		}
 
