@@ -259,7 +259,7 @@ namespace DalleRex.LASExport
                 // ExportObject callback, sharing one ExportInfo so the range and database apply to
                 // all of them.
                 objPWObject.RecurseObjects(new PWObject.RecurseObjectsHandler(ExportObject), objExportInfo);
-                // Each logging function written adds one to SuccessfulExportCount.
+                // WriteFile adds one to SuccessfulExportCount for each logging function it writes.
                 iReturnValue += objExportInfo.SuccessfulExportCount;
             }
             finally
@@ -296,10 +296,7 @@ namespace DalleRex.LASExport
                 // ExportObject's culture (WriteFile catches its own errors).
                 CultureInfo objUserCulture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
-                if (objLASFile.WriteFile(this, objExportInfo, objLoggingFunction))
-                {
-                    objExportInfo.SuccessfulExportCount++;
-                }
+                objLASFile.WriteFile(this, objExportInfo, objLoggingFunction);
                 Thread.CurrentThread.CurrentCulture = objUserCulture;
             }
         }

@@ -86,6 +86,7 @@ namespace DalleRex.LASExport
                                     objDataLog.WriteLine(FormatLine(dtmDateTime, dblValue));
                                 }
                             } while (objLoggingFunction.GetNextReading(out dblValue, out dtmDateTime, a_objExportInfo.FinishTime, ref bfirst));
+                            a_objExportInfo.SuccessfulExportCount++;
                         }
                     }
                     else
