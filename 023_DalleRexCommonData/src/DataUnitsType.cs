@@ -406,6 +406,16 @@ namespace DalleRex.CommonData
 		}
 
 		/// <summary>
+		/// The units the logging function's readings are shown in unless the user chooses others: the default for its
+		/// kind and units, or its own units when neither has a kind.
+		/// </summary>
+		public static DataUnitsType GetDefaultUnits(LoggingFunction a_objLoggingFunction)
+		{
+			DataUnitsEnum eUnits = GetDefaultUnits(a_objLoggingFunction.Type.LoggingFunctionEnum, a_objLoggingFunction.DataUnits.DataUnitsEnum);
+			return new DataUnitsType(eUnits == DataUnitsEnum.Undefined ? a_objLoggingFunction.DataUnits.DataUnitsEnum : eUnits);
+		}
+
+		/// <summary>
 		/// Every unit the data can be shown in (those of the same kind that have a size), or null
 		/// when it has no kind.
 		/// </summary>

@@ -206,6 +206,13 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>Puts the cursor on the first reading, missing ones included; it and the readings after it come in the units.</summary>
+		public bool GetFirstReading(ref double a_dValue, ref DateTime a_dtTime, DataUnitsEnum a_eUnits)
+		{
+			return GetFirstReading(out a_dValue, out a_dtTime, DateTime.MinValue, new DataUnitsType(a_eUnits), true);
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>
 		/// Puts the cursor on the first reading at or after the time; it and the readings after it come in the units
 		/// (those of the logging function when Undefined). The cursor passes over missing readings unless
@@ -264,6 +271,23 @@ namespace DalleRex.CommonData
 			}
 			a_dValue = NO_VALUE;
 			return false;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// The first reading at or after the time, in the units, passing over missing readings when a_bSkipNoValues;
+		/// the time becomes that of the reading. NO_VALUE, with the time unchanged, when there is none.
+		/// </summary>
+		public double GetReading(ref DateTime a_dtTime, bool a_bSkipNoValues, DataUnitsEnum a_eUnits)
+		{
+			double dValue;
+			DateTime dtReading;
+			if (!GetFirstReading(out dValue, out dtReading, a_dtTime, new DataUnitsType(a_eUnits), !a_bSkipNoValues))
+			{
+				return NO_VALUE;
+			}
+			a_dtTime = dtReading;
+			return dValue;
 		}
 
 		//----------------------------------------------------------------

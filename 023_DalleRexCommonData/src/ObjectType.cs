@@ -21,7 +21,6 @@ namespace DalleRex.CommonData
 		EventData,
 		AlarmData,
 		AlarmChannel,
-		Meter,
 		Housing,
 		Phase,
 		Measuring_Point,
@@ -43,6 +42,8 @@ namespace DalleRex.CommonData
 		SITE = Site,
 		Event = EventData,
 		ePWObject_LoggingFunction = LoggingFunction,
+		/// <summary>The graph plug-in's name for a node holding logged data.</summary>
+		Meter = LoggingFunction,
 		ePWObject_DerivedSite = DerivedSite,
 		ePWObject_OutputPort = OutputPort,
 	}

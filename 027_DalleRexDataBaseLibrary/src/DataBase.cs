@@ -23,6 +23,7 @@ namespace DalleRex.DataBaseLibrary
 		public const string LOGGING_FUNCTION_EXTENSION = ".lf.xml";
 		public const string SETUP_EXTENSION = ".setup.xml";
 		public const string VIRTUAL_SETUP_EXTENSION = ".virtual.setup.xml";
+		public const string EVENT_DATA_EXTENSION = ".events.xml";
 
 		private string m_sDataBaseLocation;
 		private PWObject m_objRoot;
@@ -98,6 +99,19 @@ namespace DalleRex.DataBaseLibrary
 				string sName = Path.GetFileName(sFile);
 				a_objParent.AddChild(new PWObject(sName.Substring(0, sName.Length - LOGGING_FUNCTION_EXTENSION.Length), ObjectType.LoggingFunction));
 			}
+			objFiles = Directory.GetFiles(a_sFolder, "*" + EVENT_DATA_EXTENSION);
+			Array.Sort(objFiles, StringComparer.OrdinalIgnoreCase);
+			foreach (string sFile in objFiles)
+			{
+				string sName = Path.GetFileName(sFile);
+				EventData objEventData = ReadEventData(sFile);
+				if (objEventData.EventDataBlocks.Count > 0)
+				{
+					PWObject objEvent = a_objParent.AddChild(new PWObject(sName.Substring(0, sName.Length - EVENT_DATA_EXTENSION.Length), ObjectType.EventData));
+					objEvent.CustomValues["EventDataType"] = objEventData.EventDataBlocks[0].Type;
+					objEvent.CustomValues["Channel"] = objEventData.EventDataBlocks[0].Channel;
+				}
+			}
 		}
 
 		//----------------------------------------------------------------
@@ -170,6 +184,22 @@ namespace DalleRex.DataBaseLibrary
 		public static PWObject GetAssociatedSite(PWObject a_objObject)
 		{
 			return a_objObject == null ? null : a_objObject.GetAssociatedSite();
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Visits the object and its descendants, parents first, with the state; stops at and returns the first
+		/// non-null answer of the handler.
+		/// </summary>
+		public PWObject RecurseObjects(RecurseObjectsHandler a_objHandler, PWObject a_objPWObject, object a_objState)
+		{
+			bool bIsFirstPass = true;
+			return a_objPWObject.RecurseObjects(delegate(PWObject objObject, object objState)
+			{
+				PWObject objResult = a_objHandler(objObject, objState, bIsFirstPass);
+				bIsFirstPass = false;
+				return objResult;
+			}, a_objState);
 		}
 
 		//----------------------------------------------------------------
@@ -303,6 +333,17 @@ namespace DalleRex.DataBaseLibrary
 				}
 				objBlockElement.InnerText = objValues.ToString();
 			}
+			foreach (LoggingFunction.DataLabel objLabel in a_objFunction.DataLabels)
+			{
+				XmlElement objLabelElement = (XmlElement)objRoot.AppendChild(objDocument.CreateElement("Label"));
+				objLabelElement.SetAttribute("Version", objLabel.Version.ToString());
+				objLabelElement.SetAttribute("Time", objLabel.LabelDateTime.ToString("s", CultureInfo.InvariantCulture));
+				objLabelElement.SetAttribute("X", objLabel.LabelRectangle.X.ToString("R", CultureInfo.InvariantCulture));
+				objLabelElement.SetAttribute("Y", objLabel.LabelRectangle.Y.ToString("R", CultureInfo.InvariantCulture));
+				objLabelElement.SetAttribute("Width", objLabel.LabelRectangle.Width.ToString("R", CultureInfo.InvariantCulture));
+				objLabelElement.SetAttribute("Height", objLabel.LabelRectangle.Height.ToString("R", CultureInfo.InvariantCulture));
+				objLabelElement.InnerText = objLabel.Text;
+			}
 			objDocument.Save(a_sFile);
 		}
 
@@ -329,7 +370,64 @@ namespace DalleRex.DataBaseLibrary
 					objFunction.AddLoggedDataBlock(DateTime.Parse(objBlockElement.GetAttribute("Start"), CultureInfo.InvariantCulture), objValues, eUnits);
 				}
 			}
+			foreach (XmlElement objLabelElement in objRoot.GetElementsByTagName("Label"))
+			{
+				LoggingFunction.DataLabel objLabel = new LoggingFunction.DataLabel(new LoggingFunction.DataLabel.SerialRect(ReadDouble(objLabelElement, "X"), ReadDouble(objLabelElement, "Y"),
+					ReadDouble(objLabelElement, "Width"), ReadDouble(objLabelElement, "Height")), DateTime.Parse(objLabelElement.GetAttribute("Time"), CultureInfo.InvariantCulture), objLabelElement.InnerText);
+				objLabel.Version = (LoggingFunction.DataLabel.VersionEnum)Enum.Parse(typeof(LoggingFunction.DataLabel.VersionEnum), objLabelElement.GetAttribute("Version"));
+				objFunction.DataLabels.Add(objLabel);
+			}
 			return objFunction;
+		}
+
+		//----------------------------------------------------------------
+		private static double ReadDouble(XmlElement a_objElement, string a_sAttribute)
+		{
+			return double.Parse(a_objElement.GetAttribute(a_sAttribute), CultureInfo.InvariantCulture);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The event data of an event node (the file "NAME.events.xml" in the folder of its site), or null.</summary>
+		public EventData GetEventData(PWObject a_objObject)
+		{
+			if (a_objObject == null || a_objObject.DataObjectType != ObjectType.EventData)
+			{
+				return null;
+			}
+			string sFile = Path.Combine(GetDirectoryPath(a_objObject.Parent), a_objObject.Name + EVENT_DATA_EXTENSION);
+			return File.Exists(sFile) ? ReadEventData(sFile) : null;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Reads an event data file: the root EventData (attribute SiteName) holds a Block (attributes Type, Channel,
+		/// and for pulse counts Units and UnitsPerPulse) per kind and channel, each holding its events
+		/// (Event, attributes Time and Value).
+		/// </summary>
+		private static EventData ReadEventData(string a_sFile)
+		{
+			XmlDocument objDocument = new XmlDocument();
+			objDocument.Load(a_sFile);
+			EventData objEventData = new EventData(new ArrayList());
+			objEventData.SiteName = objDocument.DocumentElement.GetAttribute("SiteName");
+			foreach (XmlElement objBlockElement in objDocument.DocumentElement.GetElementsByTagName("Block"))
+			{
+				EventDataBlock objBlock = new EventDataBlock((EventDataBlockTypes)Enum.Parse(typeof(EventDataBlockTypes), objBlockElement.GetAttribute("Type")), objBlockElement.GetAttribute("Channel"));
+				if (objBlockElement.HasAttribute("Units"))
+				{
+					objBlock.Units = (DataUnitsEnum)Enum.Parse(typeof(DataUnitsEnum), objBlockElement.GetAttribute("Units"));
+				}
+				if (objBlockElement.HasAttribute("UnitsPerPulse"))
+				{
+					objBlock.UnitsPerPulse = ReadDouble(objBlockElement, "UnitsPerPulse");
+				}
+				foreach (XmlElement objEventElement in objBlockElement.GetElementsByTagName("Event"))
+				{
+					objBlock.Events.Add(new KeyValuePair<DateTime, double>(DateTime.Parse(objEventElement.GetAttribute("Time"), CultureInfo.InvariantCulture), ReadDouble(objEventElement, "Value")));
+				}
+				objEventData.EventDataBlocks.Add(objBlock);
+			}
+			return objEventData;
 		}
 
 		//----------------------------------------------------------------
