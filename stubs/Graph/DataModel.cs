@@ -378,7 +378,7 @@ namespace Valmebex.Graph.DataModel.AxisCalculation
 			{
 				return DateTime.MinValue;
 			}
-			return dTicks >= DateTime.MaxValue.Ticks ? DateTime.MaxValue : new DateTime((long)dTicks);
+			return dTicks >= DateTime.MaxValue.Ticks ? DateTime.MaxValue : new DateTime((long)Math.Round(dTicks));
 		}
 
 		//----------------------------------------------------------------
