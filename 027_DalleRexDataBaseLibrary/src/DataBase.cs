@@ -14,7 +14,8 @@ namespace DalleRex.DataBaseLibrary
 	/// The program's database: plain files in a data folder. Each folder, site or logger of the object tree is a
 	/// folder holding "object.xml" (its kind and details); each logging function is a file "NAME.lf.xml" in the
 	/// folder of its site, holding its description and readings; each logger configuration is a file
-	/// "SECTION.setup.xml" (or "SECTION.virtual.setup.xml") in the folder of its site.
+	/// "SECTION.setup.xml" (or "SECTION.virtual.setup.xml") in the folder of its site; each event log of a logger channel
+	/// is a file "NAME.events.xml" in the folder of its site (an Event node of the tree).
 	/// </summary>
 	public class DataBase
 	{

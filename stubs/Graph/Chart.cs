@@ -43,7 +43,6 @@ namespace Valmebex.Graph.Elements
 		}
 
 		//----------------------------------------------------------------
-		public ChartModel Model { get { return m_objModel; } }
 		public List<Trace> Traces { get { return m_objModel.Traces; } }
 		public Dictionary<string, Axis> YAxisList { get { return m_objModel.YAxisList; } }
 		public IInputElement TraceArea { get { return this; } }

@@ -128,7 +128,6 @@ namespace Valmebex.Graph.DataModel
 
 		//----------------------------------------------------------------
 		public string Key { get { return m_sKey; } }
-		public AxisOrientation Orientation { get { return m_eOrientation; } }
 		public AxisTransform Transform { get { return m_objTransform; } }
 		public AxisCalculator AxisCalculator { get; set; }
 		public string Label { get; set; }
@@ -201,7 +200,6 @@ namespace Valmebex.Graph.DataModel
 
 		//----------------------------------------------------------------
 		public List<Trace> Traces { get { return m_objTraces; } }
-		public Dictionary<string, Axis> XAxisList { get { return m_objXAxisList; } }
 		public Dictionary<string, Axis> YAxisList { get { return m_objYAxisList; } }
 		public Trace SelectedTrace { get; set; }
 
@@ -209,7 +207,7 @@ namespace Valmebex.Graph.DataModel
 		/// <summary>A trace on the axes of those keys (made when new); it is shown once added.</summary>
 		public Trace GetNewTrace(string a_sXAxisKey, string a_sYAxisKey)
 		{
-			return new Trace(GetAxis(m_objXAxisList, a_sXAxisKey, AxisOrientation.X), GetAxis(m_objYAxisList, a_sYAxisKey, AxisOrientation.Y), this);
+			return new Trace(GetAxis(m_objXAxisList, a_sXAxisKey, AxisOrientation.X), GetAxis(m_objYAxisList, a_sYAxisKey, AxisOrientation.Y));
 		}
 
 		//----------------------------------------------------------------
@@ -231,10 +229,6 @@ namespace Valmebex.Graph.DataModel
 			{
 				m_objTraces.Add(a_objTrace);
 				a_objTrace.ParentChart = this;
-				if (!m_objYAxisList.ContainsValue(a_objTrace.YAxis))
-				{
-					m_objYAxisList[a_objTrace.YAxis.Key] = a_objTrace.YAxis;
-				}
 				OnChanged();
 			}
 		}

@@ -80,7 +80,6 @@ namespace Valmebex.Graph
 		private Axis m_objXAxis;
 		private Axis m_objYAxis;
 		private ChartModel m_objParentChart;
-		private ChartModel m_objOwnerChart;
 		private List<PointBlock> m_objPointBlockList = new List<PointBlock>();
 		private int m_nSuspendCount;
 		private TraceDrawOptions m_objDrawOptions;
@@ -91,12 +90,11 @@ namespace Valmebex.Graph
 		public event BoundsChangedDelegate BoundsChanged;
 
 		//----------------------------------------------------------------
-		/// <summary>A trace of the chart on the axes (see ChartModel.GetNewTrace); it is on the chart once added.</summary>
-		public Trace(Axis a_objXAxis, Axis a_objYAxis, ChartModel a_objOwnerChart)
+		/// <summary>A trace on the axes (see ChartModel.GetNewTrace); it is on a chart once added.</summary>
+		public Trace(Axis a_objXAxis, Axis a_objYAxis)
 		{
 			m_objXAxis = a_objXAxis;
 			m_objYAxis = a_objYAxis;
-			m_objOwnerChart = a_objOwnerChart;
 			Name = "";
 		}
 
@@ -106,15 +104,11 @@ namespace Valmebex.Graph
 		public IList<PointBlock> PointBlockList { get { return m_objPointBlockList; } }
 
 		//----------------------------------------------------------------
-		/// <summary>The Y axis; a trace moved onto another axis takes that axis's view.</summary>
+		/// <summary>The Y axis (one of the chart's, see ChartModel.GetNewTrace).</summary>
 		public Axis YAxis
 		{
 			get { return m_objYAxis; }
-			set
-			{
-				m_objYAxis = value;
-				m_objOwnerChart.YAxisList[value.Key] = value;
-			}
+			set { m_objYAxis = value; }
 		}
 
 		//----------------------------------------------------------------
