@@ -13,6 +13,7 @@ namespace Valmebex.WINSFormat
 	[Flags]
 	public enum WINSFileDataFlags : int
 	{
+		None = 0x0,
 		Title = 0x1,
 		Site = 0x2,
 		Notes = 0x4,

@@ -11,12 +11,9 @@ using System.Reflection;
 using System.ComponentModel;
 
 using DalleRex;
-using DalleRex.Log;
-using DalleRex.Win32;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
-using DalleRex.Util;
 
 namespace Valmebex.WINSFormat
 {

@@ -11,12 +11,9 @@ using System.Reflection;
 using System.ComponentModel;
 
 using DalleRex;
-using DalleRex.Log;
-using DalleRex.Win32;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
-using DalleRex.Util;
 
 namespace Valmebex.WINSFormat
 {
@@ -201,7 +198,7 @@ namespace Valmebex.WINSFormat
                 // Flow channels are written in the units chosen in the setup form, duFlow unless
                 // changed. All other types keep their own units.
                 objWINS.FromLoggingFunction(objLoggingFunction, objExportInfo.StartTime, objExportInfo.FinishTime, -1, (objLoggingFunction.Type == LoggingFunctionEnum.lfFlow ? m_objSCX6Settings.FlowUnits : objLoggingFunction.DataUnits));
-                Channel ch = objWINS.Channels[0];
+                ChannelData ch = (ChannelData)objWINS.Channels[0];
                 objWINS.Title	= resourceManager.GetString("srWaterIndustryStandardFile");
 
                 //fix for 00000 phone number coming out for CMU/RDMS jobs if no phonenumber set

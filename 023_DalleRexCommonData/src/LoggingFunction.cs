@@ -228,6 +228,16 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>
+		/// As GetFirstReading(DateTime, DataUnitsType, bool): the readings come in the units when a_bConvertUnits is
+		/// set, else in those of the logging function.
+		/// </summary>
+		public bool GetFirstReading(out double a_dValue, out DateTime a_dtTime, DateTime a_dtStart, DataUnitsEnum a_eUnits, bool a_bIncludeNoValues, bool a_bConvertUnits)
+		{
+			return GetFirstReading(out a_dValue, out a_dtTime, a_dtStart, new DataUnitsType(a_bConvertUnits ? a_eUnits : DataUnitsEnum.Undefined), a_bIncludeNoValues);
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>Moves the cursor to the next reading; false after the last.</summary>
 		public bool GetNextReading(out double a_dValue, out DateTime a_dtTime)
 		{

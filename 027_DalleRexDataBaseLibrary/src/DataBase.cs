@@ -374,6 +374,32 @@ namespace DalleRex.DataBaseLibrary
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>
+		/// The documents of the configurations stored for the site of the node (the virtual ones when a_bVirtual), in
+		/// file name order; none when the node has no site.
+		/// </summary>
+		public XmlDocument[] GetConfigData(PWObject a_objObject, bool a_bVirtual)
+		{
+			List<XmlDocument> objDocuments = new List<XmlDocument>();
+			PWObject objSite = GetAssociatedSite(a_objObject);
+			if (objSite != null && Directory.Exists(GetDirectoryPath(objSite)))
+			{
+				string[] objFiles = Directory.GetFiles(GetDirectoryPath(objSite), "*" + SETUP_EXTENSION);
+				Array.Sort(objFiles, StringComparer.OrdinalIgnoreCase);
+				foreach (string sFile in objFiles)
+				{
+					if (sFile.EndsWith(VIRTUAL_SETUP_EXTENSION, StringComparison.OrdinalIgnoreCase) == a_bVirtual)
+					{
+						XmlDocument objDocument = new XmlDocument();
+						objDocument.Load(sFile);
+						objDocuments.Add(objDocument);
+					}
+				}
+			}
+			return objDocuments.ToArray();
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>Reads a configuration file into the config; false when the file does not exist.</summary>
 		public bool GetConfigData(string a_sFileName, LoggerConfig a_objConfig)
 		{
