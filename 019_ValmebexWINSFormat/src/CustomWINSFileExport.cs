@@ -81,7 +81,7 @@ namespace Valmebex.WINSFormat
 
 		ObjectType IPlugInFileFormat.SupportedObjectTypes
 		{
-			get { return ObjectType.Channel; }
+			get { return ObjectType.LoggingFunction; }
 		}
 
 		public CustomWINSSettings CustomWINSSettings
@@ -406,7 +406,7 @@ namespace Valmebex.WINSFormat
 
 		private PWObject ExportLoggedData(PWObject a_objPWObject, object a_objExportInfo)
 		{
-			if (a_objPWObject.DataObjectType == ObjectType.Channel)
+			if (a_objPWObject.DataObjectType == ObjectType.LoggingFunction)
 			{
 				ExportInfo objExportInfo = (ExportInfo)a_objExportInfo;
 

@@ -159,7 +159,7 @@ namespace Valmebex.WINSFormat
 		}
 		ObjectType IPlugInFileFormat.SupportedObjectTypes
 		{
-			get { return ObjectType.Logger; }
+			get { return ObjectType.LoggingFunction; }
 		}
 		void IPlugInFileFormat.GetSettings(XmlElement objXmlElement)
 		{
@@ -403,7 +403,7 @@ namespace Valmebex.WINSFormat
         }
         private PWObject ExportObject(PWObject a_objPWObject, object a_objExportInfo)
         {
-            if (a_objPWObject.DataObjectType == ObjectType.Logger)
+            if (a_objPWObject.DataObjectType == ObjectType.LoggingFunction)
             {
                 ExportInfo objExportInfo = (ExportInfo)a_objExportInfo;
 

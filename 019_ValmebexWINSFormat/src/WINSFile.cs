@@ -490,7 +490,7 @@ namespace Valmebex.WINSFormat
 						}
 						else
 						{
-							sw.WriteLine("'text','Minimum pressure: '" + objChannel.Min + objChannel.MinUnits + "'");
+							sw.WriteLine("'text','Minimum pressure: " + objChannel.Min + " " + objChannel.MinUnits + "'");
 						}
 					}
 
@@ -509,7 +509,7 @@ namespace Valmebex.WINSFormat
 						}
 						else
 						{
-							sw.WriteLine("'text','Maximum pressure: '" + objChannel.Max + objChannel.MaxUnits + "'");
+							sw.WriteLine("'text','Maximum pressure: " + objChannel.Max + " " + objChannel.MaxUnits + "'");
 						}
 					}
 
@@ -528,7 +528,7 @@ namespace Valmebex.WINSFormat
 						}
 						else
 						{
-							sw.WriteLine("'text','Flow total: '" + objChannel.Total + objChannel.TotalUnits + "'");
+							sw.WriteLine("'text','Flow total: " + objChannel.Total + " " + objChannel.TotalUnits + "'");
 						}
 					}
 
@@ -752,7 +752,7 @@ namespace Valmebex.WINSFormat
 					&& objChannel.Name[objChannel.Name.Length - 2] != ' ')
 				{
 					/* Prime expects a space, if omitted adjust */
-					objChannel.Name.Insert(objChannel.Name.Length - 2, " ");
+					objChannel.Name = objChannel.Name.Insert(objChannel.Name.Length - 1, " ");
 				}
 				/* Now we have a name that is recognised by Prime (hopefully) */
 				objChannel.Type = LoggingFunctionType.Parse(strSplit[2].Trim().Substring(1, strSplit[2].Trim().Length - 2));
@@ -797,11 +797,12 @@ namespace Valmebex.WINSFormat
 						string[] strSplit3 = strSplit[2].Split(':');
 						m_dtReadingsStart = m_dtReadingsStart.AddHours(Convert.ToInt32(strSplit3[0]));
 						string strMinutes = strSplit3[1];
-                        // A 12-hour suffix is removed from the minutes only; the hour is added as
-                        // written, so AM and PM are not told apart.
+                        // A 12-hour suffix is removed from the minutes, and the hour moved to 24-hour
+                        // time (12AM is 0, 1PM is 13).
                         if (strSplit3[1].Contains("AM") || strSplit3[1].Contains("PM"))
                         {
                             strMinutes = strSplit3[1].Remove(strSplit3[1].Length - 2);
+                            m_dtReadingsStart = m_dtReadingsStart.AddHours(Convert.ToInt32(strSplit3[0]) % 12 - Convert.ToInt32(strSplit3[0]) + (strSplit3[1].Contains("PM") ? 12 : 0));
                         }
 						m_dtReadingsStart = m_dtReadingsStart.AddMinutes(Convert.ToInt32(strMinutes));
 						if(strSplit3.Length > 2)
@@ -889,7 +890,7 @@ namespace Valmebex.WINSFormat
 				string[] strReOrder = new string[iReadcount];
 				for(int i = 0; i < strReOrder.Length; i ++)
 				{
-					if(strSplit[i] == "")
+					while(strSplit[i + iOffset] == "")
 					{
 						iOffset ++;
 					}
@@ -1013,9 +1014,8 @@ namespace Valmebex.WINSFormat
 		private void SplitNumberAndDesc(string strValue, out double dValue, out string strDesc)
 		{
 			int iStart = 0;
-			// Skips leading non-digits, so a leading minus sign or a value starting with '.' is
-			// not included in the number.
-			while(iStart < strValue.Length - 1 && !Char.IsDigit(strValue[iStart]))
+			// Skips what comes before the number (its minus sign and a leading '.' belong to it).
+			while(iStart < strValue.Length - 1 && !Char.IsDigit(strValue[iStart]) && strValue[iStart] != '-' && strValue[iStart] != '.')
 			{
 				iStart++;
 			}

@@ -58,7 +58,7 @@ namespace Valmebex.WINSFormat {
 		}
 		ObjectType IPlugInFileFormat.SupportedObjectTypes{
 			get {
-				return ObjectType.Channel;
+				return ObjectType.LoggingFunction;
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace Valmebex.WINSFormat {
 		private PWObject ExportObject(PWObject a_objPWObject, object a_objExportInfo) {
 
 			// Currently only support channels
-			if (a_objPWObject.DataObjectType == ObjectType.Channel) {
+			if (a_objPWObject.DataObjectType == ObjectType.LoggingFunction) {
 				LoggingFunction objLoggingFunction = ((ExportInfo)a_objExportInfo).Database.GetLoggedData(a_objPWObject);
 				((IPlugInFileFormat)this).ExportObject(null, objLoggingFunction, a_objExportInfo);
 			}

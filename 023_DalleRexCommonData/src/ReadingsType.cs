@@ -20,11 +20,8 @@ namespace DalleRex.CommonData
 		Volume,
 		DailyIntervalFlowTotal,
 		MaximumIntervalFlow,
-		Differential,
 		Accumulator,
 		ProportionalDifferential,
-		Secondary,
-		rtLogging,
 		StateActualMeasureLogging,
 		StateMeasureLogging,
 		VoltageAcousticCurrentLogging,
@@ -36,6 +33,10 @@ namespace DalleRex.CommonData
 		ReadingsTypeTotalAtPeriodEnd = Cumulative,
 		ReadingsTypeNonCumulativeMaximum = Maximum,
 		ReadingsTypeNonCumulativeMinimum = Minimum,
+		/// <summary>Readings as logged, with nothing derived from them: the series the WINS exports write.</summary>
+		Differential = None,
+		Secondary = None,
+		rtLogging = None,
 	}
 
 	/// <summary>
