@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace DalleRex.CommonData
 {
@@ -80,9 +81,18 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The name of the kind; the same in English and in the language of the program.</summary>
+		/// <summary>
+		/// The name of the kind (its first name, not an alias); the same in English and in the language of the program.
+		/// </summary>
 		public string ToString(bool a_bEnglish)
 		{
+			foreach (FieldInfo objField in typeof(LoggingFunctionEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+			{
+				if ((LoggingFunctionEnum)objField.GetValue(null) == m_eType)
+				{
+					return objField.Name;
+				}
+			}
 			return m_eType.ToString();
 		}
 	}

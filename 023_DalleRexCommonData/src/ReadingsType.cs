@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace DalleRex.CommonData
 {
@@ -79,9 +80,18 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The name of the type; the same in English and in the language of the program.</summary>
+		/// <summary>
+		/// The name of the type (its first name, not an alias); the same in English and in the language of the program.
+		/// </summary>
 		public string ToString(bool a_bEnglish)
 		{
+			foreach (FieldInfo objField in typeof(ReadingsTypeEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+			{
+				if ((ReadingsTypeEnum)objField.GetValue(null) == m_eReadingsType)
+				{
+					return objField.Name;
+				}
+			}
 			return m_eReadingsType.ToString();
 		}
 	}

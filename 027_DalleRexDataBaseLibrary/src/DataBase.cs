@@ -220,6 +220,13 @@ namespace DalleRex.DataBaseLibrary
 				throw new ArgumentException("Illegal logging function name: " + a_objLoggingFunction.Name);
 			}
 			PWObject objNode = m_objManager.FindObject(sName, ObjectType.LoggingFunction, objSite, true);
+			if (objNode != null && GetLoggingFunction(objNode, false).ReadingsType.ReadingsTypeEnum != a_objLoggingFunction.ReadingsType.ReadingsTypeEnum)
+			{
+				// A series of the same name and another readings type (such as the daily maximum of a channel) is kept
+				// beside it rather than merged into it.
+				sName = sName + " (" + a_objLoggingFunction.ReadingsType.ToString(true) + ")";
+				objNode = m_objManager.FindObject(sName, ObjectType.LoggingFunction, objSite, true);
+			}
 			LoggingFunction objStored = a_objLoggingFunction.Clone();
 			if (objNode != null && !a_bReplace)
 			{
