@@ -37,6 +37,8 @@ namespace DalleRex
 		private ToolStripStatusLabel m_objStatusLabel = new ToolStripStatusLabel();
 		private ToolStripProgressBar m_objProgressBar = new ToolStripProgressBar();
 		private ExportPlugIn m_objExportPlugIn;
+		private System.Windows.Forms.Timer m_objExportTimer = new System.Windows.Forms.Timer();
+		private Dictionary<IPlugInFileFormat, DateTime> m_objTimedExportsRun = new Dictionary<IPlugInFileFormat, DateTime>();
 
 		//----------------------------------------------------------------
 		/// <summary>Opens the database in the data folder and loads the plug-ins of the program's folder.</summary>
@@ -76,6 +78,9 @@ namespace DalleRex
 			m_objDataBase.TreeChanged += delegate { m_objSynchronizationContext.Post(delegate { RefreshTree(); }, null); };
 			RefreshTree();
 			LoadPlugIns(AppDomain.CurrentDomain.BaseDirectory);
+			m_objExportTimer.Interval = 30000;
+			m_objExportTimer.Tick += delegate { RunTimedExports(DateTime.Now); };
+			m_objExportTimer.Start();
 		}
 
 		#region Plug-ins
@@ -412,6 +417,42 @@ namespace DalleRex
 			objElement = (XmlElement)objExport.AppendChild(objExport.OwnerDocument.CreateElement(a_objFormat.FormatID));
 			a_objFormat.SaveSettings(objElement);
 			objConfigFile.Save();
+		}
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Runs the timed export of each format whose time of day (UseTimer, ExportTime) has come and that has not
+		/// run since: the whole tree into the format's output folder. The number of files written.
+		/// </summary>
+		public int RunTimedExports(DateTime a_dtNow)
+		{
+			int nCount = 0;
+			foreach (IPlugInFileFormat objFormat in m_objFileFormats)
+			{
+				TimeSpan tsTime;
+				DateTime dtTime;
+				if (!objFormat.ExportSupport || !objFormat.UseTimer || string.IsNullOrEmpty(objFormat.ExportTime))
+				{
+					continue;
+				}
+				if (!TimeSpan.TryParse(objFormat.ExportTime, out tsTime))
+				{
+					if (!DateTime.TryParse(objFormat.ExportTime, out dtTime))
+					{
+						continue;
+					}
+					tsTime = dtTime.TimeOfDay;
+				}
+				DateTime dtDue = a_dtNow.Date + tsTime;
+				DateTime dtLastRun;
+				if (a_dtNow >= dtDue && (!m_objTimedExportsRun.TryGetValue(objFormat, out dtLastRun) || dtLastRun < dtDue))
+				{
+					m_objTimedExportsRun[objFormat] = a_dtNow;
+					PWObject objRoot = m_objDataBase.RootPWObject;
+					objFormat.CheckAutoExportDates(objRoot.SelectedDataStart, objRoot);
+					nCount += Export(objFormat, objRoot, objFormat.OutputPath);
+				}
+			}
+			return nCount;
 		}
 		#endregion
 

@@ -26,6 +26,7 @@ namespace DalleRex
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 
 			m_objFormats.Dock = DockStyle.Fill;
+			m_objFormats.FormattingEnabled = true;
 			m_objFormats.Format += delegate(object sender, ListControlConvertEventArgs e) { e.Value = ((IPlugInFileFormat)e.ListItem).DisplayName; };
 			foreach (IPlugInFileFormat objFormat in a_objMainForm.FileFormats)
 			{
