@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace DalleRex.CommonData
 {
@@ -81,12 +82,11 @@ namespace DalleRex.CommonData
 
 		//----------------------------------------------------------------
 		/// <summary>
-		/// The name of the kind (the first declared of its names, where it has aliases); the same in English and in
-		/// the language of the program.
+		/// The name of the kind (its first name, not an alias); the same in English and in the language of the program.
 		/// </summary>
 		public string ToString(bool a_bEnglish)
 		{
-			foreach (System.Reflection.FieldInfo objField in typeof(LoggingFunctionEnum).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+			foreach (FieldInfo objField in typeof(LoggingFunctionEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
 			{
 				if ((LoggingFunctionEnum)objField.GetValue(null) == m_eType)
 				{

@@ -251,6 +251,13 @@ namespace DalleRex.DataBaseLibrary
 				throw new ArgumentException("Illegal logging function name: " + a_objLoggingFunction.Name);
 			}
 			PWObject objNode = m_objManager.FindObject(sName, ObjectType.LoggingFunction, objSite, true);
+			if (objNode != null && GetLoggingFunction(objNode, false).ReadingsType.ReadingsTypeEnum != a_objLoggingFunction.ReadingsType.ReadingsTypeEnum)
+			{
+				// A series of the same name and another readings type (such as the daily maximum of a channel) is kept
+				// beside it rather than merged into it.
+				sName = sName + " (" + a_objLoggingFunction.ReadingsType.ToString(true) + ")";
+				objNode = m_objManager.FindObject(sName, ObjectType.LoggingFunction, objSite, true);
+			}
 			LoggingFunction objStored = a_objLoggingFunction.Clone();
 			if (objNode != null && !a_bReplace)
 			{
@@ -470,6 +477,32 @@ namespace DalleRex.DataBaseLibrary
 				sFile = Path.Combine(sFolder, a_objConfig.GetCustomSectionName() + VIRTUAL_SETUP_EXTENSION);
 			}
 			return GetConfigData(sFile, a_objConfig);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// The documents of the configurations stored for the site of the node (the virtual ones when a_bVirtual), in
+		/// file name order; none when the node has no site.
+		/// </summary>
+		public XmlDocument[] GetConfigData(PWObject a_objObject, bool a_bVirtual)
+		{
+			List<XmlDocument> objDocuments = new List<XmlDocument>();
+			PWObject objSite = GetAssociatedSite(a_objObject);
+			if (objSite != null && Directory.Exists(GetDirectoryPath(objSite)))
+			{
+				string[] objFiles = Directory.GetFiles(GetDirectoryPath(objSite), "*" + SETUP_EXTENSION);
+				Array.Sort(objFiles, StringComparer.OrdinalIgnoreCase);
+				foreach (string sFile in objFiles)
+				{
+					if (sFile.EndsWith(VIRTUAL_SETUP_EXTENSION, StringComparison.OrdinalIgnoreCase) == a_bVirtual)
+					{
+						XmlDocument objDocument = new XmlDocument();
+						objDocument.Load(sFile);
+						objDocuments.Add(objDocument);
+					}
+				}
+			}
+			return objDocuments.ToArray();
 		}
 
 		//----------------------------------------------------------------
