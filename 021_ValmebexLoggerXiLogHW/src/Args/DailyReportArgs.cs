@@ -115,8 +115,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 			GCHandle handle = GCHandle.Alloc((byte[])rawData.ToArray(typeof(byte)), GCHandleType.Pinned);
 			try
 			{
-				// Only 32-bit pointers are kept here.
-				IntPtr ptr = new IntPtr(handle.AddrOfPinnedObject().ToInt32());
+				IntPtr ptr = handle.AddrOfPinnedObject();
 				this.m_DaysReadings=(DAYS_READINGS)Marshal.PtrToStructure(ptr,typeof(DAYS_READINGS));
 			}
 			finally

@@ -217,7 +217,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			}
 		}
 
-		public override void Upload(XiLog.XiLogLogger logger)
+		public override void Upload(XiLogLogger logger)
 		{
 			// When the device returns no analogue config, the local settings are kept and only the
 			// base upload runs.
@@ -251,7 +251,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			}
 			
 			if (lookups == false)
-				this.SetSensor((MeasuredItem)AnalogueSensors.Instance.LookUp(cfg.SensorIndex) as AnalogueSensor);
+				this.SetSensor(AnalogueSensors.Instance.LookUp(cfg.SensorIndex) as AnalogueSensor);
 
 			// Device calibration values are applied after SetSensor, so they replace the sensor
 			// table defaults that SetSensor copied in.
@@ -274,7 +274,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			this.Sensor.SensorType.Copy(sensorType);
 		}
 	
-		public override void DownloadChanges(XiLog.XiLogLogger logger)
+		public override void DownloadChanges(XiLogLogger logger)
 		{
 			if (this.IsDirty)
 			{
@@ -331,7 +331,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			}
 		}
 
-		public override void DownloadAll(XiLog.XiLogLogger logger)
+		public override void DownloadAll(XiLogLogger logger)
 		{
 			// Marks everything dirty so DownloadChanges sends the full config.
 			this.SetDirty();
@@ -375,7 +375,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			base.GetValues(arData);
 			AnalogueSensorType	aST	= (AnalogueSensorType)this.SensorType;
 			// Unused and chlorine channels add only the base values.
-			if (aST.SensorType == AnalogueSensorType.AnalogueType.NOT_USED
+			if (aST.SensorType == AnalogueSensorType.AnalogueType.NO_SENSOR
 				|| aST.SensorType == AnalogueSensorType.AnalogueType.CHLORINE)
 				return;
 

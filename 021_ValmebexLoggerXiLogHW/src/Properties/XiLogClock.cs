@@ -1,7 +1,6 @@
 using System;
 using Valmebex.Logger;
 using Valmebex.Logger.Text;
-using Common;
 
 namespace Valmebex.Logger.XiLog.HW.Properties
 {

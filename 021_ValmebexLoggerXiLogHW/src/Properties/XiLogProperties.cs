@@ -1375,7 +1375,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 
             // An unknown or missing current type always forces a full reset, so the first type
             // load can never be rejected as a mismatch.
-            if (this.m_LoggerType == null || this.m_LoggerType.XiLogType == LoggerType.XiLogTypeEnum.Unknown)
+            if (this.m_LoggerType == null || this.m_LoggerType.XiLogType == LoggerType.LoggerTypeEnum.Unknown)
             {
                 ResetAll = true;
             }

@@ -3,8 +3,6 @@ namespace Valmebex.Logger.XiLog.HW.Sensors
 	using System;
     
 	using DalleRex.CommonData;
-    using CommonLib.DataConversion;
-	using CommonLib.Service.Logging;
     using Valmebex.Logger.XiLog.HW.Utilities;
 	
 	#region Analogue Sensor Class
