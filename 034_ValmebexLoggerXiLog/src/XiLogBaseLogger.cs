@@ -137,7 +137,8 @@ namespace Valmebex.Logger.XiLog
 		{
 			if (eCommandToWaitFor is TextLoggerCommandFlags)
 			{
-				return SendCommand(strCommand, (TextLoggerCommandFlags)eCommandToWaitFor);
+				// through TextLogger's member, as a call here would come back to this overload
+				return ((TextLogger)this).SendCommand(strCommand, (TextLoggerCommandFlags)eCommandToWaitFor);
 			}
 			return base.SendCommand(strCommand, (TextLoggerCommandFlags)Convert.ToUInt64(eCommandToWaitFor));
 		}

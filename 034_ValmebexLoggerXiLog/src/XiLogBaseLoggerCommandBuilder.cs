@@ -22,7 +22,8 @@ namespace Valmebex.Logger.XiLog
 		//----------------------------------------------------------------
 		/// <summary>
 		/// EE read of a family location (XiLogEEMemoryLocations), through the virtual LoggerEEMemoryLocations
-		/// form so the family can add its board number. A LoggerEEMemoryLocations passed here (a family override
+		/// form (called through the base type, which a plain call here would not reach) so the family can add
+		/// its board number. A LoggerEEMemoryLocations passed here (a family override
 		/// calling its base) gets the text logger's command.
 		/// </summary>
 		public string QueryEEMemoryCommand(Enum eAddress, int iDataLength)
@@ -31,7 +32,7 @@ namespace Valmebex.Logger.XiLog
 			{
 				return base.QueryEEMemoryCommand((LoggerEEMemoryLocations)eAddress, iDataLength);
 			}
-			return QueryEEMemoryCommand((LoggerEEMemoryLocations)Convert.ToUInt32(eAddress), iDataLength);
+			return ((TextLoggerCommandBuilder)this).QueryEEMemoryCommand((LoggerEEMemoryLocations)Convert.ToUInt32(eAddress), iDataLength);
 		}
 
 		//----------------------------------------------------------------
@@ -42,7 +43,7 @@ namespace Valmebex.Logger.XiLog
 			{
 				return base.SetEEMemoryCommand((LoggerEEMemoryLocations)eAddress, iDataLength, arData);
 			}
-			return SetEEMemoryCommand((LoggerEEMemoryLocations)Convert.ToUInt32(eAddress), iDataLength, arData);
+			return ((TextLoggerCommandBuilder)this).SetEEMemoryCommand((LoggerEEMemoryLocations)Convert.ToUInt32(eAddress), iDataLength, arData);
 		}
 
 		//----------------------------------------------------------------
