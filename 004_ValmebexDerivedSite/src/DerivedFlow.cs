@@ -240,9 +240,9 @@ namespace Valmebex.DerivedSite
 
             foreach (DateRange dateRangeWithGap in m_MissingDateRanges)
             {
-                // If the fill start lies in a day already known to have gaps, the user is asked
+                // If the copy source starts in a day already known to have gaps, the user is asked
                 // before copying, unless the fill is silent.
-                if (dateRangeWithGap.Includes(gapFillMethod.m_FillFromDate))
+                if (dateRangeWithGap.Includes(gapFillMethod.m_CopiedFromDate))
                 {
                     if (bSilentGapFill || MessageBox.Show(DerivedSiteView.GetResourceManager().GetString("srTheRangeYouAreCopyingFromContainsGaps_DoYouWishToContinue"), DerivedSiteView.GetResourceManager().GetString("srDalleRex"), MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
@@ -295,16 +295,17 @@ namespace Valmebex.DerivedSite
             bool bSumFlow = flow.GetEType() == LoggingFunctionSkeleton.eType.eSumFlow;
             DateTime startTime = m_DerivedSite.GetStartDateTime(m_bCumulative);
             DateTime finishTime = m_DerivedSite.GetEndDateTime(m_bCumulative);
-            // Trims the block to the site's range at the derived interval; nothing is added when
-            // no part of it falls inside.
-            loggedDataBlock = GetBlockFrom(loggedDataBlock, startTime, finishTime, intervalSeconds);
+            // Trims the block to the site's range at the derived interval, keeping the inputs of the
+            // last derived sample; nothing is added when no part of it falls inside.
+            loggedDataBlock = GetBlockFrom(loggedDataBlock, startTime, finishTime.AddSeconds(intervalSeconds - flow.GetIntervalSeconds()), intervalSeconds);
             if (loggedDataBlock == null)
             {
                 return;
             }
-            int blockStartIndex = ToSampleIndex(loggedDataBlock.DataStart);
+            int blockStartIndex = (int)((loggedDataBlock.DataStart - startTime).TotalSeconds / flow.GetIntervalSeconds());
             double sum = 0;
-            bool bHasMissingValues = false;
+            // A block that starts inside a derived sample lacks the first inputs of that sample.
+            bool bHasMissingValues = (blockStartIndex % mult) != 0;
             bool[] local = (bool[])hasValues[flow];
             for (int i = blockStartIndex; i < blockStartIndex + loggedDataBlock.DataReadings.Count; i++)
             {
@@ -313,7 +314,7 @@ namespace Valmebex.DerivedSite
                 val = flowUnits.ConvertTo(val, units);
                 sum += val;
                 // ignore sumFlows with no values ... but not SumFlows that are unknown NO_VALUE (these to be treated as 0)
-                if ((i % mult) == 0)
+                if ((i % mult) == (mult - 1))
                 {
                     sum = sum / mult;
                     if (!bHasMissingValues)

@@ -265,7 +265,7 @@ namespace Valmebex.DerivedSite
 			}
 
 			// Loggers of this family are never offered, whatever is being selected.
-			if (pwObject.GetAssociatedSite().LoggerFamily.ToLower() == "xilog.wmr")
+			if (pwObject.GetAssociatedSite()?.LoggerFamily.ToLower() == "xilog.wmr")
 			{
 				return false;
 			}

@@ -30,6 +30,12 @@ namespace DalleRex.DataBaseLibrary
 
 		/// <summary>Raised when objects are added to or removed from the tree.</summary>
 		public event EventHandler TreeChanged;
+		/// <summary>Raised when an object is removed (RemovePWObject).</summary>
+		public event RemovePWObjectEventHandler OnRemovePWObjectEventHandler;
+		/// <summary>Raised when an object is renamed (RenamePWObject).</summary>
+		public event RenamePWObjectEventHandler OnRenamePWObjectEventHandler;
+		/// <summary>Raised when the readings of a logging function are stored (AddLoggingFunction).</summary>
+		public event ExportDataPostPWObjectCreationEventHandler OnExportDataPostPWObjectCreationEventHandler;
 
 		//----------------------------------------------------------------
 		/// <summary>Opens the database in the folder, which is made when it does not exist.</summary>
@@ -124,6 +130,88 @@ namespace DalleRex.DataBaseLibrary
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>Adds the derived site under the group (the root when null), or finds the one of its name there.</summary>
+		public PWObject AddDerivedSite(DerivedSiteSkeleton a_objDerivedSite, PWObject a_objGroup)
+		{
+			return AddPWObject(a_objDerivedSite.Name, ObjectType.DerivedSite, a_objGroup);
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Gives the object (its folder, or its file for a logging function) a new name.</summary>
+		public void RenamePWObject(PWObject a_objObject, string a_sNewName)
+		{
+			string sOldName = a_objObject.Name;
+			string sName = a_sNewName;
+			if (!IsLegalPWObjectName(ref sName))
+			{
+				throw new ArgumentException("Illegal object name: " + a_sNewName);
+			}
+			if (a_objObject.IsLoggingFunction())
+			{
+				LoggingFunction objFunction = GetLoggingFunction(a_objObject, true);
+				objFunction.Name = sName;
+				WriteLoggingFunction(GetLoggingFunctionFile(a_objObject.Parent, sName), objFunction);
+				File.Delete(GetLoggingFunctionFile(a_objObject.Parent, sOldName));
+			}
+			else
+			{
+				Directory.Move(GetDirectoryPath(a_objObject), Path.Combine(GetDirectoryPath(a_objObject.Parent), sName));
+			}
+			a_objObject.Name = sName;
+			if (OnRenamePWObjectEventHandler != null)
+			{
+				OnRenamePWObjectEventHandler(this, new RenamePWObjectEventArgs(a_objObject, sOldName));
+			}
+			OnTreeChanged();
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
+		/// Moves a folder, site or logger under the new parent (the root when null). An object of its name and kind
+		/// already there is replaced when a_bOverwrite is set, else the move fails. a_bSilent raises no event.
+		/// </summary>
+		public void MovePWObject(PWObject a_objObject, PWObject a_objNewParent, bool a_bOverwrite, bool a_bSilent)
+		{
+			PWObject objParent = a_objNewParent == null ? m_objRoot : a_objNewParent;
+			PWObject objExisting = m_objManager.FindObject(a_objObject.Name, a_objObject.DataObjectType, objParent, true);
+			if (objExisting != null && !a_bOverwrite)
+			{
+				throw new ArgumentException("An object of that name is already there: " + a_objObject.Name);
+			}
+			if (objExisting != null)
+			{
+				RemovePWObject(objExisting);
+			}
+			Directory.Move(GetDirectoryPath(a_objObject), Path.Combine(GetDirectoryPath(objParent), a_objObject.Name));
+			a_objObject.Parent.RemoveChild(a_objObject);
+			objParent.AddChild(a_objObject);
+			if (!a_bSilent)
+			{
+				OnTreeChanged();
+			}
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Removes the object and everything below it from the tree and the data folder.</summary>
+		public void RemovePWObject(PWObject a_objObject)
+		{
+			if (a_objObject.IsLoggingFunction())
+			{
+				File.Delete(GetLoggingFunctionFile(a_objObject.Parent, a_objObject.Name));
+			}
+			else
+			{
+				Directory.Delete(GetDirectoryPath(a_objObject), true);
+			}
+			a_objObject.Parent.RemoveChild(a_objObject);
+			if (OnRemovePWObjectEventHandler != null)
+			{
+				OnRemovePWObjectEventHandler(this, new PWObjectEventArgs(a_objObject));
+			}
+			OnTreeChanged();
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>Writes the details of a folder, site or logger (its phone number, logger family).</summary>
 		public void SavePWObject(PWObject a_objObject)
 		{
@@ -166,6 +254,13 @@ namespace DalleRex.DataBaseLibrary
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>The site, else the derived site, of that name; null when there is none.</summary>
+		public PWObject FindSite(string a_sName)
+		{
+			return m_objManager.FindObject(a_sName, ObjectType.Site, null, false) ?? m_objManager.FindObject(a_sName, ObjectType.DerivedSite, null, false);
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>The site (or derived site) of a node, or null.</summary>
 		public static PWObject GetAssociatedSite(PWObject a_objObject)
 		{
@@ -204,12 +299,12 @@ namespace DalleRex.DataBaseLibrary
 
 		//----------------------------------------------------------------
 		/// <summary>
-		/// Stores a logging function under its site (made when absent). Its readings replace the stored ones when
+		/// Stores a logging function under its site or derived site (a site is made when absent). Its readings replace the stored ones when
 		/// a_bReplace is set; otherwise they are merged into them, new readings winning at the same times.
 		/// </summary>
 		public PWObject AddLoggingFunction(LoggingFunction a_objLoggingFunction, bool a_bReplace)
 		{
-			PWObject objSite = m_objManager.FindObject(a_objLoggingFunction.SiteName, ObjectType.Site, null, false);
+			PWObject objSite = FindSite(a_objLoggingFunction.SiteName);
 			if (objSite == null)
 			{
 				objSite = AddPWObject(a_objLoggingFunction.SiteName, ObjectType.Site, null);
@@ -230,6 +325,10 @@ namespace DalleRex.DataBaseLibrary
 			{
 				objNode = objSite.AddChild(new PWObject(sName, ObjectType.LoggingFunction));
 				OnTreeChanged();
+			}
+			if (OnExportDataPostPWObjectCreationEventHandler != null)
+			{
+				OnExportDataPostPWObjectCreationEventHandler(this, new UpdatePWObjectEventArgs(objNode));
 			}
 			return objNode;
 		}
