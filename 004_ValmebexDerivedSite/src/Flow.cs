@@ -501,7 +501,7 @@ namespace Valmebex.DerivedSite
 		public PWObject GetSelected()
 		{
 			// Cancelled or empty selection yields null.
-			return m_bCancelled || treeView1.SelectedNode == null ? null : treeView1.SelectedNode.Tag as PWObject;
+			return m_bCancelled || m_SelectedNode == null ? null : m_SelectedNode.Tag as PWObject;
 		}
 
 		public bool IsCanceled()
@@ -678,12 +678,21 @@ namespace Valmebex.DerivedSite
 			RefreshButtons();
 		}
 
+		protected override void OnClosing( System.ComponentModel.CancelEventArgs e )
+		{
+			// The selection is kept for GetSelected: Mono's tree view no longer knows it once the
+			// closed dialog has lost its window handle.
+			m_SelectedNode = treeView1.SelectedNode;
+			base.OnClosing( e );
+		}
+
 		// ************************************************************************************************
 		// Implementation - Data
 		private DataBase m_DataBase;
 		private eType m_eType;
 		private bool m_bCancelled;
 		private TreeNode m_LastCreatedFlowNode;
+		private TreeNode m_SelectedNode;
 		private DerivedSite m_DerivedSite;
 
 		//************************************************************************************************

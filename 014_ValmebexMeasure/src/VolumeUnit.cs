@@ -65,6 +65,7 @@ namespace Valmebex.Measure
                 case Units.ft3:		dataUnitsEnum = DataUnitsEnum.cuft; break;
                 case Units.USgal:	dataUnitsEnum = DataUnitsEnum.US_gal; break;
                 case Units.USMgal:	dataUnitsEnum = DataUnitsEnum.US_miliongal; break;
+                case Units.ML:		dataUnitsEnum = DataUnitsEnum.MegaLitres; break;
             }
             return dataUnitsEnum;
         }
@@ -83,6 +84,7 @@ namespace Valmebex.Measure
                 case DataUnitsEnum.US_gal:	        units = Units.USgal; break;
                 case DataUnitsEnum.US_miliongal:	units = Units.USMgal; break;
                 case DataUnitsEnum.cuft:	        units = Units.ft3; break;
+                case DataUnitsEnum.MegaLitres:	    units = Units.ML; break;
             }
             Initialise( units );
         }
