@@ -79,6 +79,7 @@ namespace Valmebex.DerivedSite
 			clone.m_bIsNew = m_bIsNew;
 			clone.m_PWObjectGroup = m_PWObjectGroup;
 			clone.m_units = (Unit) m_units.Clone();
+			clone.m_CumulativeUnits = (Unit) m_CumulativeUnits.Clone();
 
 			// add source flows
 			foreach (Flow flow in GetAverageFlows())
