@@ -19,12 +19,6 @@ namespace Valmebex.DerivedSite
 		public string Version { get { return "1.0"; } }
 		public IHostBI Host { get { return m_Host; } set { m_Host = value; } }
 
-		public void Init()
-		{
-			// the editor opens as a child window of the main window
-			DerivedSite.M_AppMainForm = m_Host.MainForm;
-		}
-
 		public PWMenuItem[] MenuItems
 		{
 			get
@@ -53,11 +47,14 @@ namespace Valmebex.DerivedSite
 		/// </summary>
 		public void ShowEditor(PWObject pwObject, bool bNew)
 		{
+			// the editor opens as a child window of the main window of this host
+			DerivedSite.M_AppMainForm = m_Host.MainForm;
 			DerivedSiteView.ShowInstance((DataBase) m_Host.GetAppInfo().Database, pwObject, m_Host, bNew);
 		}
 
 		public bool Exec(PlugCmd plugCommand) { return false; }
 		public bool Support(string action) { return false; }
+		public void Init() { }
 		public void Term() { }
 		public IPlugInForm CreateForm(int plugInFormID, object data) { return null; }
 		public void ApplyProperties(object sender, PlugInPropertiesEventArgs e) { }
