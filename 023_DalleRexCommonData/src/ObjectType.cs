@@ -46,9 +46,9 @@ namespace DalleRex.CommonData
 		ePWObject_DerivedSite = DerivedSite,
 		ePWObject_OutputPort = OutputPort,
 		FLOW = LoggingFunction,
-		// The derived-site editor names the two levels above a logging function's site in four ways: a group of
-		// sites (a hydraulics site, a customer, a town) and a site within it (a hydraulics device, a billing cycle,
-		// a room), the level that holds logging functions and can hold a derived site.
+		// The derived-site editor names two levels of the tree in four ways: a group of sites (a hydraulics site, a
+		// customer, a town) and a site in it (a hydraulics device, a billing cycle, a room), which holds logging
+		// functions. Either can hold a derived site.
 		ePWObject_HydraulicsSite = Group,
 		GROUP = Group,
 		CUSTOMER = Group,
