@@ -79,6 +79,7 @@ namespace Valmebex.DerivedSite
 			clone.m_bIsNew = m_bIsNew;
 			clone.m_PWObjectGroup = m_PWObjectGroup;
 			clone.m_units = (Unit) m_units.Clone();
+			clone.m_CumulativeUnits = (Unit) m_CumulativeUnits.Clone();
 
 			// add source flows
 			foreach (Flow flow in GetAverageFlows())
@@ -265,7 +266,7 @@ namespace Valmebex.DerivedSite
 			}
 
 			// Loggers of this family are never offered, whatever is being selected.
-			if (pwObject.GetAssociatedSite().LoggerFamily.ToLower() == "xilog.wmr")
+			if (pwObject.GetAssociatedSite()?.LoggerFamily.ToLower() == "xilog.wmr")
 			{
 				return false;
 			}

@@ -46,5 +46,17 @@ namespace DalleRex.CommonData
 		Meter = LoggingFunction,
 		ePWObject_DerivedSite = DerivedSite,
 		ePWObject_OutputPort = OutputPort,
+		FLOW = LoggingFunction,
+		// The derived-site editor names two levels of the tree in four ways: a group of sites (a hydraulics site, a
+		// customer, a town) and a site in it (a hydraulics device, a billing cycle, a room), which holds logging
+		// functions. Either can hold a derived site.
+		ePWObject_HydraulicsSite = Group,
+		GROUP = Group,
+		CUSTOMER = Group,
+		eTown = Group,
+		ePWObject_HydraulicsDevice = Site,
+		SUBGROUP = Site,
+		BILLINGCYCLE = Site,
+		eRoom = Site,
 	}
 }
