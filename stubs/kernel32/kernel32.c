@@ -5,6 +5,10 @@
  * CreateFileA("\\.\COMn" or "COMn") opens the tty named by the environment variable DALLEREX_COMn
  * (e.g. DALLEREX_COM3=/tmp/pty/logger); without it, /dev/ttyS<n-1>. The DCB goes to termios, COMMTIMEOUTS are
  * kept per handle and applied with poll(). Errors are Win32 codes, read back with GetLastError.
+ *
+ * Also the profile (INI file) functions GetPrivateProfileString / WritePrivateProfileString, used by 015's
+ * LibM5Display.Ini.IniFile through M5FlashLib.dll.config: one value by section and key (names without regard to
+ * case), the file read and rewritten whole (CRLF lines).
  */
 #include <errno.h>
 #include <fcntl.h>
@@ -13,6 +17,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <sys/file.h>
 #include <sys/ioctl.h>
 #include <termios.h>
@@ -307,5 +312,123 @@ BOOL SetCommState(HANDLE h, const DCB *dcb) {
 	t.c_cc[VSTART] = (cc_t)dcb->XonChar;
 	t.c_cc[VSTOP] = (cc_t)dcb->XoffChar;
 	if (tcsetattr(fd, TCSANOW, &t) != 0) return fail(errnoToWin32(errno));
+	return ok();
+}
+
+/* ---- profile (INI) files ---- */
+
+/* Reads the whole file into a NUL-terminated buffer (NULL when it cannot be read). */
+static char *readAll(const char *path) {
+	FILE *f = fopen(path, "rb");
+	if (!f) return NULL;
+	fseek(f, 0, SEEK_END);
+	long n = ftell(f);
+	fseek(f, 0, SEEK_SET);
+	char *buf = malloc((size_t)n + 1);
+	if (buf && fread(buf, 1, (size_t)n, f) != (size_t)n) { free(buf); buf = NULL; }
+	if (buf) buf[n] = 0;
+	fclose(f);
+	return buf;
+}
+
+/* Bounds of a line without its line end and surrounding blanks. */
+static void trimSpan(const char **b, const char **e) {
+	while (*b < *e && (**b == ' ' || **b == '\t')) (*b)++;
+	while (*e > *b && ((*e)[-1] == ' ' || (*e)[-1] == '\t' || (*e)[-1] == '\r')) (*e)--;
+}
+
+static int spanIs(const char *b, const char *e, const char *name) {
+	size_t n = strlen(name);
+	return (size_t)(e - b) == n && strncasecmp(b, name, n) == 0;
+}
+
+/*
+ * Finds key in section: *lineStart and *lineEnd bound the key's line (with its line end) when found; *insertAt is
+ * where a new key of the section goes (after its last non-blank line), or NULL when the section is missing.
+ * Returns the value's bounds through *vb and *ve.
+ */
+static int findKey(const char *text, const char *section, const char *key, const char **lineStart, const char **lineEnd,
+	const char **insertAt, const char **vb, const char **ve) {
+	int inSection = 0;
+	*insertAt = NULL;
+	for (const char *p = text; *p; ) {
+		const char *nl = strchr(p, '\n');
+		const char *next = nl ? nl + 1 : p + strlen(p);
+		const char *b = p, *e = nl ? nl : next;
+		trimSpan(&b, &e);
+		if (b < e && *b == '[') {
+			const char *sb = b + 1, *se = memchr(sb, ']', (size_t)(e - sb));
+			if (se) {
+				trimSpan(&sb, &se);
+				inSection = spanIs(sb, se, section);
+				if (inSection) *insertAt = next;
+			}
+		} else if (inSection && b < e) {
+			*insertAt = next;
+			const char *eq = memchr(b, '=', (size_t)(e - b));
+			if (eq && *b != ';') {
+				const char *kb = b, *ke = eq;
+				trimSpan(&kb, &ke);
+				if (spanIs(kb, ke, key)) {
+					*vb = eq + 1; *ve = e;
+					trimSpan(vb, ve);
+					*lineStart = p; *lineEnd = next;
+					return 1;
+				}
+			}
+		}
+		p = next;
+	}
+	return 0;
+}
+
+/* The value of key in section (quotes around it dropped), else def; at most size-1 characters. */
+DWORD GetPrivateProfileString(const char *section, const char *key, const char *def, char *ret, DWORD size, const char *file) {
+	if (!ret || size == 0) return 0;
+	const char *vb = NULL, *ve = NULL, *ls, *le, *ins;
+	char *text = (section && key && file) ? readAll(file) : NULL;
+	if (!(text && findKey(text, section, key, &ls, &le, &ins, &vb, &ve))) {
+		vb = def ? def : "";
+		ve = vb + strlen(vb);
+		while (ve > vb && ve[-1] == ' ') ve--;
+	} else if (ve - vb >= 2 && (*vb == '"' || *vb == '\'') && ve[-1] == *vb) {
+		vb++; ve--;
+	}
+	DWORD n = (DWORD)(ve - vb);
+	if (n > size - 1) n = size - 1;
+	memcpy(ret, vb, n);
+	ret[n] = 0;
+	free(text);
+	return n;
+}
+
+/* Sets key=value in section (section and key added when missing); a NULL value deletes the key. */
+long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file) {
+	if (!section || !key || !file) return fail(ERROR_INVALID_PARAMETER);
+	char *text = readAll(file);
+	if (!text) text = calloc(1, 1);
+	const char *vb, *ve, *ls = NULL, *le = NULL, *ins;
+	int found = findKey(text, section, key, &ls, &le, &ins, &vb, &ve);
+	FILE *f = fopen(file, "wb");
+	if (!f) { free(text); return fail(errnoToWin32(errno)); }
+	if (found) {
+		fwrite(text, 1, (size_t)(ls - text), f);
+		if (value) fprintf(f, "%s=%s\r\n", key, value);
+		fputs(le, f);
+	} else if (!value) {
+		fputs(text, f);
+	} else if (ins) {
+		fwrite(text, 1, (size_t)(ins - text), f);
+		if (ins > text && ins[-1] != '\n') fputs("\r\n", f);
+		fprintf(f, "%s=%s\r\n", key, value);
+		fputs(ins, f);
+	} else {
+		fputs(text, f);
+		size_t n = strlen(text);
+		if (n > 0 && text[n - 1] != '\n') fputs("\r\n", f);
+		fprintf(f, "[%s]\r\n%s=%s\r\n", section, key, value);
+	}
+	fclose(f);
+	free(text);
 	return ok();
 }

@@ -1,5 +1,4 @@
 using Microsoft.VisualBasic;
-using SPB;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +11,8 @@ using System.Reflection;
 
 namespace LibDownloadRenrorix
 {
+    using SmoothProgressBar = global::SmoothProgressBar.SmoothProgressBar;
+
     public class ClassUpdate // 1.0.0.7
     {
         public const string NomeFileManifestRenrorix = "ManifestRenrorix.ini";

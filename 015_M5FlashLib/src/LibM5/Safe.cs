@@ -23,8 +23,15 @@ namespace Safe
             Run(ctrl, () => ctrl.Visible = visible);
         }
 
-        private static void Run(System.Windows.Forms.Control ctrl, MethodInvoker action)
+        /// <summary>
+        /// A null control (a caller without that control) is skipped.
+        /// </summary>
+        internal static void Run(System.Windows.Forms.Control ctrl, MethodInvoker action)
         {
+            if (ctrl == null)
+            {
+                return;
+            }
             if (ctrl.InvokeRequired)
             {
                 ctrl.Invoke(action);
@@ -33,6 +40,33 @@ namespace Safe
             {
                 action();
             }
+        }
+    }
+
+    /// <summary>
+    /// Appends to a text box on the thread that owns it.
+    /// </summary>
+    public static class Textbox
+    {
+        public static void AppendText(string text, TextBox txt)
+        {
+            Control.Run(txt, () => txt.AppendText(text));
+        }
+    }
+
+    /// <summary>
+    /// Hides or closes a form on the thread that owns it.
+    /// </summary>
+    public static class Form
+    {
+        public static void Hide(System.Windows.Forms.Form form)
+        {
+            Control.Run(form, () => form.Hide());
+        }
+
+        public static void Close(System.Windows.Forms.Form form)
+        {
+            Control.Run(form, () => form.Close());
         }
     }
 }

@@ -57,8 +57,8 @@ namespace LibM5Display
                 }
                 // The count is read after the lock is released, so a concurrent Add can make the
                 // label show a slightly newer number.
-                classSafe.ControlText("num err: " + listErr.Count.ToString(), lblNumErr);
-                classSafe.ControlText(desc, lblLastErr);
+                Safe.Control.Text("num err: " + listErr.Count.ToString(), lblNumErr);
+                Safe.Control.Text(desc, lblLastErr);
 
             }
             catch (Exception ex)

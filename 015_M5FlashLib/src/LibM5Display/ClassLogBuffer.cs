@@ -4,7 +4,8 @@ using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using usrM5Display;
+using LibM5;
+using static LibM5Display.usrM5Display;
 
 namespace LibM5Display
 {

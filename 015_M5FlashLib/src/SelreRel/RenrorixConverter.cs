@@ -307,7 +307,7 @@ namespace SelreRel
                 if (o != null)
                     f=(Form)o;
                 if (f != null)
-                    LibM5.Safe.Form.Hide(f);
+                    Safe.Form.Hide(f);
 
                 // With no RasDut the method returns before _isRenrorixQuitStarted is set, so the hidden
                 // form is not closed here.
@@ -337,7 +337,7 @@ namespace SelreRel
                     M5Dut.RasDut.dialer.Dispose();
                 _isRenrorixQuitStarted = true;
                 if (f != null)
-                    LibM5.Safe.Form.Close(f);
+                    Safe.Form.Close(f);
             }
 
             catch (Exception ex)
@@ -358,7 +358,7 @@ namespace SelreRel
                 string _tx = "";
 
                 if (formMain != null)
-                    LibM5.Safe.Form.Hide(formMain);
+                    Safe.Form.Hide(formMain);
 
                 if (M5Dut != null)
                 {
@@ -404,7 +404,7 @@ namespace SelreRel
                 }
                 _isRenrorixQuitStarted = true;
                 if (formMain != null)
-                    LibM5.Safe.Form.Close(formMain);
+                    Safe.Form.Close(formMain);
             }
 
             catch (Exception ex)
