@@ -1,6 +1,6 @@
 // Stand-in for LibM5.ClassConnRas, the Windows RAS dial-up link to the converter (through the converter's USB
-// modem or a phonebook entry). Here no modem is dialled: when asked to connect, the link reports itself up at
-// once, at the address of the setting RENRORIX_RAS_IP (default 127.0.0.1), and down again when hung up.
+// modem or a phonebook entry). Here no modem is dialled: when asked to connect, the link reports itself up after
+// half a second, at the address of the setting RENRORIX_RAS_IP (default 127.0.0.1), and down again when hung up.
 using System;
 using System.Threading;
 using System.Windows.Forms;
@@ -32,6 +32,8 @@ namespace LibM5
 		public IDisposable dialer;
 		/// <summary>False stops every (re)connection; set through the indexer or directly.</summary>
 		public bool AbilitaConnessione;
+
+		private const int DIAL_MS = 500;
 
 		private readonly object m_Lock = new object();
 		private Stati m_Stato = Stati.Disconnected;
@@ -99,6 +101,8 @@ namespace LibM5
 
 		private void Dial(object o)
 		{
+			// a dial-up link takes a moment to come up; the callers attach their events meanwhile
+			Thread.Sleep(DIAL_MS);
 			lock (m_Lock)
 			{
 				if (m_Stato != Stati.Connecting)

@@ -58,7 +58,7 @@ namespace LibDownloadRenrorix.My
         /// <summary>
         /// Folder on the update server that holds ManifestRenrorix.ini, UpdateRenrorix.exe and the program files.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("http://127.0.0.1/Renrorix/")]
         public string PathRenrorix
         {
@@ -66,26 +66,18 @@ namespace LibDownloadRenrorix.My
             {
                 return ((string)(this["PathRenrorix"]));
             }
-            set
-            {
-                this["PathRenrorix"] = value;
-            }
         }
 
         /// <summary>
         /// Folder on the update server that holds ManifestFtdi.ini and the FTDI driver files.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("http://127.0.0.1/Renrorix/FTDI/")]
         public string PathFTDI
         {
             get
             {
                 return ((string)(this["PathFTDI"]));
-            }
-            set
-            {
-                this["PathFTDI"] = value;
             }
         }
     }

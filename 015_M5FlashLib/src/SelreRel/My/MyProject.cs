@@ -35,17 +35,13 @@ namespace SelreRel.My
         /// <summary>
         /// TCP port of the converter's telnet console at the address of the RAS link.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("23")]
         public int TelnetPort
         {
             get
             {
                 return ((int)(this["TelnetPort"]));
-            }
-            set
-            {
-                this["TelnetPort"] = value;
             }
         }
     }
