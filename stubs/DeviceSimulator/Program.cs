@@ -3,6 +3,7 @@
 // end and the simulator the other:
 //   socat -d -d pty,raw,echo=0,link=/tmp/ttyDalleRex0 pty,raw,echo=0,link=/tmp/ttyDevice0 &
 //   mono DeviceSimulator.exe <DeviceClassName> /tmp/ttyDevice0 [options]
+// A device reached over the network (RenrorixConverter) takes a TCP port on 127.0.0.1 instead of the tty path.
 using System;
 using System.Reflection;
 

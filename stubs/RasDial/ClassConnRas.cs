@@ -50,8 +50,6 @@ namespace LibM5
 
 		public string IpAddress { get { return m_IpAddress; } }
 
-		public Stati Stato { get { return m_Stato; } }
-
 		/// <summary>Note of the last request (its caller, or the note given to CambiaStato).</summary>
 		public string Note { get { return m_Note; } }
 
