@@ -27,7 +27,7 @@ namespace DalleRex.Logger.XiLog.DB
 
         private void Save()
         {
-            // CMSMT boards map to channels 1 and 2, other boards to 3 and 4; the digital channel
+            // Master boards map to channels 1 and 2, other boards to 3 and 4; the digital channel
             // takes the odd number and the analogue one the even.
             LoggerChannelEnum enumCh = LoggerChannelEnum.channel1; 
             foreach(Args.DailyReportArgs rawData in m_Data)
@@ -46,7 +46,7 @@ namespace DalleRex.Logger.XiLog.DB
 
                 Properties.DigitalChannelProperties objDigital = objProps as Properties.DigitalChannelProperties;
 
-                if( rawData.Board.Board == Properties.BoardProperties.BoardType.CMSMT )
+                if( rawData.Board.Board == Properties.BoardProperties.BoardType.Master )
                 { 
                     enumCh = LoggerChannelEnum.channel1;
                 }
@@ -72,7 +72,7 @@ namespace DalleRex.Logger.XiLog.DB
 
                 Properties.AnalogueChannelProperties objAnalogue = objProps as Properties.AnalogueChannelProperties;
 
-                if( rawData.Board.Board == Properties.BoardProperties.BoardType.CMSMT )
+                if( rawData.Board.Board == Properties.BoardProperties.BoardType.Master )
                 { 
                     enumCh = LoggerChannelEnum.channel2;
                 }

@@ -14,6 +14,8 @@ namespace DalleRex.CommonData
 		//----------------------------------------------------------------
 		private const string ROOT_ELEMENT = "LoggerConfig";
 		private const string NOTES_ELEMENT = "Notes";
+		private const string CHANNELS_ELEMENT = "Channels";
+		private const string CHANNEL_ELEMENT = "Channel";
 
 		public string SiteName = "";
 		public string SoftwareVersion = "";
@@ -24,6 +26,7 @@ namespace DalleRex.CommonData
 		private string m_sLoggerDescription = "";
 		private string m_sFileName = "";
 		private XmlDocument m_objXMLDocument = new XmlDocument();
+		private ArrayList m_objChannels = new ArrayList();
 
 		//----------------------------------------------------------------
 		protected LoggerConfig()
@@ -49,6 +52,13 @@ namespace DalleRex.CommonData
 		{
 			get { return m_sFileName; }
 			set { m_sFileName = value; }
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The configurations of the logger's channels (ChannelConfig), kept in the document.</summary>
+		public ArrayList Channels
+		{
+			get { return m_objChannels; }
 		}
 
 		//----------------------------------------------------------------
@@ -79,6 +89,30 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>
+		/// The class of the channel configurations (a ChannelConfig with a parameterless constructor, set up with
+		/// Init(GetChannelArgs(element))); null when the logger keeps none.
+		/// </summary>
+		public virtual Type GetChannelConfigType()
+		{
+			return null;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The arguments ChannelConfig.Init takes for the stored channel element: this configuration.</summary>
+		public virtual object[] GetChannelArgs(XmlElement a_objElement)
+		{
+			return new object[] { this };
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>Takes the current values as the configuration's document (XMLDocument).</summary>
+		public void AcceptChanges()
+		{
+			CreateXmlDoc();
+		}
+
+		//----------------------------------------------------------------
 		protected virtual void SaveXMLLoggerConfigSection(XmlElement a_objElement)
 		{
 		}
@@ -102,6 +136,14 @@ namespace DalleRex.CommonData
 			objRoot.SetAttribute("PhoneNumber", PhoneNumber);
 			objRoot.AppendChild(m_objXMLDocument.CreateElement(NOTES_ELEMENT)).InnerText = Notes;
 			SaveXMLLoggerConfigSection((XmlElement)objRoot.AppendChild(m_objXMLDocument.CreateElement(GetCustomSectionName())));
+			if (m_objChannels.Count > 0)
+			{
+				XmlElement objChannels = (XmlElement)objRoot.AppendChild(m_objXMLDocument.CreateElement(CHANNELS_ELEMENT));
+				foreach (ChannelConfig objChannel in m_objChannels)
+				{
+					objChannel.SaveXML((XmlElement)objChannels.AppendChild(m_objXMLDocument.CreateElement(CHANNEL_ELEMENT)));
+				}
+			}
 			return m_objXMLDocument;
 		}
 
@@ -113,7 +155,8 @@ namespace DalleRex.CommonData
 			XmlElement objRoot = a_objDocument.DocumentElement;
 			SiteName = GetXMLAttributeString(objRoot, "SiteName", SiteName);
 			LoggerFamily = GetXMLAttributeString(objRoot, "LoggerFamily", LoggerFamily);
-			m_sLoggerDescription = GetXMLAttributeString(objRoot, "LoggerDescription", m_sLoggerDescription);
+			// Through the property, so that a derived class can set itself up for the logger type before its section is read.
+			LoggerDescription = GetXMLAttributeString(objRoot, "LoggerDescription", m_sLoggerDescription);
 			SoftwareVersion = GetXMLAttributeString(objRoot, "SoftwareVersion", SoftwareVersion);
 			SerialNumber = GetXMLAttributeString(objRoot, "SerialNumber", SerialNumber);
 			PhoneNumber = GetXMLAttributeString(objRoot, "PhoneNumber", PhoneNumber);
@@ -123,6 +166,23 @@ namespace DalleRex.CommonData
 			if (objSection != null)
 			{
 				LoadXMLLoggerConfigSection(objSection);
+			}
+			m_objChannels.Clear();
+			XmlElement objChannels = objRoot[CHANNELS_ELEMENT];
+			Type objChannelType = GetChannelConfigType();
+			if (objChannels != null && objChannelType != null)
+			{
+				foreach (XmlNode objNode in objChannels.ChildNodes)
+				{
+					XmlElement objElement = objNode as XmlElement;
+					if (objElement != null && objElement.Name == CHANNEL_ELEMENT)
+					{
+						ChannelConfig objChannel = (ChannelConfig)Activator.CreateInstance(objChannelType);
+						objChannel.Init(GetChannelArgs(objElement));
+						objChannel.LoadXML(objElement);
+						m_objChannels.Add(objChannel);
+					}
+				}
 			}
 		}
 

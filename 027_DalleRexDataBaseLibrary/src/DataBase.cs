@@ -507,6 +507,86 @@ namespace DalleRex.DataBaseLibrary
 
 		//----------------------------------------------------------------
 		/// <summary>
+		/// Adds the system events (SystemEventEntry, such as the alarms a logger sends by SMS) of the event data to the
+		/// event files of its site (made when absent): the events of a state go to the file "STATE Events.events.xml",
+		/// a BinaryEvent block of channel STATE whose events (value 1) keep their text, in time order. An event stored
+		/// already (same time and text) is not added again.
+		/// </summary>
+		public void AddEventData(EventData a_objEventData)
+		{
+			PWObject objSite = FindSite(a_objEventData.SiteName);
+			if (objSite == null)
+			{
+				objSite = AddPWObject(a_objEventData.SiteName, ObjectType.Site, null);
+			}
+			bool bTreeChanged = false;
+			foreach (SystemEventEntry objEntry in a_objEventData.Events)
+			{
+				string sName = objEntry.State + " Events";
+				string sFile = Path.Combine(GetDirectoryPath(objSite), sName + EVENT_DATA_EXTENSION);
+				string sChannel = objEntry.State.ToString();
+				string sTime = objEntry.EventTime.ToString("s", CultureInfo.InvariantCulture);
+				XmlDocument objDocument = new XmlDocument();
+				if (File.Exists(sFile))
+				{
+					objDocument.Load(sFile);
+				}
+				else
+				{
+					((XmlElement)objDocument.AppendChild(objDocument.CreateElement("EventData"))).SetAttribute("SiteName", objSite.Name);
+				}
+				XmlElement objBlock = null;
+				foreach (XmlElement objBlockElement in objDocument.DocumentElement.GetElementsByTagName("Block"))
+				{
+					if (objBlockElement.GetAttribute("Channel") == sChannel)
+					{
+						objBlock = objBlockElement;
+						break;
+					}
+				}
+				if (objBlock == null)
+				{
+					objBlock = (XmlElement)objDocument.DocumentElement.AppendChild(objDocument.CreateElement("Block"));
+					objBlock.SetAttribute("Type", EventDataBlockTypes.BinaryEvent.ToString());
+					objBlock.SetAttribute("Channel", sChannel);
+				}
+				XmlElement objAfter = null;
+				bool bStored = false;
+				foreach (XmlElement objEventElement in objBlock.GetElementsByTagName("Event"))
+				{
+					DateTime dtTime = DateTime.Parse(objEventElement.GetAttribute("Time"), CultureInfo.InvariantCulture);
+					bStored |= dtTime == objEntry.EventTime && objEventElement.GetAttribute("Text") == objEntry.Text;
+					if (dtTime <= objEntry.EventTime)
+					{
+						objAfter = objEventElement;
+					}
+				}
+				if (bStored)
+				{
+					continue;
+				}
+				XmlElement objEvent = objDocument.CreateElement("Event");
+				objEvent.SetAttribute("Time", sTime);
+				objEvent.SetAttribute("Value", "1");
+				objEvent.SetAttribute("Text", objEntry.Text);
+				objBlock.InsertAfter(objEvent, objAfter);
+				objDocument.Save(sFile);
+				if (m_objManager.FindObject(sName, ObjectType.EventData, objSite, true) == null)
+				{
+					PWObject objEventNode = objSite.AddChild(new PWObject(sName, ObjectType.EventData));
+					objEventNode.CustomValues["EventDataType"] = EventDataBlockTypes.BinaryEvent;
+					objEventNode.CustomValues["Channel"] = sChannel;
+					bTreeChanged = true;
+				}
+			}
+			if (bTreeChanged)
+			{
+				OnTreeChanged();
+			}
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>
 		/// Reads an event data file: the root EventData (attribute SiteName) holds a Block (attributes Type, Channel,
 		/// and for pulse counts Units and UnitsPerPulse) per kind and channel, each holding its events
 		/// (Event, attributes Time and Value).
@@ -531,6 +611,11 @@ namespace DalleRex.DataBaseLibrary
 				foreach (XmlElement objEventElement in objBlockElement.GetElementsByTagName("Event"))
 				{
 					objBlock.Events.Add(new KeyValuePair<DateTime, double>(DateTime.Parse(objEventElement.GetAttribute("Time"), CultureInfo.InvariantCulture), ReadDouble(objEventElement, "Value")));
+					// A system event (AddEventData) keeps its text, and its channel names its state.
+					if (objEventElement.HasAttribute("Text") && Enum.IsDefined(typeof(SystemEventState), objBlock.Channel))
+					{
+						objEventData.Events.Add(new SystemEventEntry(objBlock.Events[objBlock.Events.Count - 1].Key, (SystemEventState)Enum.Parse(typeof(SystemEventState), objBlock.Channel), objEventElement.GetAttribute("Text")));
+					}
 				}
 				objEventData.EventDataBlocks.Add(objBlock);
 			}
@@ -628,7 +713,8 @@ namespace DalleRex.DataBaseLibrary
 		//----------------------------------------------------------------
 		/// <summary>
 		/// Stores the configuration in the folder of its site (made when absent); a virtual one (a mobile RTU) in
-		/// its own file.
+		/// its own file. A logger's own configuration (one that names its logger family) also gives the site its family
+		/// and phone number.
 		/// </summary>
 		public void SetConfigData(LoggerConfig a_objConfig, bool a_bVirtual)
 		{
@@ -636,6 +722,17 @@ namespace DalleRex.DataBaseLibrary
 			if (objSite == null)
 			{
 				objSite = AddPWObject(a_objConfig.SiteName, ObjectType.Site, null);
+			}
+			if (!a_bVirtual && !string.IsNullOrEmpty(a_objConfig.LoggerFamily))
+			{
+				// The configuration of the site's own logger: the site takes its phone number (when it has one) and family
+				// (the look-ups by phone number and family read them).
+				if (!string.IsNullOrEmpty(a_objConfig.PhoneNumber))
+				{
+					objSite.PhoneNumber = a_objConfig.PhoneNumber;
+				}
+				objSite.LoggerFamily = a_objConfig.LoggerFamily;
+				SavePWObject(objSite);
 			}
 			a_objConfig.FileName = Path.Combine(GetDirectoryPath(objSite), a_objConfig.GetCustomSectionName() + (a_bVirtual ? VIRTUAL_SETUP_EXTENSION : SETUP_EXTENSION));
 			a_objConfig.CreateXmlDoc().Save(a_objConfig.FileName);
