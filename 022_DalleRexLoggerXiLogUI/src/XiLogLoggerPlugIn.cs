@@ -634,7 +634,8 @@ namespace DalleRex.Logger.XiLog.UI
 					if (Connect(logger, null))
 					{
 						props.Commissioning = logger.GetCommissioningMode();
-						props.ClearDirtyFlag(Valmebex.Logger.XiLog.HW.Properties.XiLogProperties.Flags.DirtyCommission | Valmebex.Logger.XiLog.HW.Properties.XiLogProperties.Flags.DirtyTelNumbers);
+						props.ClearDirtyFlag(Valmebex.Logger.XiLog.HW.Properties.XiLogProperties.Flags.COMMISSIONING);
+						props.ClearDirtyFlag(Valmebex.Logger.XiLog.HW.Properties.XiLogProperties.Flags.HN1);
 						if (props.Commissioning)
 						{
 							LogWarning(Valmebex.Logger.XiLog.HW.XiLogRes.GetResourceString("srCommissioningModeOn"));
@@ -651,7 +652,9 @@ namespace DalleRex.Logger.XiLog.UI
 		public enum ConnectionMode
 		{
 			Local,
-			Remote
+			Remote,
+			/// <summary>The status pages call the local (serial) link Serial.</summary>
+			Serial = Local
 		};
 
 		public static Valmebex.Logger.XiLog.HW.XiLogLogger CreateLogger(ConnectionMode mode)

@@ -825,7 +825,7 @@ namespace DalleRex.Logger.XiLog.UI
                                 enableStatusPage = false;
                                 foreach (Valmebex.Logger.XiLog.HW.Properties.AnalogueChannelProperties prop in Properties.AnalogueChannels)
                                 {
-                                    if (prop.Sensor.SensorType.SensorType == Valmebex.Logger.XiLog.HW.Sensors.AnalogueSensorType.AnalogueType.PRESSURE)
+                                    if (((Valmebex.Logger.XiLog.HW.Sensors.AnalogueSensorType)prop.Sensor.SensorType).SensorType == Valmebex.Logger.XiLog.HW.Sensors.AnalogueSensorType.AnalogueType.TRANSDUCER)
                                     {
                                         enableStatusPage = true;
                                     }

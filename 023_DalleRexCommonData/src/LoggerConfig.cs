@@ -40,6 +40,16 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>
+		/// Whether configurations go to the remote database server when the program works with one (settings file
+		/// DalleRex/SaveRemote); they do unless it is set off.
+		/// </summary>
+		public static bool SaveRemote()
+		{
+			return new Valmebex.Utilities.ConfigFile().GetBoolean("DalleRex", "SaveRemote", true);
+		}
+
+		//----------------------------------------------------------------
 		/// <summary>The document the configuration was last written to or read from.</summary>
 		public XmlDocument XMLDocument
 		{

@@ -23,5 +23,26 @@ namespace DalleRex.CommonLib
 			string sType = new ConfigFile().GetString("InternetSMS", "ConnectionType", ConnectionType.GSM.ToString());
 			return string.Equals(sType, ConnectionType.Internet.ToString(), StringComparison.OrdinalIgnoreCase) ? ConnectionType.Internet : ConnectionType.GSM;
 		}
+
+		//----------------------------------------------------------------
+		/// <summary>Whether the program talks to loggers by SMS at all (InternetSMS/EnableSMS); off when not set.</summary>
+		public bool EnableSMS
+		{
+			get { return new ConfigFile().GetBoolean("InternetSMS", "EnableSMS", false); }
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The SMS go over the Internet.</summary>
+		public bool Internet
+		{
+			get { return GetCommsType() == ConnectionType.Internet; }
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The SMS go through a GSM modem.</summary>
+		public bool GSM
+		{
+			get { return GetCommsType() == ConnectionType.GSM; }
+		}
 	}
 }
