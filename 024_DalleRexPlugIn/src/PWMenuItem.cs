@@ -19,6 +19,8 @@ namespace DalleRex.PlugIn
 		{
 			m_sParentMenuText = a_sParentMenuText;
 			m_objOwner = a_objOwner;
+			// an unnamed item's name is empty, as on .NET (Mono gives null)
+			Name = "";
 		}
 
 		//----------------------------------------------------------------

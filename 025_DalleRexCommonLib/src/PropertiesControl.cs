@@ -92,9 +92,10 @@ namespace DalleRex.CommonLib
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>Adds a page under a category; it is shown when its node is selected.</summary>
+		/// <summary>Adds a page under a category (a page added before moves there); it is shown when its node is selected.</summary>
 		public void AddPage(TreeNode a_objCategory, Control a_objPage)
 		{
+			RemovePage(a_objPage);
 			TreeNode objNode = new TreeNode(a_objPage.Text);
 			objNode.Tag = a_objPage;
 			a_objCategory.Nodes.Add(objNode);

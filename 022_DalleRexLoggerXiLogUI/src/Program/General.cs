@@ -27,9 +27,10 @@ namespace DalleRex.Logger.XiLog.UI.Program
             m_tbName = AddRow("srName", NewTextBox(false));
             m_tbPhoneNumber = AddRow("srPhoneNumber", new PhoneNumberCtrl());
             m_tbHostNumber = AddRow("srHostNumber", new PhoneNumberCtrl());
-            m_tbNotes = AddRow("srNotes", NewTextBox(false));
+            m_tbNotes = NewTextBox(false);
             m_tbNotes.Multiline = true;
             m_tbNotes.Height = 60;
+            AddRow("srNotes", m_tbNotes);
             m_cbCommissioning = AddRow("srCommisioning", NewCheckBox("srOn"));
             m_tbLoggerType = AddRow("srLoggerType", NewTextBox(true));
             m_tbSerialNumber = AddRow("srSerialNumber", NewTextBox(true));

@@ -27,7 +27,7 @@ namespace DalleRex.Logger.XiLog.UI.Program
         protected ProgramPage(string a_strTextID)
         {
             Text = XiLogRes.GetResourceString(a_strTextID);
-            Size = new Size(440, 330);
+            Size = new Size(460, 420);
             AutoScroll = true;
             VisibleChanged += new EventHandler(ProgramPage_VisibleChanged);
         }
@@ -116,6 +116,10 @@ namespace DalleRex.Logger.XiLog.UI.Program
             lbl.Text = XiLogRes.GetResourceString(a_strLabelID);
             lbl.SetBounds(8, m_intNextRow + 3, LABEL_WIDTH - 8, 18);
             a_objControl.Location = new Point(LABEL_WIDTH, m_intNextRow);
+            if (a_objControl is TextBox)
+            {
+                a_objControl.Width = 240;
+            }
             if (a_objControl.Width > Width - LABEL_WIDTH - 16)
             {
                 a_objControl.Width = Width - LABEL_WIDTH - 16;
@@ -140,7 +144,6 @@ namespace DalleRex.Logger.XiLog.UI.Program
         protected static TextBox NewTextBox(bool a_blnReadOnly)
         {
             TextBox tb = new TextBox();
-            tb.Width = 240;
             tb.ReadOnly = a_blnReadOnly;
             return tb;
         }
