@@ -11,7 +11,8 @@ namespace Valmebex.Logger.XiLog.HW
 	/// </summary>
 	public class XiLogRes
 	{
-		private static ResourceManagerEx resMan = new ResourceManagerEx("Valmebex.Logger.XiLog.HW.Language", System.Reflection.Assembly.GetExecutingAssembly());
+		// Keys are matched whatever their case: some are made from the logger's replies ("sr" + "PRESSURE").
+		private static ResourceManagerEx resMan = new ResourceManagerEx("Valmebex.Logger.XiLog.HW.Language", System.Reflection.Assembly.GetExecutingAssembly()) { IgnoreCase = true };
 
 		//------------------------------------------------------------
 		private XiLogRes(){}

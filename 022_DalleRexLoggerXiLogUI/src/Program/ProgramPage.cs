@@ -115,6 +115,7 @@ namespace DalleRex.Logger.XiLog.UI.Program
             Label lbl = new Label();
             lbl.Text = XiLogRes.GetResourceString(a_strLabelID);
             lbl.SetBounds(8, m_intNextRow + 3, LABEL_WIDTH - 8, 18);
+            a_objControl.Name = a_strLabelID;
             a_objControl.Location = new Point(LABEL_WIDTH, m_intNextRow);
             if (a_objControl is TextBox)
             {
