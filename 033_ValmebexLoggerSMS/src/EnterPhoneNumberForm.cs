@@ -40,7 +40,6 @@ namespace Valmebex.Logger.SMS
 		}
 
 		//----------------------------------------------------------------
-		private object m_objOwner;
 		private RadioButton m_rbNew = new RadioButton();
 		private RadioButton m_rbExisting = new RadioButton();
 		private TextBox m_tbPhoneNumber = new TextBox();
@@ -52,7 +51,6 @@ namespace Valmebex.Logger.SMS
 		/// <param name="a_iSelectedSite">the site selected at first, by its place in the list</param>
 		public EnterPhoneNumberForm(object a_objOwner, ArrayList a_objSites, int a_iSelectedSite)
 		{
-			m_objOwner = a_objOwner;
 			Text = "Logger";
 			ClientSize = new Size(360, 320);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
