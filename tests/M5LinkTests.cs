@@ -28,7 +28,7 @@ namespace DalleRex.Tests
 		{
 			SimulatedConverter sim = new SimulatedConverter();
 			sim.Start(0);
-			ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(ClassM5Tcp).Assembly.GetType("SelreRel.My.MySettings").GetProperty("Default").GetValue(null);
+			ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(ClassM5Tcp).Assembly.GetType("SelreRel.My.MySettings").GetProperty("Default", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).GetValue(null);
 			object port = settings["TelnetPort"];
 			settings["TelnetPort"] = sim.Port;
 			RenrorixConsole console = new RenrorixConsole();

@@ -1,60 +1,20 @@
-using System.ComponentModel;
 using System.Configuration;
-using System.Diagnostics;
-using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.ApplicationServices;
-using Microsoft.VisualBasic.Devices;
 
 namespace LibDownloadRenrorix.My
 {
     /// <summary>
-    /// VB "My" objects of the LibDownloadRenrorix project: My.Computer (file system), My.Application (program
-    /// folder) and My.Settings.
+    /// VB "My" objects of the LibDownloadRenrorix project: My.Computer (file system) and My.Application (program
+    /// folder), shared in global::My.MyProject.
     /// </summary>
-    [HideModuleName]
-    internal static class MyProject
+    internal sealed class MyProject : global::My.MyProject
     {
-        private static readonly MyComputer m_Computer = new MyComputer();
-        private static readonly ApplicationBase m_Application = new ApplicationBase();
-
-        internal static MyComputer Computer
-        {
-            get
-            {
-                return m_Computer;
-            }
-        }
-
-        internal static ApplicationBase Application
-        {
-            get
-            {
-                return m_Application;
-            }
-        }
     }
 
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    internal class MyComputer : Computer
+    /// <summary>
+    /// My.Settings of the LibDownloadRenrorix project.
+    /// </summary>
+    internal sealed class MySettings : global::My.MySettings<MySettings>
     {
-        [DebuggerHidden]
-        public MyComputer()
-        {
-        }
-    }
-
-    internal sealed partial class MySettings : ApplicationSettingsBase
-    {
-        private static MySettings defaultInstance = ((MySettings)(ApplicationSettingsBase.Synchronized(new MySettings())));
-
-        public static MySettings Default
-        {
-            get
-            {
-                return defaultInstance;
-            }
-        }
-
         /// <summary>
         /// Folder on the update server that holds ManifestRenrorix.ini, UpdateRenrorix.exe and the program files.
         /// </summary>

@@ -1,68 +1,25 @@
-using System.Configuration;
 using System.Drawing;
 using System.Resources;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.ApplicationServices;
 
 namespace LibM5FlashUsr.My
 {
     /// <summary>
-    /// VB "My" objects of the LibM5FlashUsr project: My.Application (assembly info) and My.Settings.
+    /// VB "My" objects of the LibM5FlashUsr project: My.Application (assembly info), shared in global::My.MyProject.
     /// </summary>
-    [HideModuleName]
-    internal static class MyProject
+    internal sealed class MyProject : global::My.MyProject
     {
-        private static readonly ApplicationBase m_Application = new ApplicationBase();
-
-        internal static ApplicationBase Application
-        {
-            get
-            {
-                return m_Application;
-            }
-        }
     }
 
-    internal sealed partial class MySettings : ApplicationSettingsBase
+    /// <summary>
+    /// My.Settings of the LibM5FlashUsr project: Path_Firmware.
+    /// </summary>
+    internal sealed class MySettings : global::My.MyFirmwareSettings<MySettings>
     {
-        private static MySettings defaultInstance = ((MySettings)(ApplicationSettingsBase.Synchronized(new MySettings())));
-
-        public static MySettings Default
-        {
-            get
-            {
-                return defaultInstance;
-            }
-        }
-
-        /// <summary>
-        /// Folder offered first by the firmware file dialog (user setting).
-        /// </summary>
-        [UserScopedSetting]
-        [DefaultSettingValue("")]
-        public string Path_Firmware
-        {
-            get
-            {
-                return ((string)(this["Path_Firmware"]));
-            }
-            set
-            {
-                this["Path_Firmware"] = value;
-            }
-        }
     }
 
-    [HideModuleName]
-    internal static class MySettingsProperty
+    internal sealed class MySettingsProperty : global::My.MySettingsProperty<MySettings>
     {
-        internal static MySettings Settings
-        {
-            get
-            {
-                return MySettings.Default;
-            }
-        }
     }
 }
 
@@ -74,25 +31,13 @@ namespace LibM5FlashUsr.My.Resources
     [HideModuleName]
     internal static class Resources
     {
-        private static ResourceManager resourceMan;
-
-        internal static ResourceManager ResourceManager
-        {
-            get
-            {
-                if (resourceMan == null)
-                {
-                    resourceMan = new ResourceManager("LibM5FlashUsr.Resources", typeof(Resources).Assembly);
-                }
-                return resourceMan;
-            }
-        }
+        private static readonly ResourceManager m_ResourceManager = new ResourceManager("LibM5FlashUsr.Resources", typeof(Resources).Assembly);
 
         internal static Bitmap refresh
         {
             get
             {
-                return ((Bitmap)(ResourceManager.GetObject("refresh")));
+                return ((Bitmap)(m_ResourceManager.GetObject("refresh")));
             }
         }
     }

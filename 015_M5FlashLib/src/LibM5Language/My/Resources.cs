@@ -9,19 +9,7 @@ namespace LibM5Language.My.Resources
     [HideModuleName]
     internal static class Resources
     {
-        private static ResourceManager resourceMan;
-
-        internal static ResourceManager ResourceManager
-        {
-            get
-            {
-                if (resourceMan == null)
-                {
-                    resourceMan = new ResourceManager("LibM5Language.Resources", typeof(Resources).Assembly);
-                }
-                return resourceMan;
-            }
-        }
+        private static readonly ResourceManager m_ResourceManager = new ResourceManager("LibM5Language.Resources", typeof(Resources).Assembly);
 
         /// <summary>
         /// The translation table: "#Chapter" lines, each followed by its entries Voce;"English";"Chinese" (CRLF).
@@ -30,7 +18,7 @@ namespace LibM5Language.My.Resources
         {
             get
             {
-                return ResourceManager.GetString("Software_reference");
+                return m_ResourceManager.GetString("Software_reference");
             }
         }
     }

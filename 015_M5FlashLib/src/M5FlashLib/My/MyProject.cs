@@ -1,76 +1,20 @@
-using System.ComponentModel;
-using System.Configuration;
-using System.Diagnostics;
-using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.Devices;
-
 namespace M5FlashLib.My
 {
     /// <summary>
-    /// VB "My" objects of the M5FlashLib project: My.Computer (file system, clock) and My.Settings.
+    /// VB "My" objects of the M5FlashLib project: My.Computer (file system, clock), shared in global::My.MyProject.
     /// </summary>
-    [HideModuleName]
-    internal static class MyProject
+    internal sealed class MyProject : global::My.MyProject
     {
-        private static readonly MyComputer m_Computer = new MyComputer();
-
-        internal static MyComputer Computer
-        {
-            get
-            {
-                return m_Computer;
-            }
-        }
     }
 
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    internal class MyComputer : Computer
+    /// <summary>
+    /// My.Settings of the M5FlashLib project: Path_Firmware.
+    /// </summary>
+    internal sealed class MySettings : global::My.MyFirmwareSettings<MySettings>
     {
-        [DebuggerHidden]
-        public MyComputer()
-        {
-        }
     }
 
-    internal sealed partial class MySettings : ApplicationSettingsBase
+    internal sealed class MySettingsProperty : global::My.MySettingsProperty<MySettings>
     {
-        private static MySettings defaultInstance = ((MySettings)(ApplicationSettingsBase.Synchronized(new MySettings())));
-
-        public static MySettings Default
-        {
-            get
-            {
-                return defaultInstance;
-            }
-        }
-
-        /// <summary>
-        /// Name of the last firmware file used (user setting).
-        /// </summary>
-        [UserScopedSetting]
-        [DefaultSettingValue("")]
-        public string Path_Firmware
-        {
-            get
-            {
-                return ((string)(this["Path_Firmware"]));
-            }
-            set
-            {
-                this["Path_Firmware"] = value;
-            }
-        }
-    }
-
-    [HideModuleName]
-    internal static class MySettingsProperty
-    {
-        internal static MySettings Settings
-        {
-            get
-            {
-                return MySettings.Default;
-            }
-        }
     }
 }

@@ -1,37 +1,19 @@
 using System.Configuration;
-using Microsoft.VisualBasic;
 
 namespace SelreRel.My
 {
     /// <summary>
-    /// VB "My" objects of the SelreRel project: My.Application (culture) and My.Settings.
+    /// VB "My" objects of the SelreRel project: My.Application (culture), shared in global::My.MyProject.
     /// </summary>
-    [HideModuleName]
-    internal static class MyProject
+    internal sealed class MyProject : global::My.MyProject
     {
-        private static readonly MyApplication m_Application = new MyApplication();
-
-        internal static MyApplication Application
-        {
-            get
-            {
-                return m_Application;
-            }
-        }
     }
 
-    internal sealed partial class MySettings : ApplicationSettingsBase
+    /// <summary>
+    /// My.Settings of the SelreRel project.
+    /// </summary>
+    internal sealed class MySettings : global::My.MySettings<MySettings>
     {
-        private static MySettings defaultInstance = ((MySettings)(ApplicationSettingsBase.Synchronized(new MySettings())));
-
-        public static MySettings Default
-        {
-            get
-            {
-                return defaultInstance;
-            }
-        }
-
         /// <summary>
         /// TCP port of the converter's telnet console at the address of the RAS link.
         /// </summary>
