@@ -12,10 +12,6 @@ using Valmebex.Logger.PrimeProbe2.UI;
 using DalleRex.CommonData;
 using DalleRex.CommonLib;
 using DalleRex.PlugIn;
-using Valmebex.Logger.PrimeProbe;
-using Valmebex.PrimeProbe2.Measurement;
-using DalleRex.Serial;
-using DalleRex.Measurement;
 
 namespace Valmebex.Logger.PrimeProbe2.UI
 {

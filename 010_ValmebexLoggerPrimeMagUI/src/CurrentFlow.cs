@@ -615,21 +615,21 @@ namespace Valmebex.Logger.PrimeMag.UI
                         this.blnStopping = false;
 
                         this.m_Probe.SetEnergySaving(false);
-
-                        if (blnVelocity)
-                        {
-                            // Velocity runs set the pipe diameter to 0. The original is saved
-                            // first so the stop path can write it back.
-                            OriginalPipeDiameter = m_Probe.GetPipeDiameter();
-                            this.m_Probe.SetPipeDiameter(0);
-                        }
-
-                        TimerCallback callback = new TimerCallback(this.ProfileNow);
-                        // One-shot timer: the period is Infinite and each callback re-arms itself
-                        // only after its read is done. Reads never overlap, and a new sample rate
-                        // applies from the next re-arm.
-                        this.timerProfile = new System.Threading.Timer(callback, null, 0, Timeout.Infinite);
                     }
+
+                    if (blnVelocity)
+                    {
+                        // Velocity runs set the pipe diameter to 0. The original is saved
+                        // first so the stop path can write it back.
+                        OriginalPipeDiameter = m_Probe.GetPipeDiameter();
+                        this.m_Probe.SetPipeDiameter(0);
+                    }
+
+                    TimerCallback callback = new TimerCallback(this.ProfileNow);
+                    // One-shot timer: the period is Infinite and each callback re-arms itself
+                    // only after its read is done. Reads never overlap, and a new sample rate
+                    // applies from the next re-arm.
+                    this.timerProfile = new System.Threading.Timer(callback, null, 0, Timeout.Infinite);
                 }
             }
 
@@ -667,16 +667,17 @@ namespace Valmebex.Logger.PrimeMag.UI
                         a_Flow = this.m_Probe.GetFlowRateValueTechnicalUnits();
                     }
 
-                    // The average is built from values in the probe's own units, as returned.
+                    // The average is built from values in the probe's own units, as returned, and is
+                    // converted to the user's units when shown.
                     AverageList.Add(a_Flow.CurrentValue);
 
                     // Update the average information
                     ProgressUpdate.SetValue(this.UpdateProgress, this, this.m_ProbeFlow.ConvertTo(a_Flow.CurrentValue, this.m_UserFlow));
                     ProgressUpdate.SetText(this.UpdateProgress, this, this.m_UserFlow.Abreviation);
 
-                    // The counter runs 0 to intUpdateSamples and the reading is added before this
-                    // test. With the default 10, each average covers 11 readings.
-                    if (intCurrentSample == this.intUpdateSamples)
+                    // The counter runs 0 to intUpdateSamples - 1 and the reading is added before this
+                    // test. With the default 10, each average covers 10 readings.
+                    if (intCurrentSample == this.intUpdateSamples - 1)
                     {
                         double avgFlow = 0;
 
@@ -687,7 +688,7 @@ namespace Valmebex.Logger.PrimeMag.UI
                         // Count is at least 1 here, since a reading was added just above.
                         avgFlow = avgFlow / AverageList.Count;
 
-                        ProgressUpdate.SetFooter(this.UpdateProgress, this, avgFlow.ToString("F2"));
+                        ProgressUpdate.SetFooter(this.UpdateProgress, this, this.m_ProbeFlow.ConvertTo(avgFlow, this.m_UserFlow).ToString("F2"));
                         ProgressUpdate.SetTitle(this.UpdateProgress, this, this.m_UserFlow.Abreviation);
 
                         // Set to -1 because the finally block increments it, so the next cycle
@@ -846,12 +847,12 @@ namespace Valmebex.Logger.PrimeMag.UI
                     {
                         this.blnReEnableEnergySaving = false;
                         this.m_Probe.SetEnergySaving(true);
-                        if (blnVelocity)
-                        {
-                            // Puts back the diameter saved when the velocity run started.
-                            this.m_Probe.SetPipeDiameter(OriginalPipeDiameter);
-                        }
+                    }
 
+                    if (blnVelocity)
+                    {
+                        // Puts back the diameter saved when the velocity run started.
+                        this.m_Probe.SetPipeDiameter(OriginalPipeDiameter);
                     }
 
                     this.m_Probe.Disconnect();
