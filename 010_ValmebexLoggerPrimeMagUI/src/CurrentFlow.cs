@@ -593,6 +593,16 @@ namespace Valmebex.Logger.PrimeMag.UI
                 {
                     blnConnected = true;
 
+                    if (blnVelocity)
+                    {
+                        // Velocity runs set the pipe diameter to 0. The original is saved
+                        // first so the stop path can write it back. It is set before the
+                        // units and full scale are read, as the probe then gives them for
+                        // the velocity (m/s).
+                        OriginalPipeDiameter = m_Probe.GetPipeDiameter();
+                        this.m_Probe.SetPipeDiameter(0);
+                    }
+
                     this.m_ProbeFlow = (Valmebex.Measure.FlowUnit)this.m_Probe.GetFlowUnits();
 
                     Double dblFlowFullScale = this.m_Probe.GetFlowRateFullScale1();
@@ -615,14 +625,6 @@ namespace Valmebex.Logger.PrimeMag.UI
                         this.blnStopping = false;
 
                         this.m_Probe.SetEnergySaving(false);
-                    }
-
-                    if (blnVelocity)
-                    {
-                        // Velocity runs set the pipe diameter to 0. The original is saved
-                        // first so the stop path can write it back.
-                        OriginalPipeDiameter = m_Probe.GetPipeDiameter();
-                        this.m_Probe.SetPipeDiameter(0);
                     }
 
                     TimerCallback callback = new TimerCallback(this.ProfileNow);

@@ -20,6 +20,7 @@ namespace DeviceSimulator
 		public const int ErrNotSupported = 1;
 		public const int ErrBadParameter = 2;
 		public const int AlarmEmptyPipe = 0x01, AlarmOverFullScale = 0x02, AlarmReverseFlow = 0x04, AlarmLowBattery = 0x08, AlarmSensorFault = 0x10;
+		private const int cnMetresPerSecond = 37;
 		private static readonly CultureInfo s_Inv = CultureInfo.InvariantCulture;
 
 		/// <summary>The flow units the probe can be set to: FlowUnit.Units number, name, how many of them make 1 l/s.</summary>
@@ -37,9 +38,11 @@ namespace DeviceSimulator
 		public bool EnergySaving = true;
 		/// <summary>Inner diameter of the pipe (mm); 0: the probe reports the velocity (m/s) as its flow rate.</summary>
 		public int PipeDiameter = 150;
-		/// <summary>FlowUnit.Units number of the flow units (one of s_Units).</summary>
+		/// <summary>FlowUnit.Units number of the flow units (one of s_Units); while the pipe diameter is 0 the probe reports 37, m/s.</summary>
 		public int FlowUnits = 11;
 		public double FullScaleLitresPerSecond = 50;
+		/// <summary>The full scale while the probe reports the velocity (pipe diameter 0), m/s.</summary>
+		public double FullScaleVelocity = 5;
 		/// <summary>The velocity of the water (m/s) the next measurement sees; negative for reverse flow.</summary>
 		public double Velocity = 1.2;
 		/// <summary>How much the velocity changes after each measurement (m/s).</summary>
@@ -106,7 +109,7 @@ namespace DeviceSimulator
 		public int AlarmBits()
 		{
 			int bits = Alarms;
-			if (Math.Abs(FlowLitresPerSecond(m_MeasuredVelocity)) > FullScaleLitresPerSecond) bits |= AlarmOverFullScale;
+			if (PipeDiameter == 0 ? Math.Abs(m_MeasuredVelocity) > FullScaleVelocity : Math.Abs(FlowLitresPerSecond(m_MeasuredVelocity)) > FullScaleLitresPerSecond) bits |= AlarmOverFullScale;
 			if (m_MeasuredVelocity < 0) bits |= AlarmReverseFlow;
 			return bits;
 		}
@@ -220,8 +223,10 @@ namespace DeviceSimulator
 				}
 				case "FU":
 					if (value != null) return Err(ErrNotSupported);
-					return "!FU=" + FlowUnits.ToString(s_Inv);
+					return "!FU=" + (PipeDiameter == 0 ? cnMetresPerSecond : FlowUnits).ToString(s_Inv);
 				case "FS1": {
+					if (PipeDiameter == 0)
+						return "!FS1=" + Value(FullScaleVelocity) + ",m/s";
 					KeyValuePair<string, double> unit = s_Units[FlowUnits];
 					return "!FS1=" + Value(FullScaleLitresPerSecond * unit.Value) + "," + unit.Key;
 				}
