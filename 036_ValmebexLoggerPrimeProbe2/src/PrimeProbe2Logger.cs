@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Valmebex.Logger.Text;
 using Valmebex.Measure;
 using Valmebex.SerialComms;
