@@ -79,7 +79,7 @@ namespace Valmebex.ATSMS.Remote
 
         public static string Pack(ServerMessage msg)
         {
-            return string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", new object[] { msg.m_Type.ToString(), msg.m_Source.ToString(), 
+            return string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", new object[] { msg.m_Type.ToString(), "", msg.m_Source.ToString(), 
                 msg.m_LoggerType, msg.m_Msg, msg.m_AdditionalInfo });
         }
 

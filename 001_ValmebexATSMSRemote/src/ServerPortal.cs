@@ -237,7 +237,7 @@ namespace Valmebex.ATSMS.Remote
         /// <param name="loggerType">The logger type</param>
         public void SendSMS(string countryCode, string msg, string phoneNumber, string loggerType)
         {
-            server.SendSMS(countryCode, phoneNumber, msg, loggerType);
+            server.SendSMS(countryCode, msg, phoneNumber, loggerType);
         }
     }
 }

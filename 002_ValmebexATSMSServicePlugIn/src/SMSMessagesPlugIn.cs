@@ -800,7 +800,7 @@ namespace Valmebex.ATSMSServicePlugIn
             ConfigFile cfg = new ConfigFile();
             // The toolbar is shown only when InternetSMS/EnableSMS is true and the connection is
             // set to GSM. Missing keys default to disabled.
-            if (cfg.GetBoolean("InternetSMS", "EnableSMS", false) && cfg.GetString("InternetSMS", "Connection", "") == ConnectionType.GSM.ToString())
+            if (cfg.GetBoolean("InternetSMS", "EnableSMS", false) && cfg.GetString("InternetSMS", "Connection", "") == SMSProperties.ConnectionType.GSM.ToString())
             {
                 return true;
             }
@@ -940,6 +940,7 @@ namespace Valmebex.ATSMSServicePlugIn
                             if (modemProperties.Port != settings.ModemPort)
                             {
                                 //save new properties
+                                modemProperties.Port = settings.ModemPort;
                                 m_Client.SaveProperties(modemProperties);
                             }
                         }

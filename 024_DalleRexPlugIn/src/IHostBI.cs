@@ -22,7 +22,7 @@ namespace DalleRex.PlugIn
 		/// Sends a command to its target: a plug-in by PlugID, "DataBase", or every plug-in when the target is empty.
 		/// </summary>
 		bool Execute(PlugCmd a_objPlugCmd);
-		/// <summary>As Execute; gathers the ArgOut of every plug-in that handled the command.</summary>
+		/// <summary>As Execute; gathers one PlugCmd for every plug-in that handled the command, holding its ArgOut.</summary>
 		bool ExecuteReturn(PlugCmd a_objPlugCmd, out ArrayList a_objArgsOut);
 		void Message(string a_sMessage);
 		void WarningMessage(string a_sMessage);

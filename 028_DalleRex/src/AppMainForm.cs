@@ -551,7 +551,7 @@ namespace DalleRex
 			if (a_objPlugCmd.Target == "DataBase")
 			{
 				bHandled = m_objDataBase.Exec(a_objPlugCmd);
-				a_objArgsOut.Add(a_objPlugCmd.ArgOut);
+				a_objArgsOut.Add(a_objPlugCmd);
 				return bHandled;
 			}
 			foreach (IPlugBI objPlugIn in new List<IPlugBI>(m_objPlugIns))
@@ -562,7 +562,9 @@ namespace DalleRex
 					if (objPlugIn.Exec(a_objPlugCmd))
 					{
 						bHandled = true;
-						a_objArgsOut.Add(a_objPlugCmd.ArgOut);
+						PlugCmd objReply = new PlugCmd(a_objPlugCmd.Source, a_objPlugCmd.Target, a_objPlugCmd.Cmd, a_objPlugCmd.ArgIn);
+						objReply.ArgOut = a_objPlugCmd.ArgOut;
+						a_objArgsOut.Add(objReply);
 					}
 				}
 			}

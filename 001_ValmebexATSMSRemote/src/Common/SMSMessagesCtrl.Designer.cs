@@ -357,7 +357,7 @@ namespace Valmebex.ATSMS.Remote.Common
             this.tsOutNext.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
             resources.ApplyResources(this.tsOutNext, "tsOutNext");
             this.tsOutNext.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.tsOutNext.Image = global::Valmebex.ATSMS.Remote.Common.Images.Move_Next;
+            this.tsOutNext.Image = global::Valmebex.ATSMS.Remote.Images.Move_Next;
             this.tsOutNext.Name = "tsOutNext";
             this.tsOutNext.Click += new System.EventHandler(this.tsOutNext_Click);
             // 
@@ -373,7 +373,7 @@ namespace Valmebex.ATSMS.Remote.Common
             this.tsOutPrevious.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
             resources.ApplyResources(this.tsOutPrevious, "tsOutPrevious");
             this.tsOutPrevious.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.tsOutPrevious.Image = global::Valmebex.ATSMS.Remote.Common.Images.Move_Back;
+            this.tsOutPrevious.Image = global::Valmebex.ATSMS.Remote.Images.Move_Back;
             this.tsOutPrevious.Name = "tsOutPrevious";
             this.tsOutPrevious.Click += new System.EventHandler(this.tsOutPrevious_Click);
             // 

@@ -307,6 +307,9 @@ namespace Valmebex.ATSMS.Remote.Common
             /// <param name="newStatus">Message status</param>
             public void UpdateStatus(ATSMSMessage.MessageType type, List<ATSMSMessage> msgs, ATSMSMessage.MessageStatus newStatus)
             {
+                // SMSMessage is the incoming queue as the loggers see it, shown with the received messages.
+                if (type == ATSMSMessage.MessageType.SMSMessage)
+                    type = ATSMSMessage.MessageType.Received;
 
                 switch (type)
                 {
@@ -320,6 +323,8 @@ namespace Valmebex.ATSMS.Remote.Common
             }
             public void ProcessIndividual(ATSMSMessage.MessageType type, ATSMSMessage msg)
             {
+                if (type == ATSMSMessage.MessageType.SMSMessage)
+                    type = ATSMSMessage.MessageType.Received;
                 PageInfo si = GetCurrentSort(type);
                 switch (type)
                 {

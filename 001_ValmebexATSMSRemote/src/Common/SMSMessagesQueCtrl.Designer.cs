@@ -59,7 +59,7 @@ namespace Valmebex.ATSMS.Remote.Common {
             // 
             // m_mniDelete
             // 
-            this.m_mniDelete.Image = Remote.Common.Images.DeleteOne;
+            this.m_mniDelete.Image = Remote.Images.DeleteOne;
             this.m_mniDelete.Name = "m_mniDelete";
             resources.ApplyResources(this.m_mniDelete, "m_mniDelete");
             this.m_mniDelete.Click += new System.EventHandler(this.m_mniDelete_Click);
@@ -71,7 +71,7 @@ namespace Valmebex.ATSMS.Remote.Common {
             // 
             // m_mniCopy
             // 
-            this.m_mniCopy.Image = Remote.Common.Images.CopyOne;
+            this.m_mniCopy.Image = Remote.Images.CopyOne;
             this.m_mniCopy.Name = "m_mniCopy";
             resources.ApplyResources(this.m_mniCopy, "m_mniCopy");
             this.m_mniCopy.Click += new System.EventHandler(this.m_mniCopy_Click);

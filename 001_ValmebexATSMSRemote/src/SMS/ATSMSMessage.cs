@@ -213,7 +213,11 @@ namespace Valmebex.ATSMS.Remote.SMS
             /// <summary>
             /// 接收
             /// </summary>
-            Received
+            Received,
+            /// <summary>
+            /// Incoming data SMS as the loggers' queue sees them
+            /// </summary>
+            SMSMessage
         }
 
         public enum MessageStatus
@@ -257,7 +261,15 @@ namespace Valmebex.ATSMS.Remote.SMS
             /// <summary>
             /// 删除
             /// </summary>
-            Delete
+            Delete,
+            /// <summary>
+            /// Processed by the logger that claimed it
+            /// </summary>
+            Read,
+            /// <summary>
+            /// Claimed by a logger that could not process it
+            /// </summary>
+            Unprocessed
         }
         #endregion
 
@@ -652,12 +664,17 @@ namespace Valmebex.ATSMS.Remote.SMS
         public bool Load(XmlReader xmlReader)
         {
             bool fLoadOK = true;
+            // ReadElementContentAsString leaves the reader on the node after the element, so the next Read
+            // is skipped after a known element, or a following element with no white space between is lost.
+            bool fOnNextNode = false;
             try
             {
-                while (xmlReader.Read())
+                while (fOnNextNode || xmlReader.Read())
                 {
+                    fOnNextNode = false;
                     if (xmlReader.NodeType == XmlNodeType.Element)
                     {
+                        fOnNextNode = true;
                         switch (xmlReader.Name)
                         {
                             case "PhoneNumber":
@@ -697,6 +714,10 @@ namespace Valmebex.ATSMS.Remote.SMS
 
                             case "LoggerType":
                                 this.LoggerType = xmlReader.ReadElementContentAsString();
+                                break;
+
+                            default:
+                                fOnNextNode = false;
                                 break;
                         }
                     }
