@@ -48,7 +48,7 @@ namespace Valmebex.ATSMSServicePlugIn
             m_PlugIn = plugin;
 
             Text = Valmebex.ATSMS.Remote.Language.srSMSMessages;
-            Size = new Size(800, 600);
+            Size = new Size(700, 540);
 
             m_btnStartModem.Text = Language.srStartModem;
             m_btnStopModem.Text = Language.srStopModem;

@@ -670,7 +670,9 @@ namespace Valmebex.ATSMSServicePlugIn
 
         private void GetLoggerMessages(List<PageInfo> pages)
         {
-            foreach (PageInfo page in pages)
+            // A copy is walked: each request updates the client's page list, which may be this one,
+            // from a pool thread.
+            foreach (PageInfo page in new List<PageInfo>(pages))
             {
                 if (m_Client!=null)
                 m_Client.GetMessages(page, m_XPathLoggerQuery);
