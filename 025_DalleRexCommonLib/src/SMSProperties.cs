@@ -17,10 +17,10 @@ namespace DalleRex.CommonLib
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The connection type in the settings (InternetSMS/ConnectionType); GSM when none is set.</summary>
+		/// <summary>The connection type in the settings (InternetSMS/Connection); GSM when none is set.</summary>
 		public static ConnectionType GetCommsType()
 		{
-			string sType = new ConfigFile().GetString("InternetSMS", "ConnectionType", ConnectionType.GSM.ToString());
+			string sType = new ConfigFile().GetString("InternetSMS", "Connection", ConnectionType.GSM.ToString());
 			return string.Equals(sType, ConnectionType.Internet.ToString(), StringComparison.OrdinalIgnoreCase) ? ConnectionType.Internet : ConnectionType.GSM;
 		}
 	}
