@@ -1,4 +1,7 @@
 using System;
+using DalleRex.CommonLib;
+using System.Text;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -181,13 +184,19 @@ namespace DalleRex.Tests
 			objLogger.LoggerPhoneNumber = "07700900123";
 			string sSent = null;
 			objLogger.OnSendSMS += (msg, phone) => sSent = phone + ":" + msg;
+			IATSMSClient objClient = objLogger;
+			SendMessageEventArgs objSendArgs = null;
+			objClient.SendMessage += (s, e) => { objSendArgs = e; e.Success = true; };
 			FlowTotalResponseEventArgs objReceived = null;
 			ManualResetEvent objDone = new ManualResetEvent(false);
 			objLogger.FlowTotalResponseReceived += (s, e) => { objReceived = e; objDone.Set(); };
 
 			Assert.Equal(-1, objLogger.GetFlowTotal(BoardProperties.BoardType.Slave));
 			Assert.Equal("07700900123:#FT2", sSent);
-			Assert.True(objLogger.ProcessSMSMessage("+447700900123", "!FT2=4321\r\n", DateTime.Now));
+			Assert.Equal("XiLog", objSendArgs.LoggerType);
+			Assert.Equal("#FT2", objSendArgs.Messages.Single().Message.Trim());
+			Assert.True(objClient.CanProcessSMSMessage("!FT2=4321\r\n"));
+			Assert.True(objClient.ProcessSMSMessage("1", "+447700900123", Encoding.ASCII.GetBytes("!FT2=4321\r\n"), DateTime.Now));
 			Assert.True(objDone.WaitOne(5000));
 			Assert.Equal(4321, objReceived.FlowTotal);
 			Assert.Equal(BoardProperties.BoardType.Slave, objReceived.Board);

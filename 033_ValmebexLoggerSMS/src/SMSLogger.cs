@@ -8,9 +8,9 @@ namespace Valmebex.Logger.SMS
 	/// A text logger that can also be reached by SMS. Over a GSM or Internet link each command goes out as the
 	/// text of an SMS to LoggerPhoneNumber, through the OnSendSMS event (the host sends it). The logger's answers
 	/// come back later as SMS; ProcessSMSMessage parses them through the same replies as over serial and raises
-	/// their events.
+	/// their events. As an IATSMSClient it sends and receives those SMS through the SMS service plug-in.
 	/// </summary>
-	public class SMSLogger : TextLogger
+	public class SMSLogger : TextLogger, IATSMSClient
 	{
 		//----------------------------------------------------------------
 		/// <summary>Sends the text as an SMS to the phone number.</summary>
@@ -19,6 +19,10 @@ namespace Valmebex.Logger.SMS
 		//----------------------------------------------------------------
 		/// <summary>Raised for every command sent over a GSM or Internet link.</summary>
 		public event SendSMSMessage OnSendSMS;
+
+		//----------------------------------------------------------------
+		/// <summary>Raised for every command sent over a GSM or Internet link, for the SMS service plug-in.</summary>
+		public event EventHandler<SendMessageEventArgs> SendMessage;
 
 		//----------------------------------------------------------------
 		private string m_strLoggerPhoneNumber = "";
@@ -46,18 +50,51 @@ namespace Valmebex.Logger.SMS
 
 		//----------------------------------------------------------------
 		/// <summary>
-		/// Sends the command (with its transmit prefix) as an SMS to LoggerPhoneNumber. False when nobody sends the
-		/// SMS (no OnSendSMS handler) or there is no number to send it to.
+		/// Sends the command (with its transmit prefix) as an SMS to LoggerPhoneNumber, through OnSendSMS and through
+		/// SendMessage. False when nobody sends the SMS (no OnSendSMS handler and no SendMessage handler that sent
+		/// it) or there is no number to send it to.
 		/// </summary>
 		protected override bool SendRemoteCommand(byte[] arCommand)
 		{
-			SendSMSMessage objHandler = OnSendSMS;
-			if (objHandler == null || m_strLoggerPhoneNumber.Length == 0)
+			if (m_strLoggerPhoneNumber.Length == 0)
 			{
 				return false;
 			}
-			objHandler(ArrayToString(arCommand), m_strLoggerPhoneNumber);
-			return true;
+			string strText = ArrayToString(arCommand);
+			bool bSent = false;
+			SendSMSMessage objHandler = OnSendSMS;
+			if (objHandler != null)
+			{
+				objHandler(strText, m_strLoggerPhoneNumber);
+				bSent = true;
+			}
+			EventHandler<SendMessageEventArgs> objSendMessage = SendMessage;
+			if (objSendMessage != null)
+			{
+				SendMessageEventArgs objArgs = new SendMessageEventArgs(GetSMSType(), new SendMessageEventArgs.MessageDetail[] { new SendMessageEventArgs.MessageDetail(m_strLoggerPhoneNumber, strText) });
+				objSendMessage(this, objArgs);
+				bSent |= objArgs.Success;
+			}
+			return bSent;
+		}
+
+		//----------------------------------------------------------------
+		/// <summary>The logger type stored with this logger's SMS: SMSListenerDescription.</summary>
+		public string GetSMSType()
+		{
+			return SMSListenerDescription;
+		}
+
+		//----------------------------------------------------------------
+		bool IATSMSClient.CanProcessSMSMessage(string a_sMessage)
+		{
+			return IsLoggerSMSMessage(a_sMessage);
+		}
+
+		//----------------------------------------------------------------
+		bool IATSMSClient.ProcessSMSMessage(string a_sID, string a_sPhoneNumber, byte[] a_byData, DateTime a_dtReceived)
+		{
+			return ProcessSMSMessage(a_sPhoneNumber, ArrayToString(a_byData), a_dtReceived);
 		}
 
 		//----------------------------------------------------------------
