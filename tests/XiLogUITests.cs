@@ -40,7 +40,7 @@ namespace DalleRex.Tests
 			Directory.CreateDirectory(m_sFolder);
 			string sConfig = Path.Combine(m_sFolder, "settings.xml");
 			File.WriteAllText(sConfig, "<Configuration><XiLog><Port>" + cfPort + "</Port><SendDelay>0</SendDelay><ReceiveDelay>0</ReceiveDelay><Timeout>2</Timeout></XiLog>"
-				+ "<InternetSMS><EnableSMS>True</EnableSMS><ConnectionType>GSM</ConnectionType></InternetSMS></Configuration>");
+				+ "<InternetSMS><EnableSMS>True</EnableSMS><Connection>Internet</Connection></InternetSMS></Configuration>");
 			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sConfig);
 			string sPC = Path.Combine(m_sFolder, "pc"), sDevice = Path.Combine(m_sFolder, "logger");
 			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sPC, sDevice)) { UseShellExecute = false });

@@ -670,7 +670,9 @@ namespace Valmebex.ATSMSServicePlugIn
 
         private void GetLoggerMessages(List<PageInfo> pages)
         {
-            foreach (PageInfo page in pages)
+            // A copy is walked: each request updates the client's page list, which may be this one,
+            // from a pool thread.
+            foreach (PageInfo page in new List<PageInfo>(pages))
             {
                 if (m_Client!=null)
                 m_Client.GetMessages(page, m_XPathLoggerQuery);
@@ -800,7 +802,7 @@ namespace Valmebex.ATSMSServicePlugIn
             ConfigFile cfg = new ConfigFile();
             // The toolbar is shown only when InternetSMS/EnableSMS is true and the connection is
             // set to GSM. Missing keys default to disabled.
-            if (cfg.GetBoolean("InternetSMS", "EnableSMS", false) && cfg.GetString("InternetSMS", "Connection", "") == ConnectionType.GSM.ToString())
+            if (cfg.GetBoolean("InternetSMS", "EnableSMS", false) && cfg.GetString("InternetSMS", "Connection", "") == SMSProperties.ConnectionType.GSM.ToString())
             {
                 return true;
             }
@@ -940,6 +942,7 @@ namespace Valmebex.ATSMSServicePlugIn
                             if (modemProperties.Port != settings.ModemPort)
                             {
                                 //save new properties
+                                modemProperties.Port = settings.ModemPort;
                                 m_Client.SaveProperties(modemProperties);
                             }
                         }

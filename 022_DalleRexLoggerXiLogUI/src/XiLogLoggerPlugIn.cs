@@ -474,10 +474,12 @@ namespace DalleRex.Logger.XiLog.UI
 		{
 			// The settings are saved first, so the listener rebuilt below sees the new SMS
 			// options. The port of an open program form is updated to match.
-			m_FileProperties.SaveCfg();
+			// The page exists only once the settings dialog has asked for it.
+			if (m_FileProperties != null)
+				m_FileProperties.SaveCfg();
 			CreateSMSListener();
 			if (m_SiteProgramFrm != null) {
-				m_SiteProgramFrm.Logger.Port = (int)m_FileProperties.Settings.Port;
+				m_SiteProgramFrm.Logger.Port = (int)m_objSettings.Port;
 			}
 		}
 

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace DalleRex.CommonData
 {
 	/// <summary>
-	/// A request to fill the gaps of a site: the gaps of its logging functions; the plug-in of the site's logger family
-	/// sends the requests and says how many it sent.
+	/// A request to fill the gaps of a site: its gaps per logging function. The logger plug-in that sends the
+	/// requests fills in how many messages it sent and whether all went.
 	/// </summary>
 	public class GapsEventArgs : EventArgs
 	{
@@ -16,10 +16,12 @@ namespace DalleRex.CommonData
 		public bool allMessagesSent;
 
 		//----------------------------------------------------------------
-		public GapsEventArgs(PWObject a_objSite, List<Gaps> a_objGaps)
+		public GapsEventArgs(PWObject a_objSite, List<Gaps> a_objGapList)
 		{
 			sitePWObject = a_objSite;
-			gapList = a_objGaps;
+			gapList = a_objGapList;
 		}
 	}
+
+	public delegate void GapsEventHandler(object sender, GapsEventArgs e);
 }
