@@ -1,11 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Xml;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.GapFill;
@@ -16,7 +12,7 @@ using Xunit;
 
 namespace DalleRex.Tests
 {
-	/// <summary>Gap detection, the AutoGap schedule and the fill request path of the gap fill plug-in (011).</summary>
+	/// <summary>Gap detection and the AutoGap schedule of the gap fill plug-in (011); its request path is in SMSTests.</summary>
 	public class GapFillTests : IDisposable
 	{
 		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexGapFill" + Guid.NewGuid().ToString("N"));
@@ -40,7 +36,7 @@ namespace DalleRex.Tests
 		/// A site with a pressure series "Pressure 1" from the start: four readings, the second missing, then a jump of
 		/// three intervals, then four readings.
 		/// </summary>
-		private static PWObject MakeSite(DataBase a_objDataBase, string a_sSite, string a_sFamily, TimeSpan a_tsInterval, DateTime a_dtStart)
+		internal static PWObject MakeSite(DataBase a_objDataBase, string a_sSite, string a_sFamily, TimeSpan a_tsInterval, DateTime a_dtStart)
 		{
 			PWObject objSite = a_objDataBase.AddPWObject(a_sSite, ObjectType.Site, null);
 			objSite.PhoneNumber = "+447700900123";
@@ -51,16 +47,6 @@ namespace DalleRex.Tests
 			objPressure.AddLoggedDataBlock(a_dtStart + TimeSpan.FromTicks(a_tsInterval.Ticks * 7), new double[] { 33, 34, 35, 36 }, DataUnitsEnum.Metres);
 			a_objDataBase.AddLoggingFunction(objPressure, true);
 			return objSite;
-		}
-
-		private static void WaitFor(Func<bool> a_objCondition)
-		{
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!a_objCondition() && objWatch.ElapsedMilliseconds < 20000)
-			{
-				Thread.Sleep(50);
-			}
-			Assert.True(a_objCondition());
 		}
 
 		[Theory]
@@ -133,87 +119,6 @@ namespace DalleRex.Tests
 				Assert.Equal(DateTime.MaxValue, GapFillExe.GetNextRun(objSettings[2]));
 				objGapFill.Term();
 			}
-		}
-
-		[Fact]
-		public void ADueScheduleSendsFillGapsForAllowedFamiliesAndRecordsTheMessages()
-		{
-			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_sFolder, "data")))
-			{
-				GapFillExe objGapFill = objForm.PlugIns.OfType<GapFillExe>().Single();
-				TestLoggerPlugIn objLogger = new TestLoggerPlugIn();
-				objLogger.Host = objForm;
-				objForm.PlugIns.Add(objLogger);
-				PWObject objSite = MakeSite(objForm.DataBase, "Reservoir", XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), DateTime.Today.AddDays(-2));
-				PWObject objOther = MakeSite(objForm.DataBase, "Tower", "PrimeLog", TimeSpan.FromMinutes(15), DateTime.Today.AddDays(-2));
-				objGapFill.Core.SettingsList.Add(new AutoGapSettings(TimeSpan.FromDays(1), DateTime.Today.AddDays(-2), TimeSpan.FromDays(3), objSite, false));
-				objGapFill.Core.SettingsList.Add(new AutoGapSettings(TimeSpan.FromDays(1), DateTime.Today.AddDays(-2), TimeSpan.FromDays(3), objOther, false));
-				objGapFill.StopFillGaps();
-
-				objForm.Execute(new PlugCmd(this, "", "postinitall", null));
-				WaitFor(() => objGapFill.Core.SettingsList.All(p => p.StartingTime == DateTime.Today));
-
-				// the gaps of the day before yesterday, and the missing data since then up to 96 readings ago
-				Assert.Equal(new[] { "Reservoir 1 " + DateTime.Today.AddDays(-2).ToString("s") + " " + DateTime.Today.AddDays(-1).ToString("s") }, objLogger.Requests);
-				Assert.Equal(2, objGapFill.Core.AssignConfigData(objSite).GapStatistics[DateTime.Today]);
-				Assert.Empty(objGapFill.Core.AssignConfigData(objOther).GapStatistics);
-				objGapFill.Term();
-				XmlElement objSetting = (XmlElement)new ConfigFile().GetXMLElement("AutoGap").FirstChild;
-				Assert.Equal(DateTime.Today.ToString("s"), objSetting.GetAttribute("StartingTime"));
-			}
-		}
-
-		/// <summary>
-		/// A logger plug-in that answers "gapfillallowed" and "fillgaps" as the XiLog plug-in (022) does (one message per gap
-		/// date of its family's sites); it notes every fill request it is handed.
-		/// </summary>
-		private class TestLoggerPlugIn : IPlugBI
-		{
-			public readonly List<string> Requests = new List<string>();
-
-			public bool Exec(PlugCmd a_objCmd)
-			{
-				if (a_objCmd.Cmd == "gapfillallowed")
-				{
-					a_objCmd.ArgOut = XiLogConfig.XILOG_LOGGER_FAMILY;
-					return true;
-				}
-				GapsEventArgs objArgs = a_objCmd.Cmd == "fillgaps" ? ((ArrayList)a_objCmd.ArgIn)[0] as GapsEventArgs : null;
-				if (objArgs == null)
-				{
-					return false;
-				}
-				foreach (Gaps objGaps in objArgs.gapList)
-				{
-					lock (Requests)
-					{
-						Requests.Add(objArgs.sitePWObject.Name + " " + objGaps.Channel + string.Concat(objGaps.GapDates.Select(p => " " + p.ToString("s"))));
-					}
-				}
-				if (objArgs.sitePWObject.LoggerFamily != XiLogConfig.XILOG_LOGGER_FAMILY)
-				{
-					return false;
-				}
-				objArgs.messagesSent = objArgs.gapList.Sum(p => p.GapDates.Count());
-				objArgs.allMessagesSent = true;
-				a_objCmd.ArgOut = a_objCmd.ArgIn;
-				return true;
-			}
-
-			public string PlugID { get { return "TestLogger"; } }
-			public string Name { get { return PlugID; } }
-			public string Version { get { return "1"; } }
-			public IHostBI Host { get; set; }
-			public bool Support(string a_sAction) { return false; }
-			public void Init() { }
-			public void Term() { }
-			public IPlugInForm CreateForm(int a_iFormID, object a_objData) { return null; }
-			public void ApplyProperties(object sender, PlugInPropertiesEventArgs e) { }
-			public PWStatusBarPanel[] StatusBarPanels { get { return null; } }
-			public PWToolBar[] ToolBars { get { return null; } }
-			public PWMenuItem[] MenuItems { get { return null; } }
-			public PWContextMenuItem[] ContextMenuItems(string a_sLoggerFamily, PWObject a_objPWObject) { return null; }
-			public PWTabPage[] PropertyPages { get { return null; } }
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,11 +12,16 @@ using System.Windows.Forms;
 using System.Xml;
 using DalleRex.CommonData;
 using DalleRex.CommonLib;
+using DalleRex.DataBaseLibrary;
+using DalleRex.GapFill;
+using DalleRex.Logger.XiLog.DB;
+using DalleRex.Logger.XiLog.UI;
 using DalleRex.PlugIn;
 using Valmebex.ATSMS.Remote;
 using Valmebex.ATSMS.Remote.Client;
 using Valmebex.ATSMS.Remote.SMS;
 using Valmebex.ATSMSServicePlugIn;
+using Valmebex.Logger.XiLog.HW.Properties;
 using Xunit;
 
 namespace DalleRex.Tests
@@ -253,6 +259,59 @@ namespace DalleRex.Tests
 					objForm.Close();
 					Pump(200);
 				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sOldConfig);
+			}
+		}
+
+		[Fact]
+		public void ADueGapFillOfAXiLogSiteSendsItsReRequestsThroughTheServiceAndRecordsThem()
+		{
+			string sOldConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
+			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "DalleRex.config"));
+			try
+			{
+				// a XiLog site and a site of a family that fills no gaps, both with gaps and due since yesterday
+				string sData = Path.Combine(m_sFolder, "Data"), sSettings = "";
+				DateTime dtStart = DateTime.Today.AddDays(-2);
+				DataBase objDataBase = new DataBase(sData);
+				foreach (string sSite in new[] { "Reservoir", "Tower" })
+				{
+					GapFillTests.MakeSite(objDataBase, sSite, sSite == "Tower" ? "PrimeLog" : XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), dtStart);
+					sSettings += "<Setting Object=\"" + sSite + "\" ObjectType=\"Site\" Frequency=\"1.00:00:00\" StartingTime=\"" + dtStart.ToString("s") + "\" Scope=\"3.00:00:00\" ParentSettings=\"False\"/>";
+				}
+				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Reservoir", PhoneNumber = "07700900123" }, objDataBase);
+				File.WriteAllText(Environment.GetEnvironmentVariable("DALLEREX_CONFIG"), "<Configuration><InternetSMS><EnableSMS>True</EnableSMS><Connection>GSM</Connection><SMSServiceServer>127.0.0.1</SMSServiceServer><SMSServicePort>"
+					+ m_nPort + "</SMSServicePort></InternetSMS><AutoGap>" + sSettings + "</AutoGap></Configuration>");
+				XiLogLoggerPlugIn.m_Database = null;
+
+				using (AppMainForm objHost = new AppMainForm(sData))
+				{
+					objHost.Show();
+					// the pressure re-requests of board 1 for the gap days in the scope, through the XiLog plug-in's SMS logger
+					string[] sSent = null;
+					WaitFor(() => (sSent = ListQueues()).Length == 2);
+					Assert.All(sSent, s => Assert.StartsWith("Send\tSent\t+447700900123\tXiLog\t", s));
+					Assert.Equal(new[] { dtStart, dtStart.AddDays(1) }.Select(d => "#RDRP1=" + d.ToString("dd/MM/yy", CultureInfo.InvariantCulture)), sSent.Select(s => s.Substring(s.LastIndexOf('\t') + 1)));
+					GapFillCore objCore = objHost.PlugIns.OfType<GapFillExe>().Single().Core;
+					WaitFor(() => objCore.AssignConfigData(objHost.DataBase.FindSite("Reservoir")).GapStatistics.ContainsKey(DateTime.Today));
+					Assert.Equal(2, objCore.AssignConfigData(objHost.DataBase.FindSite("Reservoir")).GapStatistics[DateTime.Today]);
+					Assert.Empty(objCore.AssignConfigData(objHost.DataBase.FindSite("Tower")).GapStatistics);
+
+					// the logger's report for the first day becomes readings of the site
+					m_objService.StandardInput.WriteLine("sms +447700900123 !R101=" + dtStart.ToString("dd/MM/yy", CultureInfo.InvariantCulture) + " 00:00,Pressure,Metres,1.5,Metres,30.5,29.5,31.5");
+					Func<LoggingFunction> objReport = () => objHost.DataBase.FindSite("Reservoir").Children.Where(c => c.IsLoggingFunction()).Select(c => objHost.DataBase.GetLoggingFunction(c, true))
+						.FirstOrDefault(f => f.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Pressure);
+					WaitFor(() => objReport() != null);
+					double dReading;
+					Assert.True(objReport().GetReadingContaining(dtStart.AddMinutes(15), out dReading));
+					Assert.Equal(30.5, dReading);
+					objHost.Close();
+				}
+				XmlElement objSetting = (XmlElement)new Valmebex.Utilities.ConfigFile().GetXMLElement("AutoGap").FirstChild;
+				Assert.Equal(DateTime.Today.ToString("s"), objSetting.GetAttribute("StartingTime"));
 			}
 			finally
 			{

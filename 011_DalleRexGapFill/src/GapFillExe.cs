@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Threading;
 using System.Xml;
 using DalleRex.CommonData;
+using DalleRex.CommonLib;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
 using Valmebex.Utilities;
@@ -22,6 +23,9 @@ namespace DalleRex.GapFill
 		private const string SETTINGS_SECTION = "AutoGap";
 
 		private const string SETTING_ELEMENT_NAME = "Setting";
+
+		// How long a request waits for the SMS service plug-in's link (it connects on its own thread at start-up).
+		private static readonly TimeSpan SMS_LINK_WAIT = TimeSpan.FromSeconds(30);
 
 		private IHostBI m_objHost;
 
@@ -132,12 +136,18 @@ namespace DalleRex.GapFill
 
 		/// <summary>
 		///  Hands the request to the logger plug-ins when the site's family allows gap filling; the plug-in that sends
-		///  the messages fills in messagesSent.
+		///  the messages fills in messagesSent. With SMS over GSM on, it first waits (a while at most) for the SMS
+		///  service plug-in to be connected, so that a request due at start-up is not sent before the link is up.
 		/// </summary>
 		private void SendGapRequest(object sender, GapsEventArgs e)
 		{
 			if (e.sitePWObject != null && m_GapFillCore.AllowedLoggerFamilies.Contains(e.sitePWObject.LoggerFamily))
 			{
+				SMSProperties objSMS = new SMSProperties();
+				PlugCmd objIsConnected = new PlugCmd(this, "SMSMessagingService", "isconnected", null);
+				DateTime dtGiveUp = DateTime.Now + SMS_LINK_WAIT;
+				while (objSMS.EnableSMS && objSMS.GSM && DateTime.Now < dtGiveUp && m_objHost.Execute(objIsConnected) && !true.Equals(objIsConnected.ArgOut))
+					Thread.Sleep(100);
 				ArrayList objArgs = new ArrayList();
 				objArgs.Add(e);
 				m_objHost.Execute(new PlugCmd(this, "", "fillgaps", objArgs));
