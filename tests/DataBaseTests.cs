@@ -10,14 +10,11 @@ namespace DalleRex.Tests
 {
 	public class DataBaseTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexDb" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexDb");
 
 		public void Dispose()
 		{
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objFolder.Dispose();
 		}
 
 		private class NotesConfig : LoggerConfig
@@ -40,7 +37,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void ObjectsDataAndConfigComeBackFromTheFolder()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			PWObject objSite = objDataBase.AddPWObject("Site A", ObjectType.Site, objDataBase.AddPWObject("North", ObjectType.Folder, null));
 			objSite.PhoneNumber = "07700 900123";
 			objSite.LoggerFamily = "xilog";
@@ -51,7 +48,7 @@ namespace DalleRex.Tests
 			objConfig.SerialNumber = "X123";
 			objDataBase.SetConfigData(objConfig);
 
-			DataBase objReopened = new DataBase(m_sFolder);
+			DataBase objReopened = new DataBase(m_objFolder.Folder);
 			PWObject objFound = objReopened.FindObject("Site A", ObjectType.Site, null, false);
 			Assert.Equal("North\\Site A", objFound.FullName);
 			Assert.Equal("xilog", objFound.LoggerFamily);
@@ -75,7 +72,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void NewReadingsMergeIntoStoredOnesAndGapsSplitBlocks()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			objDataBase.AddLoggingFunction(Flow(new DateTime(2026, 12, 1, 0, 0, 0), 1, 2), false);
 			objDataBase.AddLoggingFunction(Flow(new DateTime(2026, 12, 1, 0, 15, 0), 5, 6), false);
 			objDataBase.AddLoggingFunction(Flow(new DateTime(2026, 12, 1, 2, 0, 0), 9), false);

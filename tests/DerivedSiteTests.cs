@@ -16,13 +16,13 @@ namespace DalleRex.Tests
 		// Inlet: 5-minute readings in l/s, 10 + i % 7, none from 12:00 to 13:00 on day 2 (readings 432 to 444), so its
 		// second block starts inside the 13:00 sample. Outlet: 15-minute readings in m3/h, alternately 1 and 2 l/s.
 		private const int GAP_FIRST = 432, GAP_END = 445;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexDerived" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexDerived");
 		private readonly DataBase m_objDataBase;
 		private readonly PWObject m_objZone;
 
 		public DerivedSiteTests()
 		{
-			m_objDataBase = new DataBase(m_sFolder);
+			m_objDataBase = new DataBase(m_objFolder.Folder);
 			m_objZone = m_objDataBase.AddPWObject("Zone A", ObjectType.Group, null);
 			m_objDataBase.AddPWObject("Inlet", ObjectType.Site, m_objZone);
 			m_objDataBase.AddPWObject("Outlet", ObjectType.Site, m_objZone);
@@ -37,10 +37,7 @@ namespace DalleRex.Tests
 
 		public void Dispose()
 		{
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objFolder.Dispose();
 		}
 
 		private static double Inlet(int i) { return 10 + i % 7; }
@@ -84,7 +81,7 @@ namespace DalleRex.Tests
 
 			objSite.Save();
 
-			DataBase objReopened = new DataBase(m_sFolder);
+			DataBase objReopened = new DataBase(m_objFolder.Folder);
 			PWObject objStored = objReopened.FindObject("Zone A net", ObjectType.DerivedSite, null, false);
 			Assert.Equal("Zone A\\Zone A net", objStored.FullName);
 			LoggingFunction objDerived = objReopened.GetLoggedData(objStored.Children.Single(c => c.DataObjectType == ObjectType.FLOW));
@@ -152,8 +149,8 @@ namespace DalleRex.Tests
 			objSite.Save();
 
 			Assert.Equal("Zone A net", sOldName);
-			Assert.False(Directory.Exists(Path.Combine(m_sFolder, "Zone A", "Zone A net")));
-			DataBase objReopened = new DataBase(m_sFolder);
+			Assert.False(Directory.Exists(Path.Combine(m_objFolder.Folder, "Zone A", "Zone A net")));
+			DataBase objReopened = new DataBase(m_objFolder.Folder);
 			PWObject objStored = objReopened.FindObject("Zone B net", ObjectType.DerivedSite, null, false);
 			Assert.Equal("Zone B\\Zone B net", objStored.FullName);
 			Assert.Equal("Zone B net", objReopened.GetLoggingFunction(objStored.Children.Single(), false).SiteName);
@@ -164,7 +161,7 @@ namespace DalleRex.Tests
 		public void TheTreeOpensTheEditorOnADerivedSite()
 		{
 			NewSite("Zone A net").Save();
-			using (AppMainForm objForm = new AppMainForm(m_sFolder))
+			using (AppMainForm objForm = new AppMainForm(m_objFolder.Folder))
 			{
 				Assert.Contains(objForm.PlugIns, p => p is DerivedSitePlugIn);
 				Assert.Contains(objForm.CreateContextMenu(m_objZone).MenuItems.Cast<MenuItem>(), m => m.Text == "New derived site...");

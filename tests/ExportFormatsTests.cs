@@ -17,7 +17,7 @@ namespace DalleRex.Tests
 	/// </summary>
 	public class ExportFormatsTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexExport" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexExport");
 		private readonly string m_sData;
 		private readonly string m_sOut;
 		private readonly AppMainForm m_objForm;
@@ -29,8 +29,8 @@ namespace DalleRex.Tests
 		/// </summary>
 		public ExportFormatsTests()
 		{
-			m_sData = Path.Combine(m_sFolder, "data");
-			m_sOut = Path.Combine(m_sFolder, "out");
+			m_sData = Path.Combine(m_objFolder.Folder, "data");
+			m_sOut = Path.Combine(m_objFolder.Folder, "out");
 			Directory.CreateDirectory(m_sOut);
 			DataBase objDataBase = new DataBase(m_sData);
 			AddFunction(objDataBase, "Reservoir", ReadingsTypeEnum.Flow, ReadingsTypeEnum.Pressure);
@@ -42,10 +42,7 @@ namespace DalleRex.Tests
 		{
 			m_objForm.Dispose();
 			LASFile.DataBaseFilePath = "";
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objFolder.Dispose();
 		}
 
 		private static void AddFunction(DataBase a_objDataBase, string a_sSite, ReadingsTypeEnum a_eFlow, ReadingsTypeEnum a_ePressure)
@@ -87,7 +84,7 @@ namespace DalleRex.Tests
 		/// <summary>Points the LAS format at a database file holding the text, and asks it whether it exports.</summary>
 		private bool SetLasDataBase(IPlugInFileFormat a_objLas, string a_sMeters)
 		{
-			string sDataBase = Path.Combine(m_sFolder, "las") + Path.DirectorySeparatorChar;
+			string sDataBase = Path.Combine(m_objFolder.Folder, "las") + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(sDataBase);
 			File.WriteAllText(sDataBase + "meters.db", a_sMeters);
 			a_objLas.GetSettings(Settings("DataBasePath", sDataBase));
@@ -201,9 +198,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void FormatSettingsAreKeptAcrossARestart()
 		{
-			string sConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "DalleRex.config"));
-			try
+			using (new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config")))
 			{
 				Format("cwcdatatimeformat").GetSettings(Settings("DaysCount", "3", "FlowUnit", "m3/h", "PressureUnit", "psig", "TimestampFilename", "False"));
 				SetLasDataBase(Format("Geremi"), "Reservoir");
@@ -216,12 +211,8 @@ namespace DalleRex.Tests
 					XmlElement objSaved = Settings();
 					objRestarted.FileFormats.Single(f => f.FormatID == "cwcdatatimeformat").SaveSettings(objSaved);
 					Assert.Equal("3 m3/h psig False", string.Join(" ", objSaved.Attributes.Cast<XmlAttribute>().Select(a => a.Value)));
-					Assert.Equal(Path.Combine(m_sFolder, "las") + Path.DirectorySeparatorChar, LASFile.DataBaseFilePath);
+					Assert.Equal(Path.Combine(m_objFolder.Folder, "las") + Path.DirectorySeparatorChar, LASFile.DataBaseFilePath);
 				}
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sConfig);
 			}
 		}
 

@@ -15,21 +15,18 @@ namespace DalleRex.Tests
 	/// <summary>Gap detection and the AutoGap schedule of the gap fill plug-in (011); its request path is in SMSTests.</summary>
 	public class GapFillTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexGapFill" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexGapFill");
+		private readonly TempSettings m_objSettings;
 
 		public GapFillTests()
 		{
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "DalleRex.config"));
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config"));
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sConfig);
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		/// <summary>
@@ -54,7 +51,7 @@ namespace DalleRex.Tests
 		[InlineData(30, false)]
 		public void CheckGapsStoresMissingReadingsAndJumpsOfShortIntervalSeries(int a_nMinutes, bool a_bChecked)
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			DateTime dtStart = new DateTime(2026, 3, 2, 6, 0, 0);
 			TimeSpan tsInterval = TimeSpan.FromMinutes(a_nMinutes);
 			PWObject objSite = MakeSite(objDataBase, "Reservoir", XiLogConfig.XILOG_LOGGER_FAMILY, tsInterval, dtStart);
@@ -97,7 +94,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void StartTakesTheSettingsFromTheFileAndInheritsTheParentSchedule()
 		{
-			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_sFolder, "data")))
+			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_objFolder.Folder, "data")))
 			{
 				GapFillExe objGapFill = objForm.PlugIns.OfType<GapFillExe>().Single();
 				PWObject objSite = MakeSite(objForm.DataBase, "Reservoir", XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), DateTime.Today);

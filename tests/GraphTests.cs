@@ -22,14 +22,11 @@ namespace DalleRex.Tests
 	public class GraphTests : IDisposable
 	{
 		private static readonly DateTime START = new DateTime(2026, 12, 1);
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexGraph" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexGraph");
 
 		public void Dispose()
 		{
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objFolder.Dispose();
 		}
 
 		private static LoggingFunction MakeFunction(LoggingFunctionEnum a_eType, ReadingsTypeEnum a_eReadings, DataUnitsEnum a_eUnits, params double[] a_dValues)
@@ -51,7 +48,7 @@ namespace DalleRex.Tests
 		public void ProgramStartsWithTheGraphPlugInBesideIt()
 		{
 			Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Valmebex.GraphPlugin.dll")));
-			using (AppMainForm objForm = new AppMainForm(m_sFolder))
+			using (AppMainForm objForm = new AppMainForm(m_objFolder.Folder))
 			{
 				// WPF is not there under Mono: the host passes over the plug-in's assembly; on Windows it loads it.
 				bool bMono = Type.GetType("Mono.Runtime") != null;
@@ -127,7 +124,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void EventDataIsFoundInTheTreeAndDerivedAtAnInterval()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			PWObject objSite = objDataBase.AddPWObject("Site A", ObjectType.Site, null);
 			objDataBase.AddLoggingFunction(MakeFunction(LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.LitresPerSec, 1), false);
 			File.WriteAllText(Path.Combine(objDataBase.GetDirectoryPath(objSite), "Meter 1" + DataBase.EVENT_DATA_EXTENSION),
@@ -177,7 +174,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void LabelsAreSavedWithTheLoggedData()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			LoggingFunction objFlow = MakeFunction(LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.LitresPerSec, 1, 2);
 			LoggingFunction.DataLabel objLabel = new LoggingFunction.DataLabel(new LoggingFunction.DataLabel.SerialRect(0.5, 1.5, 100, 100), START, "Burst");
 			objLabel.Version = LoggingFunction.DataLabel.VersionEnum.CURRENT_VERSION;

@@ -11,27 +11,24 @@ namespace DalleRex.Tests
 {
 	public class HostTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexHost" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexHost");
 
 		public void Dispose()
 		{
-			if (Directory.Exists(m_sFolder))
-			{
-				Directory.Delete(m_sFolder, true);
-			}
+			m_objFolder.Dispose();
 		}
 
 		[Fact]
 		public void StartShowsTheDataFolderTree()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			PWObject objArea = objDataBase.AddPWObject("North", ObjectType.Folder, null);
 			objDataBase.AddPWObject("Site A", ObjectType.Site, objArea);
 			LoggingFunction objFlow = new LoggingFunction("Flow", "Site A", LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.LitresPerSec, TimeSpan.FromMinutes(15));
 			objFlow.AddLoggedDataBlock(new DateTime(2026, 12, 1), new double[] { 1, 2 }, DataUnitsEnum.LitresPerSec);
 			objDataBase.AddLoggingFunction(objFlow, false);
 
-			using (AppMainForm objForm = new AppMainForm(Program.GetDataFolder(new string[] { m_sFolder })))
+			using (AppMainForm objForm = new AppMainForm(Program.GetDataFolder(new string[] { m_objFolder.Folder })))
 			{
 				TreeNode objRoot = objForm.Tree.Nodes[0];
 				TreeNode objSite = objRoot.Nodes[0].Nodes[0];
@@ -45,7 +42,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void StartsOnAMissingFolderAndRoutesCommandsToTheDataBase()
 		{
-			using (AppMainForm objForm = new AppMainForm(m_sFolder))
+			using (AppMainForm objForm = new AppMainForm(m_objFolder.Folder))
 			{
 				Assert.Empty(objForm.Tree.Nodes[0].Nodes);
 				LoggingFunction objPressure = new LoggingFunction("Pressure", "Site B", LoggingFunctionEnum.Pressure, ReadingsTypeEnum.Average, DataUnitsEnum.Metres, TimeSpan.FromMinutes(5));
@@ -55,7 +52,7 @@ namespace DalleRex.Tests
 				objForm.RefreshTree();
 
 				Assert.Equal("Site B", objForm.Tree.Nodes[0].Nodes[0].Text);
-				Assert.True(Directory.Exists(m_sFolder));
+				Assert.True(Directory.Exists(m_objFolder.Folder));
 			}
 		}
 	}

@@ -5,10 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
-using M5BoardSim;
 using M5FlashLib;
 using Xunit;
+using M5Board = DeviceSimulator.M5Board;
 
 namespace DalleRex.Tests
 {
@@ -37,18 +36,18 @@ namespace DalleRex.Tests
 		[InlineData("fw.bin", "MV110_P2 V1.00  ", 5000, false, 0, 0)]
 		public void M5fParser_ReadsTypeCardAndFamily(string name, string id, int size, bool ok, byte type, byte family)
 		{
-			string dir = TempDir();
-			string file = Path.Combine(dir, name);
-			File.WriteAllBytes(file, M5fImage(id, size));
-			M5FHandle m5f = new M5FHandle { vfPathNameFileName = file };
-			Assert.Equal(ok, m5f.M5FHandleMain());
-			if ( ok ) {
-				Assert.Equal(type, m5f.vfFileType);
-				Assert.Equal(family, m5f.vfProcFamilyM5f);
-				Assert.Equal(id.Substring(0, 5), m5f.vfCardM5f);
-				Assert.Equal(File.ReadAllBytes(file), m5f.vfFileData);
+			using ( TempFolder dir = new TempFolder("m5test-", true) ) {
+				string file = Path.Combine(dir.Folder, name);
+				File.WriteAllBytes(file, M5fImage(id, size));
+				M5FHandle m5f = new M5FHandle { vfPathNameFileName = file };
+				Assert.Equal(ok, m5f.M5FHandleMain());
+				if ( ok ) {
+					Assert.Equal(type, m5f.vfFileType);
+					Assert.Equal(family, m5f.vfProcFamilyM5f);
+					Assert.Equal(id.Substring(0, 5), m5f.vfCardM5f);
+					Assert.Equal(File.ReadAllBytes(file), m5f.vfFileData);
+				}
 			}
-			Directory.Delete(dir, true);
 		}
 
 		[Theory]
@@ -59,21 +58,21 @@ namespace DalleRex.Tests
 		[InlineData("family", "Bootloader not compatible with RX21A")]
 		public void MotParser_LoadsImageOrNamesTheFault(string fault, string error)
 		{
-			string dir = TempDir();
-			byte[] image = BootImage(4096);
-			string file = Path.Combine(dir, "boot.mot");
-			File.WriteAllText(file, Mot(image, fault == "family" ? "M5LDR_C0" : "M5LDR_B3", fault));
-			MOTHandle mot = new MOTHandle { vfPathNameFileName = file, micro = 0 };
-			Assert.Equal(error == null, mot.MotHandleMain());
-			if ( error == null ) {
-				Assert.Equal(3, mot.BoardFromHeaderMot);
-				Assert.Equal(image.Length, mot.vfDataLength);
-				Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
-				Assert.Equal(M5Board.Sum32(image), mot.vfUserBootChecksum);
-			} else {
-				Assert.Contains(error, mot.vfMOTErrorHandle);
+			using ( TempFolder dir = new TempFolder("m5test-", true) ) {
+				byte[] image = BootImage(4096);
+				string file = Path.Combine(dir.Folder, "boot.mot");
+				File.WriteAllText(file, Mot(image, fault == "family" ? "M5LDR_C0" : "M5LDR_B3", fault));
+				MOTHandle mot = new MOTHandle { vfPathNameFileName = file, micro = 0 };
+				Assert.Equal(error == null, mot.MotHandleMain());
+				if ( error == null ) {
+					Assert.Equal(3, mot.BoardFromHeaderMot);
+					Assert.Equal(image.Length, mot.vfDataLength);
+					Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
+					Assert.Equal(M5Board.Sum32(image), mot.vfUserBootChecksum);
+				} else {
+					Assert.Contains(error, mot.vfMOTErrorHandle);
+				}
 			}
-			Directory.Delete(dir, true);
 		}
 
 		[Fact]
@@ -107,13 +106,6 @@ namespace DalleRex.Tests
 		}
 
 		#region files
-		private static string TempDir()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "m5test-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			return dir;
-		}
-
 		private static byte[] M5fImage(string id, int size)
 		{
 			byte[] data = new byte[size];
@@ -162,25 +154,18 @@ namespace DalleRex.Tests
 		/// </summary>
 		private sealed class SimulatedBoard : IDisposable
 		{
-			public readonly string Dir = TempDir();
+			private readonly TempFolder m_Dir = new TempFolder("m5test-", true);
 			public readonly M5Board Board;
-			private readonly Process m_Socat;
-			private readonly FileStream m_In, m_Out;
-			private readonly Thread m_Thread;
+			private readonly DeviceLine m_Line;
 
-			private string HostPort { get { return Path.Combine(Dir, "host"); } }
+			public string Dir { get { return m_Dir.Folder; } }
+			/// <summary>The host end of the line (DeviceLine's "pc").</summary>
+			private string HostPort { get { return Path.Combine(Dir, "pc"); } }
 
 			public SimulatedBoard()
 			{
-				string board = Path.Combine(Dir, "board");
-				m_Socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + board + " pty,raw,echo=0,link=" + HostPort) { UseShellExecute = false });
-				for ( int i = 0 ; i < 50 && !(File.Exists(board) && File.Exists(HostPort)) ; i++ ) Thread.Sleep(100);
-				m_In = new FileStream(board, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-				m_Out = new FileStream(board, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-				M5BoardSim.Program.MakeRaw(m_In);
 				Board = new M5Board(HostPort + ".cbus");
-				m_Thread = new Thread(() => Board.Run(m_In, m_Out)) { IsBackground = true };
-				m_Thread.Start();
+				m_Line = new DeviceLine(Dir, 0, Board.Serve);
 			}
 
 			/// <summary>
@@ -209,12 +194,8 @@ namespace DalleRex.Tests
 
 			public void Dispose()
 			{
-				if ( !m_Socat.HasExited ) m_Socat.Kill();
-				m_Socat.WaitForExit(5000);
-				m_Thread.Join(5000);
-				m_In.Dispose();
-				m_Out.Dispose();
-				Directory.Delete(Dir, true);
+				m_Line.Dispose();
+				m_Dir.Dispose();
 			}
 		}
 	}

@@ -71,8 +71,8 @@ namespace DalleRex.Tests
 		[Fact]
 		public void Update_DownloadsTheFilesOfBothManifestsInsideTheDestinationOnly()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "m5link-" + Guid.NewGuid().ToString("N"));
-			string server = Path.Combine(dir, "server"), dest = Path.Combine(dir, "dest");
+			TempFolder dir = new TempFolder("m5link-");
+			string server = Path.Combine(dir.Folder, "server"), dest = Path.Combine(dir.Folder, "dest");
 			Directory.CreateDirectory(Path.Combine(server, "lang"));
 			Directory.CreateDirectory(Path.Combine(server, "FTDI"));
 			File.WriteAllText(Path.Combine(server, "ManifestRenrorix.ini"), "---\r\n\r\n\r\nPanel.exe\r\n1.0.0.7\r\n11\r\nlang\\it.txt\r\n1.0.0.0\r\n5\r\n..\\outside.txt\r\n1.0.0.0\r\n3\r\n");
@@ -108,12 +108,12 @@ namespace DalleRex.Tests
 				Assert.Equal("hello panel", File.ReadAllText(Path.Combine(dest, "Panel.exe")));
 				Assert.Equal("ciao!", File.ReadAllText(Path.Combine(dest, "lang", "it.txt")));
 				Assert.Equal("inf!", File.ReadAllText(Path.Combine(dest, "FTDI", "ftdibus.inf")));
-				Assert.False(File.Exists(Path.Combine(dir, "outside.txt")));
+				Assert.False(File.Exists(Path.Combine(dir.Folder, "outside.txt")));
 			} finally {
 				ClassHTTP.ConnParams.FtpPath_Renrorix = pathRenrorix;
 				ClassHTTP.ConnParams.FtpPath_FTDI = pathFtdi;
 				http.Stop();
-				Directory.Delete(dir, true);
+				dir.Dispose();
 			}
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,20 +16,14 @@ namespace DalleRex.Tests
 	public class PrimeLogTests : IDisposable
 	{
 		private const int PORT = 51;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "primelog-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sDevice;
-		private readonly Process m_objSocat;
+		private readonly TempFolder m_objFolder = new TempFolder("primelog-", true);
+		private readonly PtyPair m_objPair;
 		private readonly RxTx m_objRxTx = new RxTx();
 
 		public PrimeLogTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			string sHost = Path.Combine(m_sFolder, "host");
-			m_sDevice = Path.Combine(m_sFolder, "device");
-			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sHost, m_sDevice)) { UseShellExecute = false });
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!(File.Exists(sHost) && File.Exists(m_sDevice)) && objWatch.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-			Environment.SetEnvironmentVariable("DALLEREX_COM" + PORT, sHost);
+			m_objPair = new PtyPair(Path.Combine(m_objFolder.Folder, "host"), Path.Combine(m_objFolder.Folder, "device"));
+			Environment.SetEnvironmentVariable("DALLEREX_COM" + PORT, m_objPair.Host);
 			try
 			{
 				m_objRxTx.SetUpConnection(new SerialPortSettings(PORT, BaudRate.BAUDRATE_9600, Parity.None, 8, StopBits.OneStopBit, FlowControl.NONE));
@@ -48,9 +41,8 @@ namespace DalleRex.Tests
 			m_objRxTx.Serial.Dispose();
 			m_objRxTx.Modem.Dispose();
 			// closing the line ends the simulator and the test's logger threads
-			if (!m_objSocat.HasExited) m_objSocat.Kill();
-			m_objSocat.WaitForExit(5000);
-			Directory.Delete(m_sFolder, true);
+			m_objPair.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		[Fact]
@@ -144,7 +136,7 @@ namespace DalleRex.Tests
 		//----------------------------------------------------------------
 		private void StartSimulator()
 		{
-			Thread objThread = new Thread(() => new DeviceSimulator.PrimeLog().Run(m_sDevice, new string[0]));
+			Thread objThread = new Thread(() => new DeviceSimulator.PrimeLog().Run(m_objPair.Device, new string[0]));
 			objThread.IsBackground = true;
 			objThread.Start();
 		}
@@ -152,19 +144,17 @@ namespace DalleRex.Tests
 		/// <summary>The test as the logger: echoes each request it gets and answers it with the next reply.</summary>
 		private void StartLogger(List<byte[]> a_lstRequests, params byte[][] a_arReplies)
 		{
-			FileStream objInput = new FileStream(m_sDevice, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-			FileStream objOutput = new FileStream(m_sDevice, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+			DeviceSimulator.PtyPort objPort = new DeviceSimulator.PtyPort(m_objPair.Device);
 			Thread objThread = new Thread(() =>
 			{
 				try
 				{
-					using (objInput)
-					using (objOutput)
+					using (objPort)
 					foreach (byte[] arReply in a_arReplies)
 					{
 						List<byte> lstFrame = null;
 						int nByte;
-						while ((nByte = objInput.ReadByte()) >= 0)
+						while ((nByte = objPort.Input.ReadByte()) >= 0)
 						{
 							if (nByte == 0x81) lstFrame = new List<byte>();
 							if (lstFrame == null) continue;
@@ -173,9 +163,9 @@ namespace DalleRex.Tests
 						}
 						if (lstFrame == null) return;
 						lock (a_lstRequests) a_lstRequests.Add(lstFrame.ToArray());
-						objOutput.Write(lstFrame.ToArray(), 0, lstFrame.Count);
-						objOutput.Write(arReply, 0, arReply.Length);
-						objOutput.Flush();
+						objPort.Output.Write(lstFrame.ToArray(), 0, lstFrame.Count);
+						objPort.Output.Write(arReply, 0, arReply.Length);
+						objPort.Output.Flush();
 					}
 				}
 				catch (IOException)

@@ -3,13 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DalleRex.PlugIn;
 using Valmebex.Logger.PrimeMag.UI;
 using Valmebex.Logger.PrimeProbe2;
 using Valmebex.Logger.PrimeProbe2.UI;
 using Xunit;
+using static DalleRex.Tests.TestSupport;
 
 namespace DalleRex.Tests
 {
@@ -21,40 +21,27 @@ namespace DalleRex.Tests
 	public class PrimeProbeTests : IDisposable
 	{
 		private const int cfPort = 52;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "probe-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sPreviousConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-		private readonly Process m_objSocat;
-		private readonly FileStream m_objIn, m_objOut;
+		private readonly TempFolder m_objFolder = new TempFolder("probe-", true);
+		private readonly TempSettings m_objSettings;
+		private readonly DeviceLine m_objLine;
 		private readonly DeviceSimulator.PrimeProbe2 m_objSim = new DeviceSimulator.PrimeProbe2();
 		private readonly AppMainForm m_objHost;
 
 		public PrimeProbeTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "settings.xml"));
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "settings.xml"));
 			new Valmebex.Utilities.ConfigFile().SetInteger(PrimeProbe2Logger.SETTINGS_SECTION, "Port", cfPort);
-			string sPC = Path.Combine(m_sFolder, "pc"), sDevice = Path.Combine(m_sFolder, "probe");
-			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sPC, sDevice)) { UseShellExecute = false });
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!(File.Exists(sPC) && File.Exists(sDevice)) && objWatch.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-			Environment.SetEnvironmentVariable("DALLEREX_COM" + cfPort, sPC);
-			m_objIn = new FileStream(sDevice, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-			m_objOut = new FileStream(sDevice, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-			DeviceSimulator.XiLog.MakeRaw(m_objIn);
-			new Thread(() => m_objSim.Serve(m_objIn, m_objOut)) { IsBackground = true }.Start();
-			m_objHost = new AppMainForm(Path.Combine(m_sFolder, "data"));
+			m_objLine = new DeviceLine(m_objFolder.Folder, cfPort, m_objSim.Serve);
+			m_objHost = new AppMainForm(Path.Combine(m_objFolder.Folder, "data"));
 			m_objHost.Show();
 		}
 
 		public void Dispose()
 		{
 			m_objHost.Dispose();
-			if (!m_objSocat.HasExited) m_objSocat.Kill();
-			m_objSocat.WaitForExit(5000);
-			m_objIn.Dispose();
-			m_objOut.Dispose();
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sPreviousConfig);
-			Directory.Delete(m_sFolder, true);
+			m_objLine.Dispose();
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		/// <summary>Opens the window from the Tools menu item of the plug-in.</summary>
@@ -69,18 +56,6 @@ namespace DalleRex.Tests
 		private static T Field<T>(Form a_objForm, string a_sName)
 		{
 			return (T)a_objForm.GetType().GetField(a_sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(a_objForm);
-		}
-
-		/// <summary>Runs the window's messages until the condition holds; fails after the time-out.</summary>
-		private static void WaitFor(Func<bool> a_objCondition, string a_sWhat, int a_nMilliseconds = 15000)
-		{
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!a_objCondition())
-			{
-				Assert.True(objWatch.ElapsedMilliseconds < a_nMilliseconds, "timed out waiting for " + a_sWhat);
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
 		}
 
 		[Fact]

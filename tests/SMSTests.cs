@@ -23,6 +23,7 @@ using Valmebex.ATSMS.Remote.SMS;
 using Valmebex.ATSMSServicePlugIn;
 using Valmebex.Logger.XiLog.HW.Properties;
 using Xunit;
+using static DalleRex.Tests.TestSupport;
 
 namespace DalleRex.Tests
 {
@@ -113,11 +114,10 @@ namespace DalleRex.Tests
 	[Collection("SMS service")]
 	public class SMSServiceTests : IDisposable
 	{
-		private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(15);
 		private readonly Process m_objService;
 		private readonly List<string> m_objOutput = new List<string>();
 		private readonly int m_nPort;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexSMS" + Guid.NewGuid().ToString("N"));
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexSMS", true);
 
 		public SMSServiceTests()
 		{
@@ -133,7 +133,6 @@ namespace DalleRex.Tests
 			m_objService.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (m_objOutput) { m_objOutput.Add(e.Data ?? ""); } };
 			m_objService.BeginOutputReadLine();
 			WaitFor(() => Output().Any(s => s.StartsWith("SMS service on port")));
-			Directory.CreateDirectory(m_sFolder);
 		}
 
 		public void Dispose()
@@ -143,7 +142,7 @@ namespace DalleRex.Tests
 				m_objService.Kill();
 			}
 			m_objService.WaitForExit(5000);
-			Directory.Delete(m_sFolder, true);
+			m_objFolder.Dispose();
 		}
 
 		private string[] Output()
@@ -152,24 +151,6 @@ namespace DalleRex.Tests
 			{
 				return m_objOutput.ToArray();
 			}
-		}
-
-		/// <summary>Waits, pumping the window messages, until the condition holds; fails after the time-out.</summary>
-		private static void WaitFor(Func<bool> a_objCondition)
-		{
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!a_objCondition())
-			{
-				Assert.True(objWatch.Elapsed < TIMEOUT, "timed out");
-				Application.DoEvents();
-				Thread.Sleep(50);
-			}
-		}
-
-		private static void Pump(int a_nMilliseconds)
-		{
-			Stopwatch objWatch = Stopwatch.StartNew();
-			WaitFor(() => objWatch.ElapsedMilliseconds >= a_nMilliseconds);
 		}
 
 		/// <summary>The service's queues ("list"): one line per message, type, status, phone, logger type, time, text.</summary>
@@ -216,12 +197,9 @@ namespace DalleRex.Tests
 		[Fact]
 		public void PlugInInTheProgramSendsForALoggerAndHandsItItsSMS()
 		{
-			string sConfig = Path.Combine(m_sFolder, "DalleRex.config");
-			string sOldConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sConfig);
-			try
+			using (new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config")))
 			{
-				using (AppMainForm objHost = new AppMainForm(Path.Combine(m_sFolder, "Data")))
+				using (AppMainForm objHost = new AppMainForm(Path.Combine(m_objFolder.Folder, "Data")))
 				{
 					SMSMessagesPlugIn objPlugIn = objHost.PlugIns.OfType<SMSMessagesPlugIn>().Single();
 					PlugCmd objIsConnected = new PlugCmd(this, "SMSMessagingService", "isconnected", null);
@@ -260,21 +238,15 @@ namespace DalleRex.Tests
 					Pump(200);
 				}
 			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sOldConfig);
-			}
 		}
 
 		[Fact]
 		public void ADueGapFillOfAXiLogSiteSendsItsReRequestsThroughTheServiceAndRecordsThem()
 		{
-			string sOldConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "DalleRex.config"));
-			try
+			using (TempSettings objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config")))
 			{
 				// a XiLog site and a site of a family that fills no gaps, both with gaps and due since yesterday
-				string sData = Path.Combine(m_sFolder, "Data"), sSettings = "";
+				string sData = Path.Combine(m_objFolder.Folder, "Data"), sSettings = "";
 				DateTime dtStart = DateTime.Today.AddDays(-2);
 				DataBase objDataBase = new DataBase(sData);
 				foreach (string sSite in new[] { "Reservoir", "Tower" })
@@ -283,7 +255,7 @@ namespace DalleRex.Tests
 					sSettings += "<Setting Object=\"" + sSite + "\" ObjectType=\"Site\" Frequency=\"1.00:00:00\" StartingTime=\"" + dtStart.ToString("s") + "\" Scope=\"3.00:00:00\" ParentSettings=\"False\"/>";
 				}
 				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Reservoir", PhoneNumber = "07700900123" }, objDataBase);
-				File.WriteAllText(Environment.GetEnvironmentVariable("DALLEREX_CONFIG"), "<Configuration><InternetSMS><EnableSMS>True</EnableSMS><Connection>GSM</Connection><SMSServiceServer>127.0.0.1</SMSServiceServer><SMSServicePort>"
+				File.WriteAllText(objSettings.File, "<Configuration><InternetSMS><EnableSMS>True</EnableSMS><Connection>GSM</Connection><SMSServiceServer>127.0.0.1</SMSServiceServer><SMSServicePort>"
 					+ m_nPort + "</SMSServicePort></InternetSMS><AutoGap>" + sSettings + "</AutoGap></Configuration>");
 				XiLogLoggerPlugIn.m_Database = null;
 
@@ -312,10 +284,6 @@ namespace DalleRex.Tests
 				}
 				XmlElement objSetting = (XmlElement)new Valmebex.Utilities.ConfigFile().GetXMLElement("AutoGap").FirstChild;
 				Assert.Equal(DateTime.Today.ToString("s"), objSetting.GetAttribute("StartingTime"));
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sOldConfig);
 			}
 		}
 

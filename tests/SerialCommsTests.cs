@@ -15,20 +15,16 @@ namespace DalleRex.Tests
 	/// </summary>
 	public class SerialCommsTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "serialcomms-" + Guid.NewGuid().ToString("N"));
-		private readonly Process m_objSocat;
+		private readonly TempFolder m_objFolder = new TempFolder("serialcomms-", true);
+		private readonly PtyPair m_objPair;
 		private readonly SerialPort m_objA = new SerialPort();
 		private readonly SerialPort m_objB = new SerialPort();
 
 		public SerialCommsTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			string sA = Path.Combine(m_sFolder, "a"), sB = Path.Combine(m_sFolder, "b");
-			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sA, sB)) { UseShellExecute = false });
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!(File.Exists(sA) && File.Exists(sB)) && objWatch.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-			Environment.SetEnvironmentVariable("DALLEREX_COM41", sA);
-			Environment.SetEnvironmentVariable("DALLEREX_COM42", sB);
+			m_objPair = new PtyPair(Path.Combine(m_objFolder.Folder, "a"), Path.Combine(m_objFolder.Folder, "b"));
+			Environment.SetEnvironmentVariable("DALLEREX_COM41", m_objPair.Host);
+			Environment.SetEnvironmentVariable("DALLEREX_COM42", m_objPair.Device);
 			m_objA.TimeoutPeriod = 2;
 			m_objB.TimeoutPeriod = 2;
 			try
@@ -48,9 +44,8 @@ namespace DalleRex.Tests
 		{
 			m_objA.Dispose();
 			m_objB.Dispose();
-			if (!m_objSocat.HasExited) m_objSocat.Kill();
-			m_objSocat.WaitForExit(5000);
-			Directory.Delete(m_sFolder, true);
+			m_objPair.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		[Theory]

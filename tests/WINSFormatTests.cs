@@ -13,8 +13,8 @@ namespace DalleRex.Tests
 {
 	public class WINSFormatTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "dalleRexWINS" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
+		private readonly TempFolder m_objFolder = new TempFolder("dalleRexWINS", true);
+		private readonly TempSettings m_objSettings;
 
 		// A XiLog file of two channels: a flow with its total and a differential pressure with its minimum and maximum.
 		private static readonly string[] XILOG_FILE = {
@@ -25,19 +25,18 @@ namespace DalleRex.Tests
 
 		public WINSFormatTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "DalleRex.config"));
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config"));
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sConfig);
-			Directory.Delete(m_sFolder, true);
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		private string WriteFile(string a_sName, params string[] a_sLines)
 		{
-			string sPath = Path.Combine(m_sFolder, a_sName);
+			string sPath = Path.Combine(m_objFolder.Folder, a_sName);
 			File.WriteAllLines(sPath, a_sLines);
 			return sPath;
 		}
@@ -60,7 +59,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void ImportPutsTheChannelsAndTheirDailySummariesUnderTheSite()
 		{
-			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_sFolder, "data")))
+			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_objFolder.Folder, "data")))
 			{
 				Import(objForm, WriteFile("riverside.wins", XILOG_FILE));
 
@@ -89,9 +88,9 @@ namespace DalleRex.Tests
 		[InlineData("CustomWINS", "Riverside Riverside - flow.prn", "'ch',1,'flow','l/s'")]
 		public void ExportWritesTheSiteInTheFormat(string a_sFormatID, string a_sFile, string a_sLine)
 		{
-			string sOut = Path.Combine(m_sFolder, "out");
+			string sOut = Path.Combine(m_objFolder.Folder, "out");
 			Directory.CreateDirectory(sOut);
-			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_sFolder, "data")))
+			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_objFolder.Folder, "data")))
 			{
 				Import(objForm, WriteFile("riverside.wins", XILOG_FILE));
 				PWObject objSite = objForm.DataBase.FindObject("Riverside", ObjectType.Site, null, false);
@@ -108,7 +107,7 @@ namespace DalleRex.Tests
 				if (a_sFormatID == "WINS")
 				{
 					// A WINS export imported again gives the same times and values.
-					using (AppMainForm objOther = new AppMainForm(Path.Combine(m_sFolder, "other")))
+					using (AppMainForm objOther = new AppMainForm(Path.Combine(m_objFolder.Folder, "other")))
 					{
 						Import(objOther, Path.Combine(sOut, a_sFile));
 						DateTime dtStart;
@@ -123,9 +122,9 @@ namespace DalleRex.Tests
 		[Fact]
 		public void TimedCustomWINSExportRunsOnceAtItsTime()
 		{
-			string sOut = Path.Combine(m_sFolder, "timed");
+			string sOut = Path.Combine(m_objFolder.Folder, "timed");
 			Directory.CreateDirectory(sOut);
-			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_sFolder, "data")))
+			using (AppMainForm objForm = new AppMainForm(Path.Combine(m_objFolder.Folder, "data")))
 			{
 				Import(objForm, WriteFile("riverside.wins", XILOG_FILE));
 				CustomWINSFileExport objCustom = (CustomWINSFileExport)objForm.FileFormats.Single(f => f.FormatID == "CustomWINS");
@@ -176,7 +175,7 @@ namespace DalleRex.Tests
 			Assert.Equal(-1.25, ((ChannelData)objFile.Channels[0]).Min);
 			objFile.ChannelType = "DifferentialPressure";
 			objFile.Flags = WINSFileDataFlags.Site | WINSFileDataFlags.MinimumPressure | WINSFileDataFlags.ChannelDesc | WINSFileDataFlags.TimeInfo;
-			string sOut = Path.Combine(m_sFolder, "out.prn");
+			string sOut = Path.Combine(m_objFolder.Folder, "out.prn");
 			System.Globalization.CultureInfo objCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
 			try

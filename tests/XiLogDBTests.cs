@@ -22,19 +22,18 @@ namespace DalleRex.Tests
 	/// </summary>
 	public class XiLogDBTests : IDisposable
 	{
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "xilogdb-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sPreviousConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
+		private readonly TempFolder m_objFolder = new TempFolder("xilogdb-", true);
+		private readonly TempSettings m_objSettings;
 
 		public XiLogDBTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", Path.Combine(m_sFolder, "settings.xml"));
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "settings.xml"));
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sPreviousConfig);
-			Directory.Delete(m_sFolder, true);
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		private static XiLogProperties Site()
@@ -70,7 +69,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void SiteConfiguration_IsSavedToTheDatabaseAndXmlAndLoadedBack()
 		{
-			using (AppMainForm objForm = new AppMainForm(m_sFolder))
+			using (AppMainForm objForm = new AppMainForm(m_objFolder.Folder))
 			{
 				DataBase objDataBase = objForm.DataBase;
 				XiLogConfig.Save(Site(), objDataBase);
@@ -98,7 +97,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void LoadingAnotherLoggerTypeIntoSetProperties_Fails()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			XiLogConfig.Save(Site(), objDataBase);
 			XiLogProperties objOther = new XiLogProperties("XiLog 2i");
 			Assert.ThrowsAny<Exception>(() => XiLogConfig.Load(objOther, objDataBase, objDataBase.FindSite("Reservoir 2")));
@@ -147,7 +146,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void AlarmSMS_BecomesAGSMEventOfTheSite()
 		{
-			DataBase objDataBase = new DataBase(m_sFolder);
+			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			// the layout AlarmData reads: the date, time and text are the 3rd, 4th and following space-separated fields after the name
 			AlarmData objAlarm = new AlarmData("07700900123", "!Alarm:\"Test_03\"  17/05/2011 9:00:00PM High Pressure Alarm", objDataBase);
 			Assert.Equal("Test_03", objAlarm.SiteName);
@@ -155,7 +154,7 @@ namespace DalleRex.Tests
 			objAlarm.Save();
 
 			PWObject objEvent = objDataBase.FindObject("GSM Events", ObjectType.EventData, objDataBase.FindSite("Test_03"), true);
-			SystemEventEntry objEntry = (SystemEventEntry)new DataBase(m_sFolder).GetEventData(objEvent).Events.Cast<object>().Single();
+			SystemEventEntry objEntry = (SystemEventEntry)new DataBase(m_objFolder.Folder).GetEventData(objEvent).Events.Cast<object>().Single();
 			// the year is always the current one; the hour is read without its AM/PM
 			Assert.Equal(new DateTime(DateTime.Now.Year, 5, 17, 9, 0, 0), objEntry.EventTime);
 			Assert.Equal("Alarm: High Pressure Alarm ", objEntry.Text);
@@ -168,7 +167,7 @@ namespace DalleRex.Tests
 		[Fact]
 		public void PSSHostFile_IsImported()
 		{
-			string sFile = Path.Combine(m_sFolder, "+447700900123.pss");
+			string sFile = Path.Combine(m_objFolder.Folder, "+447700900123.pss");
 			File.WriteAllLines(sFile, new[]
 			{
 				"[General]", "LoggerType=XiLog 4", "SiteName=North/Res", "SiteNotes=tower", "CommissioningModeEnabled=1",
@@ -200,11 +199,11 @@ namespace DalleRex.Tests
 		[InlineData("")]
 		public void PSSHostFile_WithoutALoggerType_IsRefused(string a_sText)
 		{
-			string sFile = Path.Combine(m_sFolder, "site.pss");
+			string sFile = Path.Combine(m_objFolder.Folder, "site.pss");
 			File.WriteAllText(sFile, a_sText);
 			XiLogHostImporter objImporter = new XiLogHostImporter();
 			Assert.False(objImporter.Import(sFile));
-			Assert.Throws<Exception>(() => objImporter.Import(Path.Combine(m_sFolder, "missing.pss")));
+			Assert.Throws<Exception>(() => objImporter.Import(Path.Combine(m_objFolder.Folder, "missing.pss")));
 		}
 	}
 }

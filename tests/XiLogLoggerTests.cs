@@ -24,29 +24,17 @@ namespace DalleRex.Tests
 	public class XiLogLoggerTests : IDisposable
 	{
 		private const int cfPort = 51;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "xilog-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sConfig;
-		private readonly string m_sPreviousConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-		private readonly Process m_objSocat;
-		private readonly FileStream m_objIn, m_objOut;
+		private readonly TempFolder m_objFolder = new TempFolder("xilog-", true);
+		private readonly TempSettings m_objSettings;
+		private readonly DeviceLine m_objLine;
 		private readonly DeviceSimulator.XiLog m_objSim = new DeviceSimulator.XiLog();
 		private readonly XiLogLogger m_objLogger;
 
 		public XiLogLoggerTests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			m_sConfig = Path.Combine(m_sFolder, "settings.xml");
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sConfig);
-			string sPC = Path.Combine(m_sFolder, "pc"), sDevice = Path.Combine(m_sFolder, "logger");
-			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sPC, sDevice)) { UseShellExecute = false });
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!(File.Exists(sPC) && File.Exists(sDevice)) && objWatch.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-			Environment.SetEnvironmentVariable("DALLEREX_COM" + cfPort, sPC);
-			m_objIn = new FileStream(sDevice, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-			m_objOut = new FileStream(sDevice, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-			DeviceSimulator.XiLog.MakeRaw(m_objIn);
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "settings.xml"));
 			m_objSim.Init();
-			new Thread(() => m_objSim.Serve(m_objIn, m_objOut)) { IsBackground = true }.Start();
+			m_objLine = new DeviceLine(m_objFolder.Folder, cfPort, m_objSim.Serve);
 			m_objLogger = new XiLogLogger(CommsType.Serial, cfPort);
 			m_objLogger.SerialPort.TimeoutPeriod = 2;
 			// the settings' 50 ms between bytes are for a real line; the pty needs none
@@ -57,12 +45,9 @@ namespace DalleRex.Tests
 		public void Dispose()
 		{
 			m_objLogger.Dispose();
-			if (!m_objSocat.HasExited) m_objSocat.Kill();
-			m_objSocat.WaitForExit(5000);
-			m_objIn.Dispose();
-			m_objOut.Dispose();
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sPreviousConfig);
-			Directory.Delete(m_sFolder, true);
+			m_objLine.Dispose();
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		private XiLogProperties Upload()

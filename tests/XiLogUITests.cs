@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.CommonLib;
@@ -15,6 +13,7 @@ using Valmebex.Logger.XiLog.HW;
 using Valmebex.Logger.XiLog.HW.Properties;
 using Valmebex.Utilities;
 using Xunit;
+using static DalleRex.Tests.TestSupport;
 using ConnectionMode = DalleRex.Logger.XiLog.UI.XiLogLoggerPlugIn.ConnectionMode;
 
 namespace DalleRex.Tests
@@ -27,35 +26,23 @@ namespace DalleRex.Tests
 	public class XiLogUITests : IDisposable
 	{
 		private const int cfPort = 52;
-		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "xilogui-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_sPreviousConfig = Environment.GetEnvironmentVariable("DALLEREX_CONFIG");
-		private readonly Process m_objSocat;
-		private readonly FileStream m_objIn, m_objOut;
+		private readonly TempFolder m_objFolder = new TempFolder("xilogui-", true);
+		private readonly TempSettings m_objSettings;
+		private readonly DeviceLine m_objLine;
 		private readonly DeviceSimulator.XiLog m_objSim = new DeviceSimulator.XiLog();
 		private readonly AppMainForm m_objHost;
 		private readonly XiLogLoggerPlugIn m_objPlugIn;
 
 		public XiLogUITests()
 		{
-			Directory.CreateDirectory(m_sFolder);
-			string sConfig = Path.Combine(m_sFolder, "settings.xml");
-			File.WriteAllText(sConfig, "<Configuration><XiLog><Port>" + cfPort + "</Port><SendDelay>0</SendDelay><ReceiveDelay>0</ReceiveDelay><Timeout>2</Timeout></XiLog>"
+			m_objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "settings.xml"), "<Configuration><XiLog><Port>" + cfPort + "</Port><SendDelay>0</SendDelay><ReceiveDelay>0</ReceiveDelay><Timeout>2</Timeout></XiLog>"
 				+ "<InternetSMS><EnableSMS>True</EnableSMS><Connection>Internet</Connection></InternetSMS></Configuration>");
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", sConfig);
-			string sPC = Path.Combine(m_sFolder, "pc"), sDevice = Path.Combine(m_sFolder, "logger");
-			m_objSocat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", sPC, sDevice)) { UseShellExecute = false });
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!(File.Exists(sPC) && File.Exists(sDevice)) && objWatch.ElapsedMilliseconds < 5000) Thread.Sleep(20);
-			Environment.SetEnvironmentVariable("DALLEREX_COM" + cfPort, sPC);
-			m_objIn = new FileStream(sDevice, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-			m_objOut = new FileStream(sDevice, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-			DeviceSimulator.XiLog.MakeRaw(m_objIn);
 			m_objSim.Init();
-			new Thread(() => m_objSim.Serve(m_objIn, m_objOut)) { IsBackground = true }.Start();
+			m_objLine = new DeviceLine(m_objFolder.Folder, cfPort, m_objSim.Serve);
 
 			// the plug-in keeps the database it was first given: each test's program starts it afresh
 			XiLogLoggerPlugIn.m_Database = null;
-			m_objHost = new AppMainForm(Path.Combine(m_sFolder, "data"));
+			m_objHost = new AppMainForm(Path.Combine(m_objFolder.Folder, "data"));
 			m_objPlugIn = m_objHost.PlugIns.OfType<XiLogLoggerPlugIn>().Single();
 			m_objHost.Show();
 		}
@@ -64,24 +51,9 @@ namespace DalleRex.Tests
 		{
 			m_objHost.Close();
 			m_objHost.Dispose();
-			if (!m_objSocat.HasExited) m_objSocat.Kill();
-			m_objSocat.WaitForExit(5000);
-			m_objIn.Dispose();
-			m_objOut.Dispose();
-			Environment.SetEnvironmentVariable("DALLEREX_CONFIG", m_sPreviousConfig);
-			Directory.Delete(m_sFolder, true);
-		}
-
-		/// <summary>Keeps the window's messages going until the condition holds or the time is up.</summary>
-		private static bool Pump(Func<bool> a_objDone, int a_nMilliseconds)
-		{
-			Stopwatch objWatch = Stopwatch.StartNew();
-			while (!a_objDone() && objWatch.ElapsedMilliseconds < a_nMilliseconds)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-			return a_objDone();
+			m_objLine.Dispose();
+			m_objSettings.Dispose();
+			m_objFolder.Dispose();
 		}
 
 		/// <summary>
@@ -121,7 +93,7 @@ namespace DalleRex.Tests
 			UploadClosingProgress(objForm.Upload);
 			// the pages are rebuilt from what was read once the form's timer sees the upload done
 			PropertiesControl objPages = Find<PropertiesControl>(objForm);
-			Assert.True(Pump(() => objPages.GetCategoryNode("XILOG SITE (XiLog 4)") != null, 10000));
+			WaitFor(() => objPages.GetCategoryNode("XILOG SITE (XiLog 4)") != null, "the pages", 10000);
 			Assert.Equal("07700900001", objForm.Properties.HostNumber1);
 			Assert.Equal(4, objForm.Properties.Channels.Count);
 
@@ -195,7 +167,7 @@ namespace DalleRex.Tests
 			DataBase objDataBase = XiLogLoggerPlugIn.Database;
 			Func<LoggingFunction> objFlow = () => objDataBase.FindSite(a_sSite)?.Children.Where(c => c.IsLoggingFunction()).Select(c => objDataBase.GetLoggingFunction(c, true))
 				.FirstOrDefault(f => f.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Pressure);
-			Assert.True(Pump(() => objFlow() != null, 10000));
+			WaitFor(() => objFlow() != null, "the readings", 10000);
 			double dReading;
 			Assert.True(objFlow().GetReadingContaining(new DateTime(2024, 3, 5, 14, 15, 0), out dReading));
 			Assert.Equal(1.5, dReading);
@@ -216,7 +188,7 @@ namespace DalleRex.Tests
 
 			DataBase objDataBase = XiLogLoggerPlugIn.Database;
 			Func<PWObject> objEvents = () => objDataBase.FindObject("GSM Events", ObjectType.EventData, objDataBase.FindSite("Reservoir 2"), true);
-			Assert.True(Pump(() => objEvents() != null, 10000));
+			WaitFor(() => objEvents() != null, "the event", 10000);
 			SystemEventEntry objEntry = (SystemEventEntry)objDataBase.GetEventData(objEvents()).Events.Cast<object>().Single();
 			Assert.Equal("Alarm: High Pressure Alarm ", objEntry.Text);
 		}

@@ -45,7 +45,7 @@ namespace DeviceSimulator
 		private readonly object m_objLock = new object();
 		private readonly List<Recording> m_objRecordings = new List<Recording>();
 		private readonly StringBuilder m_sbLine = new StringBuilder();
-		private FileStream m_objPort;
+		private PtyPort m_objPort;
 		private string[] m_sLabels = M_ENGLISH;
 		private string m_sDevice = "F601";
 		private TimeSpan m_tsInterval = TimeSpan.FromSeconds(60);
@@ -86,7 +86,7 @@ namespace DeviceSimulator
 				objFirst.m_objValues.Add(Measure(objFirst.m_dtStart.AddTicks(m_tsInterval.Ticks * i)));
 			}
 
-			using (m_objPort = new FileStream(a_sPortPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
+			using (m_objPort = new PtyPort(a_sPortPath))
 			using (Timer objClock = new Timer(Tick, null, 1000, 1000))
 			{
 				Console.WriteLine("PrimeFloMeter {0} on {1}: {2} reading(s) stored, storage rate {3}", m_sDevice, a_sPortPath, iHistory, m_tsInterval);
@@ -94,7 +94,7 @@ namespace DeviceSimulator
 				int iCount;
 				try
 				{
-					while ((iCount = m_objPort.Read(bytBuffer, 0, bytBuffer.Length)) > 0)
+					while ((iCount = m_objPort.Input.Read(bytBuffer, 0, bytBuffer.Length)) > 0)
 					{
 						for (int i = 0; i < iCount; i++)
 						{
@@ -237,8 +237,8 @@ namespace DeviceSimulator
 		private void Send(string a_sLine)
 		{
 			byte[] bytLine = Encoding.GetEncoding(28591).GetBytes(a_sLine + "\r\n");
-			m_objPort.Write(bytLine, 0, bytLine.Length);
-			m_objPort.Flush();
+			m_objPort.Output.Write(bytLine, 0, bytLine.Length);
+			m_objPort.Output.Flush();
 		}
 
 		#endregion

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace DeviceSimulator
 {
@@ -57,11 +56,9 @@ namespace DeviceSimulator
 		//----------------------------------------------------------------
 		public void Run(string a_sPortPath, string[] a_sOptions)
 		{
-			using (FileStream objInput = new FileStream(a_sPortPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
-			using (FileStream objOutput = new FileStream(a_sPortPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+			using (PtyPort objPort = new PtyPort(a_sPortPath))
 			{
-				MakeRaw(objInput);
-				Serve(objInput, objOutput);
+				Serve(objPort.Input, objPort.Output);
 			}
 		}
 
@@ -327,28 +324,6 @@ namespace DeviceSimulator
 		private static void AddUInt32(List<byte> a_lstBytes, uint a_nValue)
 		{
 			for (int i = 0; i < 4; i++) a_lstBytes.Add((byte)(a_nValue >> (8 * i)));
-		}
-
-		//----------------------------------------------------------------
-		[DllImport("libc", SetLastError = true)]
-		private static extern int tcgetattr(int fd, byte[] termios);
-
-		[DllImport("libc")]
-		private static extern void cfmakeraw(byte[] termios);
-
-		[DllImport("libc", SetLastError = true)]
-		private static extern int tcsetattr(int fd, int optional_actions, byte[] termios);
-
-		/// <summary>The line neither translates nor echoes by itself: the pty end is set raw.</summary>
-		private static void MakeRaw(FileStream a_objPort)
-		{
-			int nFd = (int)a_objPort.SafeFileHandle.DangerousGetHandle();
-			byte[] byTermios = new byte[256];
-			if (tcgetattr(nFd, byTermios) == 0)
-			{
-				cfmakeraw(byTermios);
-				tcsetattr(nFd, 0, byTermios);
-			}
 		}
 	}
 }

@@ -134,10 +134,8 @@ namespace DeviceSimulator
 				}
 			}
 			Log = Console.WriteLine;
-			using (FileStream input = new FileStream(a_sPortPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
-			using (FileStream output = new FileStream(a_sPortPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1)) {
-				XiLog.MakeRaw(input);
-				Serve(input, output);
+			using (PtyPort port = new PtyPort(a_sPortPath)) {
+				Serve(port.Input, port.Output);
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in: the simulated devices that the program talks to over serial ports (loggers, meters, probes).
+// Stand-in: the simulated devices that the program talks to over serial ports (loggers, meters, probes, boards).
 // Each device is one class implementing ISimulatedDevice; socat links a pseudo-terminal pair, the program opens one
 // end and the simulator the other:
 //   socat -d -d pty,raw,echo=0,link=/tmp/ttyDalleRex0 pty,raw,echo=0,link=/tmp/ttyDevice0 &

@@ -3,15 +3,18 @@
 // (RX210 boot protocol: bit rate adjustment, inquiry/selection, erasure, user boot area programming and
 // checksum); otherwise it runs the M5 user-boot loader held in its user boot area (length, command, payload,
 // CRC16 frames: VL, VF, WS/BR/BS/WE, BA, RD). It keeps what it is sent: the user boot area (16 KB flash) and the
-// application image, and answers from them.
+// application image, and answers from them. Start it on one end of a socat pty pair, give the other end to the
+// flashing program (and to the FTD2XX_NET stand-in as FTD2XX_PORT):
+//   socat pty,raw,echo=0,link=/tmp/m5sim/board pty,raw,echo=0,link=/tmp/m5sim/host &
+//   mono DeviceSimulator.exe M5Board /tmp/m5sim/board --pins /tmp/m5sim/host.cbus --save /tmp/m5sim
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
-namespace M5BoardSim
+namespace DeviceSimulator
 {
-	public class M5Board
+	public class M5Board : ISimulatedDevice
 	{
 		public const uint cfUserBootStart = 0xFF7FC000;
 		public const uint cfUserBootEnd = 0xFF7FFFFF;
@@ -31,7 +34,7 @@ namespace M5BoardSim
 		/// <summary>User boot area 0xFF7FC000..0xFF7FFFFF; it holds the loader.</summary>
 		public readonly byte[] UserBootArea = new byte[cfUserBootEnd - cfUserBootStart + 1];
 
-		private readonly string m_PinsFile;
+		private string m_PinsFile;
 		private long m_PinsRead;
 		private byte m_Pins;					// CBUS: 0x08 RES_1 (reset), 0x04 RES_2, 0x02 MD, 0x01 PC7
 		private bool m_BootMode;
@@ -44,12 +47,23 @@ namespace M5BoardSim
 		private int m_Phase;					// boot mode: 0 bit rate, 1 wait 0x55, 2 inquiry, 3 wait bit rate confirm, 4 programming/erasure
 		private bool m_BitRateSet, m_BootAreaSelected;
 
+		/// <summary>A board as DeviceSimulator starts it; Run's options name the pins file.</summary>
+		public M5Board() : this(null)
+		{
+		}
+
 		/// <param name="pinsFile">File the bridge appends each CBUS pin state to (FTD2XX_NET: &lt;port&gt;.cbus); null: no pin control, the loader runs.</param>
 		public M5Board(string pinsFile)
 		{
-			m_PinsFile = pinsFile;
 			for ( int i = 0 ; i < UserBootArea.Length ; i++ ) UserBootArea[i] = 0xFF;
 			Encoding.ASCII.GetBytes("M5 USER BOOT LOADER").CopyTo(UserBootArea, 0);
+			FollowPins(pinsFile);
+		}
+
+		/// <summary>Takes the pin states from the file from now on, starting from the last one it holds.</summary>
+		private void FollowPins(string pinsFile)
+		{
+			m_PinsFile = pinsFile;
 			if ( m_PinsFile != null && File.Exists(m_PinsFile) ) {
 				byte[] pins = File.ReadAllBytes(m_PinsFile);
 				m_PinsRead = pins.Length;
@@ -58,9 +72,31 @@ namespace M5BoardSim
 		}
 
 		/// <summary>
+		/// Serves the pty (options: [--pins &lt;cbus file&gt;] [--save &lt;folder&gt;]; each image or user boot area
+		/// completely received is written to the folder) until it closes.
+		/// </summary>
+		public void Run(string a_sPortPath, string[] a_sOptions)
+		{
+			string save = null;
+			for ( int i = 0 ; i + 1 < a_sOptions.Length ; i += 2 ) {
+				if ( a_sOptions[i] == "--pins" ) FollowPins(a_sOptions[i + 1]);
+				if ( a_sOptions[i] == "--save" ) save = a_sOptions[i + 1];
+			}
+			Log = Console.WriteLine;
+			Programmed += () => {
+				if ( save == null ) return;
+				if ( Firmware != null ) File.WriteAllBytes(Path.Combine(save, "firmware.bin"), Firmware);
+				File.WriteAllBytes(Path.Combine(save, "userboot.bin"), UserBootArea);
+			};
+			using ( PtyPort port = new PtyPort(a_sPortPath) ) {
+				Serve(port.Input, port.Output);
+			}
+		}
+
+		/// <summary>
 		/// Serves the port (read and write side) until it closes.
 		/// </summary>
-		public void Run(Stream input, Stream output)
+		public void Serve(Stream input, Stream output)
 		{
 			m_Port = output;
 			byte[] buf = new byte[8192];
