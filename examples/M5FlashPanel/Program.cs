@@ -18,6 +18,9 @@ namespace M5FlashPanel
 				return 2;
 			}
 			bool close = args.Length > 2 && args[2] == "--close";
+			// Mono's WinForms now and then fails to paint a double-buffered control (a GDI+ Region error); report it
+			// rather than stop the run in its error dialog.
+			Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception.Message);
 			bool ok = false;
 			Form form = new Form { Text = "M5 Flash", Width = 560, Height = 520 };
 			M5Flash panel = new M5Flash { Dock = DockStyle.Fill };
