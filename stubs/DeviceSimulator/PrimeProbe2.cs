@@ -14,7 +14,7 @@ using System.Text;
 
 namespace DeviceSimulator
 {
-	public class PrimeProbe2 : ISimulatedDevice
+	public class PrimeProbe2 : TextDevice, ISimulatedDevice
 	{
 		//----------------------------------------------------------------
 		public const int ErrNotSupported = 1;
@@ -52,18 +52,10 @@ namespace DeviceSimulator
 		/// <summary>Totalisers in m3: positive, partial positive, partial negative, negative.</summary>
 		public double Total = 1234.5, PartialTotal = 234.5, PartialNegativeTotal = 1.25, NegativeTotal = 12.75;
 		public TimeSpan MeasureInterval = TimeSpan.FromSeconds(10);
-		public TimeSpan SleepAfter = TimeSpan.FromSeconds(30);
-		/// <summary>A probe that never answers.</summary>
-		public bool Silent;
-		public bool Awake;
-		public Action<string> Log = s => { };
 
-		private readonly object m_Lock = new object();
 		private double m_MeasuredVelocity;
 		private DateTime m_LastMeasured = DateTime.MinValue;
 		private DateTime m_LastTotalised = DateTime.Now;
-		private DateTime m_LastCommand = DateTime.MinValue;
-		private Stream m_Output;
 
 		#region Measuring
 		/// <summary>The flow (l/s) at a velocity through the pipe.</summary>
@@ -139,62 +131,11 @@ namespace DeviceSimulator
 			}
 		}
 
-		/// <summary>Answers what arrives on input until it closes.</summary>
-		public void Serve(Stream input, Stream output)
-		{
-			m_Output = output;
-			StringBuilder line = new StringBuilder();
-			byte[] buf = new byte[256];
-			try {
-				int n;
-				while ((n = input.Read(buf, 0, buf.Length)) > 0) {
-					for (int i = 0; i < n; i++) {
-						char c = (char)buf[i];
-						if (c == '\r' || c == '\n') {
-							if (line.Length > 0) Receive(line.ToString());
-							line.Length = 0;
-						} else {
-							line.Append(c);
-						}
-					}
-				}
-			} catch (IOException) {
-			} catch (ObjectDisposedException) {
-			}
-		}
-
-		private void Send(string reply)
-		{
-			Log("<- " + reply);
-			byte[] b = Encoding.ASCII.GetBytes(reply + "\r\n");
-			m_Output.Write(b, 0, b.Length);
-			m_Output.Flush();
-		}
-
-		/// <summary>One line from the PC: a wake-up ("##") or a command ("#CMD...").</summary>
-		public void Receive(string line)
-		{
-			Log("-> " + line);
-			if (Silent) return;
-			if (Awake && DateTime.Now - m_LastCommand > SleepAfter) Awake = false;
-			if (line.StartsWith("##")) {
-				Awake = true;
-				m_LastCommand = DateTime.Now;
-				Send("!");
-				return;
-			}
-			if (!Awake || !line.StartsWith("#")) return;
-			m_LastCommand = DateTime.Now;
-			string reply;
-			lock (m_Lock)
-				reply = Command(line.Substring(1));
-			Send(reply);
-		}
 		#endregion
 
 		#region Commands
 		/// <summary>The reply to one command (without '#').</summary>
-		public string Command(string cmd)
+		public override string Command(string cmd)
 		{
 			int eq = cmd.IndexOf('=');
 			string key = eq < 0 ? cmd : cmd.Substring(0, eq);
