@@ -87,6 +87,11 @@ namespace DalleRex.Tests
 		[Fact]
 		public void ProgramLocal_ReadsTheLoggerAndWritesAndSavesAChangedSetting()
 		{
+			// the logger's site is known: its phone number (which the logger does not keep) comes from the database
+			XiLogProperties objSite = new XiLogProperties("XiLog 4");
+			objSite.Name = "XILOG SITE";
+			objSite.PhoneNumber = "07700900123";
+			XiLogConfig.Save(objSite, XiLogLoggerPlugIn.Database);
 			XiLogLoggerSiteProgram objForm = new XiLogLoggerSiteProgram(m_objPlugIn, ConnectionMode.Local, XiLogLoggerPlugIn.CreateLogger(ConnectionMode.Local), new XiLogProperties("XiLog 4"));
 			Assert.Same(objForm, m_objHost.CreatePlugInForm(m_objPlugIn, 0, objForm));
 
@@ -95,6 +100,7 @@ namespace DalleRex.Tests
 			PropertiesControl objPages = Find<PropertiesControl>(objForm);
 			WaitFor(() => objPages.GetCategoryNode("XILOG SITE (XiLog 4)") != null, "the pages", 10000);
 			Assert.Equal("07700900001", objForm.Properties.HostNumber1);
+			Assert.Equal("07700900123", objForm.Properties.PhoneNumber);
 			Assert.Equal(4, objForm.Properties.Channels.Count);
 
 			// edits on the pages go to the properties, and the changed ones only are written to the logger
@@ -114,12 +120,21 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
-		public void StatusLocal_ReadsTheLoggerSavesTheNewSiteAndRunsItsPages()
+		public void StatusLocal_OfASite_ReadsTheLoggerKeepsTheSiteAndRunsItsPages()
 		{
-			XiLogLoggerSiteStatus objForm = new XiLogLoggerSiteStatus(m_objPlugIn, ConnectionMode.Local, XiLogLoggerPlugIn.CreateLogger(ConnectionMode.Local), null, true);
+			// the logger's site as Program > New saved it, with the logger's host number; its Status > Local starts from it
+			XiLogProperties objSite = new XiLogProperties("XiLog 4");
+			objSite.Name = "XILOG SITE";
+			objSite.HostNumber1 = "07700900001";
+			XiLogConfig.Save(objSite, XiLogLoggerPlugIn.Database);
+			XiLogProperties objProps = new XiLogProperties();
+			Assert.True(XiLogConfig.Load(objProps, XiLogLoggerPlugIn.Database, m_objHost.DataBase.FindSite("XILOG SITE")));
+			XiLogLoggerSiteStatus objForm = new XiLogLoggerSiteStatus(m_objPlugIn, ConnectionMode.Local, XiLogLoggerPlugIn.CreateLogger(ConnectionMode.Local), objProps, false);
 			m_objHost.CreatePlugInForm(m_objPlugIn, 0, objForm);
 			UploadClosingProgress(objForm.Upload);
-			Assert.NotNull(m_objHost.DataBase.FindSite("XILOG SITE"));
+			// the site is found and kept: no second site named after the host number
+			m_objHost.RefreshTree();
+			Assert.Equal(new[] { "XILOG SITE" }, m_objHost.Tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
 			Assert.Equal(18, objForm.SignalStrength);
 
 			// current values: the present flow and pressure and the flow totals of both boards, in their window

@@ -21,14 +21,17 @@ namespace DalleRex.DataBaseLibrary
 		//----------------------------------------------------------------
 		/// <summary>
 		/// The object of that name and kind below the parent (the root when null): only among its children when
-		/// a_bDirectChildOnly is set. Null when there is none.
+		/// a_bDirectChildOnly is set. Null when there is none. A site holds its logger (its configuration, phone number
+		/// and family) and the logger's channels are the site's logging functions, so a logger is looked up as its site
+		/// and a channel as its logging function.
 		/// </summary>
 		public PWObject FindObject(string a_sName, ObjectType a_eType, PWObject a_objParent, bool a_bDirectChildOnly)
 		{
 			PWObject objParent = a_objParent == null ? m_objDataBase.RootPWObject : a_objParent;
+			ObjectType eType = a_eType == ObjectType.Logger ? ObjectType.Site : a_eType == ObjectType.Channel ? ObjectType.LoggingFunction : a_eType;
 			foreach (PWObject objChild in objParent.Children)
 			{
-				if (objChild.DataObjectType == a_eType && string.Equals(objChild.Name, a_sName, StringComparison.OrdinalIgnoreCase))
+				if (objChild.DataObjectType == eType && string.Equals(objChild.Name, a_sName, StringComparison.OrdinalIgnoreCase))
 				{
 					return objChild;
 				}
