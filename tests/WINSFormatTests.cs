@@ -99,9 +99,19 @@ namespace DalleRex.Tests
 				objSLI.SiteID = "12345";
 				objForm.DataBase.SetConfigData(objSLI, false);
 
-				Assert.True(objForm.Export(objForm.FileFormats.Single(f => f.FormatID == a_sFormatID), objSite, sOut) > 0);
+				IPlugInFileFormat objFormat = objForm.FileFormats.Single(f => f.FormatID == a_sFormatID);
+				int nCount = objForm.Export(objFormat, objSite, sOut);
+				Assert.True(nCount > 0);
+				Assert.Equal(Directory.GetFiles(sOut).Length, nCount);
 				string[] sLines = File.ReadAllLines(Path.Combine(sOut, a_sFile));
 				Assert.Contains(a_sLine, sLines);
+				if (a_sFormatID == "SLI")
+				{
+					// the site's second series, starting the same day, has a file of its own; exported again, nothing
+					// is written or counted
+					Assert.Contains("-0.50", File.ReadAllLines(Path.Combine(sOut, "12345050_2.124")));
+					Assert.Equal(0, objForm.Export(objFormat, objSite, sOut));
+				}
 				// Summary series are not exported, and no temporary file is left.
 				Assert.DoesNotContain(Directory.GetFiles(sOut), f => f.Contains("Daily") || f.EndsWith(".tmp"));
 				if (a_sFormatID == "WINS")

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Text;
 using System.Xml;
@@ -32,7 +33,7 @@ namespace Valmebex.WINSFormat
             public DateTime StartTime;
             public DateTime FinishTime;
             public DataBase Database;
-
+            public List<string> FileNames = new List<string>();
         }
         #endregion
 
@@ -270,7 +271,7 @@ namespace Valmebex.WINSFormat
 
                 if (bOk)
                 {
-                    // Second pass writes one file per logger; the count is kept in the shared
+                    // Second pass writes one file per logging function; the count is kept in the shared
                     // ExportInfo because the recursion callback returns no count.
                     objPWObject.RecurseObjects(new PWObject.RecurseObjectsHandler(ExportObject), objExportInfo);
                     iSuccessfulExportCount += objExportInfo.SuccessfulExportCount;
@@ -309,7 +310,7 @@ namespace Valmebex.WINSFormat
             }
 
             WINSFile objWINSFile = new WINSFile(((IPlugInFileFormat)this).TextEncoding);
-            objWINSFile.FromLoggingFunction(objLoggingFunction, objExportInfo.StartTime, objExportInfo.FinishTime);
+            bool bReadings = objWINSFile.FromLoggingFunction(objLoggingFunction, objExportInfo.StartTime, objExportInfo.FinishTime);
             objWINSFile.SiteID = strSiteID;
             objWINSFile.Title = "Standard Logger Interface Data File";
             objWINSFile.Flags = (WINSFileDataFlags.Title | WINSFileDataFlags.Site | WINSFileDataFlags.ChannelDesc | WINSFileDataFlags.TimeInfo | WINSFileDataFlags.SiteNo);
@@ -323,8 +324,20 @@ namespace Valmebex.WINSFormat
             // become the extension, e.g. "12345070324" becomes "12345070.324". This relies on the
             // combined name being at least three characters long.
             strOutputFileName = strOutputFileName.Insert(strOutputFileName.Length - 3, ".");
+            // Another series of the site that starts the same day has the name in this export already: this one
+            // gets its number among them before the extension, e.g. "12345070_2.324".
+            int iSameName = objExportInfo.FileNames.FindAll(s => s == strOutputFileName).Count;
+            if (bReadings)
+            {
+                objExportInfo.FileNames.Add(strOutputFileName);
+            }
+            if (iSameName > 0)
+            {
+                strOutputFileName = strOutputFileName.Insert(strOutputFileName.Length - 4, "_" + (iSameName + 1));
+            }
 
-            if (objWINSFile.WriteFile(strOutputFileName, "#0.00;-0.00", false, true))
+            // An existing file is kept and not counted (the writer reports it written).
+            if (!File.Exists(strOutputFileName) && objWINSFile.WriteFile(strOutputFileName, "#0.00;-0.00", false, true))
             {
                 objExportInfo.SuccessfulExportCount++;
             }
