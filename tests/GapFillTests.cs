@@ -67,7 +67,7 @@ namespace DalleRex.Tests
 				return;
 			}
 			Gaps objGaps = Assert.Single(objGapList);
-			Assert.Equal("Reservoir - Pressure 1", objGaps.LoggingFunctionName);
+			Assert.Equal("Pressure 1", objGaps.LoggingFunctionName);
 			Assert.Equal("1", objGaps.Channel);
 			Assert.Equal(LoggingFunctionEnum.Pressure, objGaps.Type.LoggingFunctionEnum);
 			Assert.Equal(new[] { dtStart + tsInterval, dtStart + TimeSpan.FromMinutes(60) }, objGaps.GapPeriods.Select(p => p.m_Start));

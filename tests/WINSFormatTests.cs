@@ -81,11 +81,11 @@ namespace DalleRex.Tests
 		}
 
 		[Theory]
-		[InlineData("WINS", "Riverside - Riverside - flow.prn", "'time',05/01/2024,09:30,15.0,'minutes',3")]
-		[InlineData("InfoWorks", "Riverside - Riverside - flow.prn", "'time',05/01/24,09:45,15.0,'min',3")]
-		[InlineData("SCX6", "Riverside - Riverside - flow - 20240105.prn", "'text','Site: 01234567'")]
+		[InlineData("WINS", "Riverside - flow.prn", "'time',05/01/2024,09:30,15.0,'minutes',3")]
+		[InlineData("InfoWorks", "Riverside - flow.prn", "'time',05/01/24,09:45,15.0,'min',3")]
+		[InlineData("SCX6", "Riverside - flow - 20240105.prn", "'text','Site: 01234567'")]
 		[InlineData("SLI", "12345050.124", "'text','Site No.: 12345'")]
-		[InlineData("CustomWINS", "Riverside Riverside - flow.prn", "'ch',1,'flow','l/s'")]
+		[InlineData("CustomWINS", "Riverside flow.prn", "'ch',1,'flow','l/s'")]
 		public void ExportWritesTheSiteInTheFormat(string a_sFormatID, string a_sFile, string a_sLine)
 		{
 			string sOut = Path.Combine(m_objFolder.Folder, "out");

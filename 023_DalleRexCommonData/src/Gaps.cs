@@ -22,7 +22,7 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <param name="a_sLoggingFunctionName">the logging function's full description (site and name)</param>
+		/// <param name="a_sLoggingFunctionName">the logging function's full description (its description within its site)</param>
 		public Gaps(string a_sLoggingFunctionName, TimeSpan a_tsLoggingInterval, LoggingFunctionType a_objType)
 		{
 			m_sLoggingFunctionName = a_sLoggingFunctionName;
@@ -31,7 +31,7 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The full description (site and name) of the logging function.</summary>
+		/// <summary>The full description of the logging function (its description within its site).</summary>
 		public string LoggingFunctionName
 		{
 			get { return m_sLoggingFunctionName; }

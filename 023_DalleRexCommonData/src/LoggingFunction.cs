@@ -59,10 +59,25 @@ namespace DalleRex.CommonData
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>The site and the name, as the program shows them.</summary>
+		/// <summary>
+		/// The function's description within its site: its name, and for a day's total, maximum or minimum of a series
+		/// (named like the series) its readings type in brackets, as the database names it beside the series.
+		/// </summary>
 		public string FullDescription
 		{
-			get { return m_sSiteName + " - " + m_sName; }
+			get
+			{
+				switch (m_objReadingsType.ReadingsTypeEnum)
+				{
+					case ReadingsTypeEnum.Cumulative:
+					case ReadingsTypeEnum.Volume:
+					case ReadingsTypeEnum.DailyIntervalFlowTotal:
+					case ReadingsTypeEnum.Maximum:
+					case ReadingsTypeEnum.Minimum:
+						return m_sName + " (" + m_objReadingsType.ToString(true) + ")";
+				}
+				return m_sName;
+			}
 		}
 
 		//----------------------------------------------------------------
