@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using DalleRex.CommonLib;
 using System.Text;
 using System.Linq;
@@ -6,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using DalleRex.CommonData;
+using DalleRex.Logger.XiLog.DB;
 using Valmebex.Logger;
 using Valmebex.Logger.Text;
 using Valmebex.Logger.XiLog;
@@ -17,7 +20,7 @@ using Xunit;
 namespace DalleRex.Tests
 {
 	/// <summary>
-	/// The XiLog driver chain (032 Logger, 006 TextLogger, 033 SMSLogger, 034 XiLogBaseLogger, 021 XiLogLogger)
+	/// The XiLog driver chain (032 Logger, 006 TextLogger, 033 SMSLogger, 034 XiLogBaseLogger, 021 XiLogLogger; 005 SerialLoggingData for days read over serial)
 	/// against the simulated XiLog (stubs/DeviceSimulator/XiLog.cs) on a socat pty pair; the PC end is COM51
 	/// (DALLEREX_COM51, read by the kernel32 stand-in).
 	/// </summary>
@@ -112,7 +115,7 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
-		public void Readings_CurrentValuesFlowTotalAndDayData()
+		public void Readings_CurrentValuesAndFlowTotal()
 		{
 			Assert.True(m_objLogger.Connect(null, cfPort));
 
@@ -124,14 +127,52 @@ namespace DalleRex.Tests
 
 			Assert.True(m_objLogger.SetFlowTotal(BoardProperties.BoardType.Master, 7000));
 			Assert.InRange(m_objLogger.GetFlowTotal(BoardProperties.BoardType.Master), 7000, 7100);
+		}
 
+		[Fact]
+		public void SerialUpload_TwoLoggedDaysBecomeLoggingFunctions()
+		{
+			XiLogProperties objProps = Upload();
 			DateTime[] arRange = m_objLogger.GetLogDateRange();
 			Assert.Equal(new[] { m_objSim.Now.Date.AddDays(-7), m_objSim.Now.Date.AddDays(-1) }, arRange);
-			DailyReportArgs objDay = m_objLogger.GetLogDataSerial(BoardProperties.BoardType.Slave, arRange[0].AddDays(2));
-			byte[] arExpected = DeviceSimulator.XiLog.DayBlock(2, arRange[0].AddDays(2));
-			Assert.Equal(BitConverter.ToSingle(arExpected, 4 * 10), objDay.Flow[10], 3);
-			Assert.Equal(BitConverter.ToSingle(arExpected, 4 * (96 + 50)), objDay.Pressure[50], 3);
-			Assert.Equal(BitConverter.ToInt32(arExpected, 768), objDay.FlowTotal);
+			SerialLogDataProperties objDays = new SerialLogDataProperties(objProps);
+			objDays.Upload(m_objLogger, arRange[1].AddDays(-1), arRange[1]);
+			Assert.Equal(4, objDays.Count);
+
+			ArrayList arFunctions = new SerialLoggingData(objDays).GetLoggingFunctions();
+
+			// per board: the 15-minute flow and pressure, and apart from them the flow's daily total
+			Assert.Equal(new[] { "PRESSURE 1 00:15:00", "PRESSURE 2 00:15:00", "WaterFlow 1 00:15:00", "WaterFlow 1 1.00:00:00", "WaterFlow 2 00:15:00", "WaterFlow 2 1.00:00:00" },
+				arFunctions.Cast<LoggingFunction>().Select(f => f.Name + " " + f.DataInterval).OrderBy(s => s, StringComparer.Ordinal));
+			foreach (LoggingFunction objFunction in arFunctions)
+			{
+				int nBoard = objFunction.Name.EndsWith("1") ? 1 : 2;
+				List<string> objExpected = new List<string>();
+				for (DateTime dtDay = arRange[1].AddDays(-1); dtDay <= arRange[1]; dtDay = dtDay.AddDays(1))
+				{
+					byte[] arDay = DeviceSimulator.XiLog.DayBlock(nBoard, dtDay);
+					if (objFunction.DataInterval == TimeSpan.FromDays(1))
+					{
+						// the day's total, at the end of the day
+						objExpected.Add(Reading(dtDay.AddDays(1), BitConverter.ToInt32(arDay, 768)));
+						continue;
+					}
+					// the day's i-th reading, at the end of its quarter hour
+					for (int i = 0; i < 96; i++)
+					{
+						objExpected.Add(Reading(dtDay.AddMinutes(15 * (i + 1)), BitConverter.ToSingle(arDay, 4 * (objFunction.Name.StartsWith("PRESSURE") ? 96 + i : i))));
+					}
+				}
+				List<string> objActual = new List<string>();
+				foreach (LoggedDataBlock objBlock in objFunction.GetDataBlocks())
+				{
+					for (int i = 0; i < objBlock.DataReadings.Count; i++)
+					{
+						objActual.Add(Reading(objBlock.GetTime(i), objBlock.GetReading(i)));
+					}
+				}
+				Assert.Equal(objExpected, objActual);
+			}
 		}
 
 		[Theory]
@@ -227,6 +268,11 @@ namespace DalleRex.Tests
 			objDays.Saturday = true;
 			Assert.Equal("MTWTFS_", objDays.Mask);
 			Assert.True(objDays.IsDirty);
+		}
+
+		private static string Reading(DateTime a_dtTime, double a_dValue)
+		{
+			return a_dtTime.ToString("yyyy-MM-dd HH:mm ") + a_dValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private static string Parse(string a_sReply, Type a_objArgsType)
