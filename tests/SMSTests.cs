@@ -72,7 +72,8 @@ namespace DalleRex.Tests
 		[Fact]
 		public void SubmitPDURejectsCharactersOutsideTheGSMAlphabet()
 		{
-			Assert.ThrowsAny<Exception>(() => new ATSMSMessage("+1234567", "日本", ATSMSMessage.MessageStatus.Send).ConvertToPDU());
+			Exception ex = Assert.Throws<Exception>(() => new ATSMSMessage("+1234567", "日本", ATSMSMessage.MessageStatus.Send).ConvertToPDU());
+			Assert.Equal("Isn't supported by 7 bit character set!", ex.Message);
 		}
 
 		[Theory]

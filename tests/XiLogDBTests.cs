@@ -100,7 +100,8 @@ namespace DalleRex.Tests
 			DataBase objDataBase = new DataBase(m_objFolder.Folder);
 			XiLogConfig.Save(Site(), objDataBase);
 			XiLogProperties objOther = new XiLogProperties("XiLog 2i");
-			Assert.ThrowsAny<Exception>(() => XiLogConfig.Load(objOther, objDataBase, objDataBase.FindSite("Reservoir 2")));
+			Exception ex = Assert.Throws<Exception>(() => XiLogConfig.Load(objOther, objDataBase, objDataBase.FindSite("Reservoir 2")));
+			Assert.Equal("The logger type XiLog 2i does not match the logger connected (XiLog 4).", ex.Message);
 		}
 
 		[Fact]

@@ -153,7 +153,8 @@ namespace DalleRex.Tests
 			Assert.True(m_objLogger.Connect(null, cfPort));
 			m_objSim.Silent = true;
 			Stopwatch objWatch = Stopwatch.StartNew();
-			Assert.ThrowsAny<Exception>(() => m_objLogger.GetLoggerDateTime());
+			Exception ex = Assert.Throws<Exception>(() => m_objLogger.GetLoggerDateTime());
+			Assert.Equal("Failed to send: DT", ex.Message);
 			Assert.InRange(objWatch.ElapsedMilliseconds, 1500, 6000);
 
 			m_objLogger.Disconnect();
