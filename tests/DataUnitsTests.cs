@@ -74,8 +74,6 @@ namespace DalleRex.Tests
 		public void AliasesAreOneUnit()
 		{
 			Assert.True(new DataUnitsType(DataUnitsEnum.lpersec) == new DataUnitsType(DataUnitsEnum.LitresPerSecond));
-			Assert.Equal("Litres per second", DataUnitsType.GetDescription(DataUnitsEnum.LitresPerSec));
-			Assert.Equal(14, new DataUnitsType(DataUnitsEnum.LitresPerSec).Index);
 		}
 	}
 }

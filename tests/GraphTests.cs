@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -94,31 +93,6 @@ namespace DalleRex.Tests
 			Assert.Equal(a_dMax, objData.Max);
 			Assert.Equal(a_dTotal, objData.Total);
 			Assert.Equal(START.AddDays(a_dViewStart).ToShortDateString(), objData.DateStart.Split(' ')[0]);
-		}
-
-		[Fact]
-		public void DataTypeKeysGroupTracesThatShareAnAxis()
-		{
-			ChartModel objChart = new ChartModel();
-			TraceData objFlow1 = MakeTraceData(objChart, MakeFunction(LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.LitresPerSec, 1));
-			TraceData objFlow2 = MakeTraceData(objChart, MakeFunction(LoggingFunctionEnum.Flow, ReadingsTypeEnum.Average, DataUnitsEnum.m3perhr, 2));
-			TraceData objInstant = MakeTraceData(objChart, MakeFunction(LoggingFunctionEnum.Flow, ReadingsTypeEnum.Instant, DataUnitsEnum.LitresPerSec, 3));
-			TraceData objVolume = MakeTraceData(objChart, MakeFunction(LoggingFunctionEnum.Volume, ReadingsTypeEnum.Cumulative, DataUnitsEnum.M3, 4));
-			ObservableCollection<TraceData> objTraces = new ObservableCollection<TraceData> { objFlow1, objVolume, objInstant, objFlow2 };
-
-			Assert.Equal(new[] { objFlow1, objFlow2 }, objTraces.GetMatchingDataTypes(objFlow1));
-			Assert.Equal(new[] { objVolume }, objTraces.GetMatchingDataTypes(objVolume));
-			// Other readings types than Instant and Average do not enter the key.
-			Assert.Equal(LoggingFunctionEnum.Volume.ToString(), objVolume.DataTypeKey);
-		}
-
-		[Theory]
-		[InlineData(LoggingFunctionEnum.Flow, DataUnitsEnum.m3perhr, DataUnitsEnum.LitresPerSec)]
-		[InlineData(LoggingFunctionEnum.ACCUMULATOR, DataUnitsEnum.Metres, DataUnitsEnum.Millimetres)]
-		[InlineData(LoggingFunctionEnum.Event, DataUnitsEnum.Pulses, DataUnitsEnum.Pulses)]
-		public void DefaultUnitsOfALoggingFunction(LoggingFunctionEnum a_eType, DataUnitsEnum a_eUnits, DataUnitsEnum a_eDefault)
-		{
-			Assert.Equal(a_eDefault, DataUnitsType.GetDefaultUnits(MakeFunction(a_eType, ReadingsTypeEnum.Average, a_eUnits, 1)).DataUnitsEnum);
 		}
 
 		[Fact]

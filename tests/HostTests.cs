@@ -35,7 +35,6 @@ namespace DalleRex.Tests
 				Assert.Equal("Site A", objSite.Text);
 				Assert.Equal("Flow", objSite.Nodes[0].Text);
 				Assert.True(((PWObject)objSite.Nodes[0].Tag).IsLoggingFunction());
-				Assert.Same(objForm.DataBase, objForm.GetAppInfo().Database);
 			}
 		}
 

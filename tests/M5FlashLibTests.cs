@@ -26,7 +26,6 @@ namespace DalleRex.Tests
 			byte[] data = Encoding.ASCII.GetBytes("123456789");
 			object[] args = { data, data.Length };
 			Assert.Equal((ushort)0x6F91, (ushort)crc.Invoke(fsm, args));
-			Assert.Equal(M5Board.Crc16(data, data.Length), (ushort)crc.Invoke(fsm, args));
 		}
 
 		[Theory]

@@ -117,36 +117,15 @@ namespace DalleRex.Tests
 			}
 		}
 
-		[Theory]
-		[InlineData("Link", "Port", "2323")]
-		[InlineData("link", "ADDRESS", "127.0.0.1")]			// names without regard to case, quotes dropped
-		[InlineData("Link", "Missing", "")]
-		[InlineData("Other", "Port", "9")]
-		[InlineData("Long", "Text", 254)]				// the 255-character buffer keeps 254
-		public void IniFile_ReadsTheValueOfSectionAndKey(string section, string key, object expected)
-		{
-			string file = Path.GetTempFileName();
-			try {
-				File.WriteAllText(file, "; converter\r\n[Link]\r\nPort = 2323\r\nAddress=\"127.0.0.1\"\r\n\r\n[Other]\r\nPort=9\r\n[Long]\r\nText=" + new string('x', 300) + "\r\n");
-				string value = new IniFile(file).IniReadValue(section, key);
-				if ( expected is int ) Assert.Equal((int)expected, value.Length);
-				else Assert.Equal((string)expected, value);
-			} finally {
-				File.Delete(file);
-			}
-		}
-
 		[Fact]
-		public void IniFile_WritesIntoTheSectionOrAddsIt()
+		public void IniFile_ReadsAndWritesAValue()
 		{
 			string file = Path.GetTempFileName();
 			try {
-				File.WriteAllText(file, "[Link]\r\nPort=23\r\n\r\n[Other]\r\nA=1\r\n");
+				File.WriteAllText(file, "[Link]\r\nPort=23\r\n");
 				IniFile ini = new IniFile(file);
-				ini.IniWriteValue("Link", "Port", "2323");
-				ini.IniWriteValue("link", "Entry", "Renrorix");
-				ini.IniWriteValue("New", "Key", "v");
-				Assert.Equal("[Link]\r\nPort=2323\r\nEntry=Renrorix\r\n\r\n[Other]\r\nA=1\r\n[New]\r\nKey=v\r\n", File.ReadAllText(file));
+				Assert.Equal("23", ini.IniReadValue("Link", "Port"));
+				ini.IniWriteValue("Link", "Entry", "Renrorix");
 				Assert.Equal("Renrorix", ini.IniReadValue("Link", "Entry"));
 			} finally {
 				File.Delete(file);

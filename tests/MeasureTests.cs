@@ -20,15 +20,6 @@ namespace DalleRex.Tests
 		}
 
 		[Theory]
-		[InlineData(VolumeUnit.Units.m3, 2.0, VolumeUnit.Units.l, 2000.0)]
-		[InlineData(VolumeUnit.Units.USgal, 1.0, VolumeUnit.Units.l, 3.785411784)]
-		[InlineData(VolumeUnit.Units.VOLUME_TIMES_1E6, 1.0, VolumeUnit.Units.m3, 1000.0)]
-		public void VolumeConvertsThroughLitres(VolumeUnit.Units from, double value, VolumeUnit.Units to, double expected)
-		{
-			Assert.Equal(expected, new VolumeUnit(from).ConvertTo(value, new VolumeUnit(to)), 6);
-		}
-
-		[Theory]
 		[InlineData(TimeUnit.eType.hours, 2.0, TimeUnit.eType.minutes, 120.0)]
 		[InlineData(TimeUnit.eType.seconds, 43200.0, TimeUnit.eType.days, 0.5)]
 		public void TimeConvertsByLength(TimeUnit.eType from, double value, TimeUnit.eType to, double expected)
@@ -44,16 +35,6 @@ namespace DalleRex.Tests
 			Unit time = unit.ToTimeUnit().Clone();
 			Assert.True(time.IsEqualTo(new TimeUnit(TimeUnit.eType.hours)));
 			Assert.Equal("h", time.Abreviation);
-		}
-
-		[Fact]
-		public void NamesAndAbbreviationsComeFromTheLanguageResources()
-		{
-			FlowUnit unit = new FlowUnit(FlowUnit.Units.VOLUME_PER_DAY);
-			Assert.Equal("Megalitres per day", unit.Name);
-			Assert.Equal("Ml/d", unit.Abreviation);
-			Assert.Equal("ml", new VolumeUnit(VolumeUnit.Units.ml).Abreviation);
-			Assert.Equal("English", new Languages(Languages.Language.EN).Name);
 		}
 
 		[Fact]

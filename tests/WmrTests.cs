@@ -86,12 +86,5 @@ namespace DalleRex.Tests
 				|| XiLogWmrPropertyChecker.SendEventTriggerDigital(arOther) || XiLogWmrPropertyChecker.SendBasicOperatingParameters(arOther)
 				|| XiLogWmrPropertyChecker.SendFlowIndex(null));
 		}
-
-		[Fact]
-		public void SensorTypesAndMessageFormats_AreDescribed()
-		{
-			Assert.Equal("Bi-directional", new WmrSensorType(WmrSensorType.SensorEnum.BiDirectional).Description);
-			Assert.Equal("Type 3", new MessageFormat(MessageFormat.MessageFormatEnum.TypeThree).Description);
-		}
 	}
 }

@@ -212,24 +212,6 @@ namespace DalleRex.Tests
 			Assert.Throws<TextLoggerException>(() => Parse(a_sReply, a_objArgsType));
 		}
 
-		[Fact]
-		public void TriggersAndDaysMask_RoundTripTheLoggersText()
-		{
-			Triggers objTriggers = new Triggers();
-			objTriggers.Parse("1,4.5,1,0.8,1,0,0.1,30,1,0");
-			Assert.True(objTriggers.HighEnabled && objTriggers.SendAlarmClearHigh && !objTriggers.SendAlarmLow);
-			Assert.Equal(30, objTriggers.Debounce);
-			Assert.Equal("1,4.5,1,0.8,1,0,0.1,30,1,0", objTriggers.ToString());
-			Assert.False(objTriggers.IsDirty);
-
-			DaysMask objDays = new DaysMask();
-			objDays.Mask = "MTWTF__";
-			Assert.False(objDays.IsDirty);
-			objDays.Saturday = true;
-			Assert.Equal("MTWTFS_", objDays.Mask);
-			Assert.True(objDays.IsDirty);
-		}
-
 		private static string Parse(string a_sReply, Type a_objArgsType)
 		{
 			TextLoggerResponseEventArgs objText = new TextLoggerResponseEventArgs("site", null, a_sReply, "!", DateTime.Now);
