@@ -179,19 +179,6 @@ namespace DalleRex
 		}
 
 		//----------------------------------------------------------------
-		private IPlugBI FindPlugIn(string a_sPlugID)
-		{
-			foreach (IPlugBI objPlugIn in m_objPlugIns)
-			{
-				if (string.Equals(objPlugIn.PlugID, a_sPlugID, StringComparison.OrdinalIgnoreCase))
-				{
-					return objPlugIn;
-				}
-			}
-			return null;
-		}
-
-		//----------------------------------------------------------------
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			foreach (IPlugBI objPlugIn in m_objPlugIns)
