@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -27,10 +26,7 @@ namespace DalleRex.Tests
 		public void ConverterLink_SendsCommandsAndReadsTheReplies()
 		{
 			SimulatedConverter sim = new SimulatedConverter();
-			sim.Start(0);
-			ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(ClassM5Tcp).Assembly.GetType("SelreRel.My.MySettings").GetProperty("Default", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).GetValue(null);
-			object port = settings["TelnetPort"];
-			settings["TelnetPort"] = sim.Port;
+			sim.Start(23);
 			RenrorixConsole console = new RenrorixConsole();
 			try {
 				ManualResetEvent connected = new ManualResetEvent(false);
@@ -63,7 +59,6 @@ namespace DalleRex.Tests
 				Assert.False(console.IsConnected);
 			} finally {
 				console.RenrorixTcp.Close();
-				settings["TelnetPort"] = port;
 				sim.Stop();
 			}
 		}

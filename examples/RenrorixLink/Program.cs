@@ -2,7 +2,7 @@
 // list into a folder, then connects to the converter over its RAS link, sends the commands and prints the replies.
 //   RenrorixLink.exe <download folder> [command ...]
 // Without commands it sends the converter's cyclic reading and a clock query. Settings (RenrorixLink.exe.config):
-// TelnetPort, PathRenrorix, PathFTDI. Exit code 0 when the download and every command went through.
+// PathRenrorix, PathFTDI; the converter's telnet port is 23. Exit code 0 when the download and every command went through.
 using System;
 using System.Threading;
 using System.Windows.Forms;

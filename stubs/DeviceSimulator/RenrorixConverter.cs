@@ -1,5 +1,5 @@
 // Stand-in: a Renrorix flow converter reached over its RAS link, as 015 (SelreRel, LibM5.ClassM5Dut) talks to it:
-// a telnet console on 127.0.0.1:<port> that greets with a banner and the prompt "MCPI>", and answers each line of
+// a telnet console on 127.0.0.1:23 that greets with a banner and the prompt "MCPI>", and answers each line of
 // commands (separated by ';') with their replies separated by ';', CR LF and the prompt. The converter measures
 // the flow on its own clock: the flow rate wanders around a set point, the totals grow with it.
 //   FRVTU? total volume "m3,<value>"      VTPPV? positive partial volume "m3,<value>"
@@ -7,7 +7,7 @@
 //   ALARM? "<count>,<text>"    DTIME? converter clock "yyyy/MM/dd-HH:mm:ss"
 //   DIAGF=<n> diagnostic forcing (0 = normal working) "OK", DIAGF? "<n>"
 //   LTERM ends the session ("BYE" and the prompt, then the connection closes); anything else: "ERR"
-//   mono DeviceSimulator.exe RenrorixConverter <tcp port> [flow=<l/s>] [fullscale=<l/s>] [clock=<seconds ahead>]
+//   mono DeviceSimulator.exe RenrorixConverter 23 [flow=<l/s>] [fullscale=<l/s>] [clock=<seconds ahead>]
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -57,7 +57,6 @@ namespace LibM5
             }
 
             ConnM5 = new ClassConnM5();
-            ConnM5.Port = SelreRel.My.MySettings.Default.TelnetPort;
             RasDut = new ClassConnRas(entryName);
             RasDut.Connected += RasConnected;
             RasDut.Disconnected += RasDisconnected;

@@ -12,7 +12,7 @@ namespace SelreRel
     public class ClassM5Tcp : IDisposable
     {
         public string AddrIP = "";
-        int _port = My.MySettings.Default.TelnetPort;
+        int _port = 23;
         public TcpClient client;
         private bool disposedValue;
 

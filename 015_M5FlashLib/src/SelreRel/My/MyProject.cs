@@ -1,5 +1,3 @@
-using System.Configuration;
-
 namespace SelreRel.My
 {
     /// <summary>
@@ -23,17 +21,5 @@ namespace SelreRel.My
     /// </summary>
     internal sealed class MySettings : global::My.MySettings<MySettings>
     {
-        /// <summary>
-        /// TCP port of the converter's telnet console at the address of the RAS link.
-        /// </summary>
-        [ApplicationScopedSetting]
-        [DefaultSettingValue("23")]
-        public int TelnetPort
-        {
-            get
-            {
-                return ((int)(this["TelnetPort"]));
-            }
-        }
     }
 }
