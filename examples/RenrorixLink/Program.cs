@@ -77,6 +77,8 @@ namespace RenrorixLink
 			}
 			console.TerminateLink();
 			console.DisconnectRas();
+			// the hang-up runs on a pool thread: returning before it ends aborts it at exit, into its error box
+			for ( int i = 0 ; i < 100 && console.IsConnected ; i++ ) Thread.Sleep(50);
 			return ok;
 		}
 	}
