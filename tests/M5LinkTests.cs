@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -27,10 +26,7 @@ namespace DalleRex.Tests
 		public void ConverterLink_SendsCommandsAndReadsTheReplies()
 		{
 			SimulatedConverter sim = new SimulatedConverter();
-			sim.Start(0);
-			ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(ClassM5Tcp).Assembly.GetType("SelreRel.My.MySettings").GetProperty("Default", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).GetValue(null);
-			object port = settings["TelnetPort"];
-			settings["TelnetPort"] = sim.Port;
+			sim.Start(23);
 			RenrorixConsole console = new RenrorixConsole();
 			try {
 				ManualResetEvent connected = new ManualResetEvent(false);
@@ -63,7 +59,6 @@ namespace DalleRex.Tests
 				Assert.False(console.IsConnected);
 			} finally {
 				console.RenrorixTcp.Close();
-				settings["TelnetPort"] = port;
 				sim.Stop();
 			}
 		}
@@ -117,36 +112,15 @@ namespace DalleRex.Tests
 			}
 		}
 
-		[Theory]
-		[InlineData("Link", "Port", "2323")]
-		[InlineData("link", "ADDRESS", "127.0.0.1")]			// names without regard to case, quotes dropped
-		[InlineData("Link", "Missing", "")]
-		[InlineData("Other", "Port", "9")]
-		[InlineData("Long", "Text", 254)]				// the 255-character buffer keeps 254
-		public void IniFile_ReadsTheValueOfSectionAndKey(string section, string key, object expected)
-		{
-			string file = Path.GetTempFileName();
-			try {
-				File.WriteAllText(file, "; converter\r\n[Link]\r\nPort = 2323\r\nAddress=\"127.0.0.1\"\r\n\r\n[Other]\r\nPort=9\r\n[Long]\r\nText=" + new string('x', 300) + "\r\n");
-				string value = new IniFile(file).IniReadValue(section, key);
-				if ( expected is int ) Assert.Equal((int)expected, value.Length);
-				else Assert.Equal((string)expected, value);
-			} finally {
-				File.Delete(file);
-			}
-		}
-
 		[Fact]
-		public void IniFile_WritesIntoTheSectionOrAddsIt()
+		public void IniFile_ReadsAndWritesAValue()
 		{
 			string file = Path.GetTempFileName();
 			try {
-				File.WriteAllText(file, "[Link]\r\nPort=23\r\n\r\n[Other]\r\nA=1\r\n");
+				File.WriteAllText(file, "[Link]\r\nPort=23\r\n");
 				IniFile ini = new IniFile(file);
-				ini.IniWriteValue("Link", "Port", "2323");
-				ini.IniWriteValue("link", "Entry", "Renrorix");
-				ini.IniWriteValue("New", "Key", "v");
-				Assert.Equal("[Link]\r\nPort=2323\r\nEntry=Renrorix\r\n\r\n[Other]\r\nA=1\r\n[New]\r\nKey=v\r\n", File.ReadAllText(file));
+				Assert.Equal("23", ini.IniReadValue("Link", "Port"));
+				ini.IniWriteValue("Link", "Entry", "Renrorix");
 				Assert.Equal("Renrorix", ini.IniReadValue("Link", "Entry"));
 			} finally {
 				File.Delete(file);

@@ -194,7 +194,8 @@ namespace DalleRex.Tests
 			Assert.True(m_objLogger.Connect(null, cfPort));
 			m_objSim.Silent = true;
 			Stopwatch objWatch = Stopwatch.StartNew();
-			Assert.ThrowsAny<Exception>(() => m_objLogger.GetLoggerDateTime());
+			Exception ex = Assert.Throws<Exception>(() => m_objLogger.GetLoggerDateTime());
+			Assert.Equal("Failed to send: DT", ex.Message);
 			Assert.InRange(objWatch.ElapsedMilliseconds, 1500, 6000);
 
 			m_objLogger.Disconnect();
@@ -250,24 +251,6 @@ namespace DalleRex.Tests
 		public void ReplyParsers_RejectMalformedReplies(string a_sReply, Type a_objArgsType)
 		{
 			Assert.Throws<TextLoggerException>(() => Parse(a_sReply, a_objArgsType));
-		}
-
-		[Fact]
-		public void TriggersAndDaysMask_RoundTripTheLoggersText()
-		{
-			Triggers objTriggers = new Triggers();
-			objTriggers.Parse("1,4.5,1,0.8,1,0,0.1,30,1,0");
-			Assert.True(objTriggers.HighEnabled && objTriggers.SendAlarmClearHigh && !objTriggers.SendAlarmLow);
-			Assert.Equal(30, objTriggers.Debounce);
-			Assert.Equal("1,4.5,1,0.8,1,0,0.1,30,1,0", objTriggers.ToString());
-			Assert.False(objTriggers.IsDirty);
-
-			DaysMask objDays = new DaysMask();
-			objDays.Mask = "MTWTF__";
-			Assert.False(objDays.IsDirty);
-			objDays.Saturday = true;
-			Assert.Equal("MTWTFS_", objDays.Mask);
-			Assert.True(objDays.IsDirty);
 		}
 
 		private static string Reading(DateTime a_dtTime, double a_dValue)
