@@ -8,12 +8,10 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 	/// </summary>
 	public class DaysMask
 	{
-		//----------------------------------------------------------------
 		private const string cfDayLetters = "MTWTFSS";
 		private bool[] m_arDays = new bool[7];
 		private bool m_bDirty;
 
-		//----------------------------------------------------------------
 		/// <summary>The seven-character mask. Setting it (a value read from the logger or a file) leaves the days clean.</summary>
 		public string Mask
 		{
@@ -36,14 +34,12 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			}
 		}
 
-		//----------------------------------------------------------------
 		public bool IsDirty
 		{
 			get { return m_bDirty; }
 			set { m_bDirty = value; }
 		}
 
-		//----------------------------------------------------------------
 		public bool Monday { get { return m_arDays[0]; } set { SetDay(0, value); } }
 		public bool Tuesday { get { return m_arDays[1]; } set { SetDay(1, value); } }
 		public bool Wednesday { get { return m_arDays[2]; } set { SetDay(2, value); } }
@@ -52,7 +48,6 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 		public bool Saturday { get { return m_arDays[5]; } set { SetDay(5, value); } }
 		public bool Sunday { get { return m_arDays[6]; } set { SetDay(6, value); } }
 
-		//----------------------------------------------------------------
 		/// <summary>A day switched on or off by the user is to be downloaded.</summary>
 		private void SetDay(int i, bool bOn)
 		{

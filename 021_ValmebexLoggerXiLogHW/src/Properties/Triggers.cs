@@ -11,7 +11,6 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 	/// </summary>
 	public class Triggers
 	{
-		//----------------------------------------------------------------
 		public bool HighEnabled;
 		public bool LowEnabled;
 		public bool SendAlarmHigh;
@@ -24,10 +23,8 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 		/// <summary>Seconds a threshold must be crossed before the alarm is raised.</summary>
 		public short Debounce;
 
-		//----------------------------------------------------------------
 		private bool m_bDirty;
 
-		//----------------------------------------------------------------
 		/// <summary>Set when the triggers are to be downloaded to the logger.</summary>
 		public bool IsDirty
 		{
@@ -35,7 +32,6 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			set { m_bDirty = value; }
 		}
 
-		//----------------------------------------------------------------
 		/// <summary>Reads the triggers from their text; an empty text gives the defaults (all off, zero). Leaves them clean.</summary>
 		public void Parse(string text)
 		{
@@ -53,7 +49,6 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			m_bDirty = false;
 		}
 
-		//----------------------------------------------------------------
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}",
@@ -62,7 +57,6 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 				SendAlarmClearHigh ? 1 : 0, SendAlarmClearLow ? 1 : 0);
 		}
 
-		//----------------------------------------------------------------
 		/// <summary>Takes the other triggers' settings; they are then to be downloaded.</summary>
 		public void Copy(Triggers rhs)
 		{
@@ -70,13 +64,11 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 			m_bDirty = true;
 		}
 
-		//----------------------------------------------------------------
 		private static bool GetFlag(string[] arFields, int i)
 		{
 			return i < arFields.Length && arFields[i].Trim() == "1";
 		}
 
-		//----------------------------------------------------------------
 		private static float GetFloat(string[] arFields, int i)
 		{
 			if (i >= arFields.Length || arFields[i].Trim().Length == 0)
