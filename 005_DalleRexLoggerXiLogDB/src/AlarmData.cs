@@ -116,8 +116,7 @@ namespace DalleRex.Logger.XiLog.DB
                 m_strSiteName = m_strAlarmMsg.Substring(nFirstQuote + 1, nSecondQuote - nFirstQuote - 1);
                
                 // Splitting on single spaces after the closing quote gives an empty first element,
-                // so the date is index 2 and time index 3 only if the layout matches the example,
-                // with one extra token between.
+                // so the date is index 1, the time index 2 and the text follows from index 3.
                 m_strParameters = m_strAlarmMsg.Substring(nSecondQuote + 1).Split(new char[] { ' ' });
             }
         }
@@ -127,28 +126,34 @@ namespace DalleRex.Logger.XiLog.DB
         // so 17/05/2011 9:00:00PM will be extracted as the datetime
         private void GetDateTime()
         {
-            // Fewer than five tokens means no usable date, so the current local time is used
+            // Fewer than four tokens means no usable date, so the current local time is used
             // instead.
-            if (m_strParameters == null || m_strParameters.Length < 5)
+            if (m_strParameters == null || m_strParameters.Length < 4)
             {
                 m_dtDateTime = DateTime.Now;
                 return;
             }
 
-            string[] astrDate = m_strParameters[2].Split(new char[] { '/' });
-            string[] astrTime = m_strParameters[3].Split(new char[] { ':' });
+            string[] astrDate = m_strParameters[1].Split(new char[] { '/' });
+            string[] astrTime = m_strParameters[2].Split(new char[] { ':' });
             // int.Parse throws FormatException on a malformed date or time, and the exception
             // leaves the constructor.
             int nYear = int.Parse(astrDate[2]);
 
-            // (Now.Year - nYear) + nYear always equals Now.Year, so the message's year is replaced
-            // by the current year.
-            nYear = (DateTime.Now.Year - nYear) + nYear;
+            // The "AM"/"PM" suffix stays on the time token: 9:00:00PM is hour 21, 12:00:00AM hour 0.
+            int nHour = int.Parse(astrTime[0]);
+            if (m_strParameters[2].EndsWith("PM") && nHour < 12)
+            {
+                nHour += 12;
+            }
+            else if (m_strParameters[2].EndsWith("AM") && nHour == 12)
+            {
+                nHour = 0;
+            }
 
-            // Only hours and minutes are used; seconds are set to zero and the "PM" suffix stays
-            // attached to the seconds token, which is not parsed.
+            // Only hours and minutes are used; seconds are set to zero.
             m_dtDateTime = new DateTime(nYear, int.Parse(astrDate[1]), int.Parse(astrDate[0]),
-                int.Parse(astrTime[0]), int.Parse(astrTime[1]), 0, 0);
+                nHour, int.Parse(astrTime[1]), 0, 0);
         }
 
         // Extract the message from the eg
@@ -162,9 +167,9 @@ namespace DalleRex.Logger.XiLog.DB
             }
 
             m_strAlarmMsgBody = "";
-            // Tokens from index 4 on form the body, each followed by a space, so the body keeps a
+            // Tokens from index 3 on form the body, each followed by a space, so the body keeps a
             // trailing space.
-            for (int i = 4; i < m_strParameters.Length; i++)
+            for (int i = 3; i < m_strParameters.Length; i++)
             {
                 m_strAlarmMsgBody += m_strParameters[i];
                 m_strAlarmMsgBody += " ";
