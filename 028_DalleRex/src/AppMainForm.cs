@@ -616,15 +616,21 @@ namespace DalleRex
 		}
 
 		//----------------------------------------------------------------
+		/// <summary>Shows the message on the status bar; from another thread (the SMS plug-in's), on the window's thread.</summary>
 		public void Message(string a_sMessage)
 		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new Action<string>(Message), a_sMessage);
+				return;
+			}
 			m_objStatusLabel.Text = a_sMessage;
 		}
 
 		//----------------------------------------------------------------
 		public void WarningMessage(string a_sMessage)
 		{
-			m_objStatusLabel.Text = a_sMessage;
+			Message(a_sMessage);
 		}
 
 		//----------------------------------------------------------------
@@ -634,9 +640,17 @@ namespace DalleRex
 		}
 
 		//----------------------------------------------------------------
-		/// <summary>Logs the error and shows it on the status bar, and in a message box when asked.</summary>
+		/// <summary>
+		/// Logs the error and shows it on the status bar, and in a message box when asked; from another thread, on the
+		/// window's thread.
+		/// </summary>
 		public void ErrorMessage(bool a_bShow, string a_sMessage)
 		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new Action<bool, string>(ErrorMessage), a_bShow, a_sMessage);
+				return;
+			}
 			ApplicationLog.Instance.Error(a_sMessage);
 			m_objStatusLabel.Text = a_sMessage;
 			if (a_bShow)
