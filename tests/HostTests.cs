@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
 using Xunit;
+using static DalleRex.Tests.TestSupport;
 
 namespace DalleRex.Tests
 {
@@ -53,6 +55,31 @@ namespace DalleRex.Tests
 
 				Assert.Equal("Site B", objForm.Tree.Nodes[0].Nodes[0].Text);
 				Assert.True(Directory.Exists(m_objFolder.Folder));
+			}
+		}
+
+		[Fact]
+		public void ErrorsFromAnotherThreadAreShownOnTheWindowsThread()
+		{
+			using (AppMainForm objForm = new AppMainForm(m_objFolder.Folder))
+			{
+				objForm.Show();
+				ToolStripItem objStatus = objForm.Controls.OfType<StatusStrip>().Single().Items[0];
+				int nThread = 0;
+				objStatus.TextChanged += delegate { nThread = Thread.CurrentThread.ManagedThreadId; };
+				// two at once, as the SMS plug-in's thread hands them in
+				Thread objWorker = new Thread(delegate() { objForm.ErrorMessage(true, "first"); objForm.ErrorMessage(true, "second"); });
+				objWorker.Start();
+				objWorker.Join();
+
+				Func<Form[]> objBoxes = () => Application.OpenForms.Cast<Form>().Where(f => f != objForm && f.Text == objForm.Text).ToArray();
+				WaitFor(() => objStatus.Text == "second" && objBoxes().Length == 2, "the status and the two boxes");
+				Assert.Equal(Thread.CurrentThread.ManagedThreadId, nThread);
+				foreach (Form objBox in objBoxes())
+				{
+					Assert.False(objBox.InvokeRequired);
+					objBox.Close();
+				}
 			}
 		}
 	}

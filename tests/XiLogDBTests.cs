@@ -144,23 +144,9 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
-		public void AlarmSMS_BecomesAGSMEventOfTheSite()
+		public void AlarmSMS_WithoutAQuotedName_IsNamedByItsPhoneNumber()
 		{
-			DataBase objDataBase = new DataBase(m_objFolder.Folder);
-			// the layout AlarmData reads: the date, time and text are the 3rd, 4th and following space-separated fields after the name
-			AlarmData objAlarm = new AlarmData("07700900123", "!Alarm:\"Test_03\"  17/05/2011 9:00:00PM High Pressure Alarm", objDataBase);
-			Assert.Equal("Test_03", objAlarm.SiteName);
-			objAlarm.Save();
-			objAlarm.Save();
-
-			PWObject objEvent = objDataBase.FindObject("GSM Events", ObjectType.EventData, objDataBase.FindSite("Test_03"), true);
-			SystemEventEntry objEntry = (SystemEventEntry)new DataBase(m_objFolder.Folder).GetEventData(objEvent).Events.Cast<object>().Single();
-			// the year is always the current one; the hour is read without its AM/PM
-			Assert.Equal(new DateTime(DateTime.Now.Year, 5, 17, 9, 0, 0), objEntry.EventTime);
-			Assert.Equal("Alarm: High Pressure Alarm ", objEntry.Text);
-			Assert.Equal(SystemEventState.GSM, objEntry.State);
-
-			// no quoted name: the phone number names the site, the time is now
+			// no quoted name: the phone number names the site (the examples' layout: XiLogUITests, through the SMS listener)
 			Assert.Equal("07700900123", new AlarmData("07700900123", "!Alarm: low battery", null).SiteName);
 		}
 

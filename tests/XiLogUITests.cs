@@ -184,12 +184,14 @@ namespace DalleRex.Tests
 			PlugCmd objCmd = new PlugCmd(m_objHost, "XiLog", "atsmsserviceplugin", null);
 			m_objHost.Execute(objCmd);
 
-			Assert.True(((XiLogLogger)objCmd.ArgOut).ProcessSMSMessage("+447700900123", "!ALARM:\"Reservoir 2\"  17/05/2011 9:00:00PM High Pressure Alarm", DateTime.Now));
+			// the layout of AlarmData's examples: one space after the name, the message's own year, a PM time
+			Assert.True(((XiLogLogger)objCmd.ArgOut).ProcessSMSMessage("+447700900123", "!ALARM:\"Reservoir 2\" 05/03/2024 9:00:00PM High Pressure Alarm", DateTime.Now));
 
 			DataBase objDataBase = XiLogLoggerPlugIn.Database;
 			Func<PWObject> objEvents = () => objDataBase.FindObject("GSM Events", ObjectType.EventData, objDataBase.FindSite("Reservoir 2"), true);
 			WaitFor(() => objEvents() != null, "the event", 10000);
 			SystemEventEntry objEntry = (SystemEventEntry)objDataBase.GetEventData(objEvents()).Events.Cast<object>().Single();
+			Assert.Equal(new DateTime(2024, 3, 5, 21, 0, 0), objEntry.EventTime);
 			Assert.Equal("Alarm: High Pressure Alarm ", objEntry.Text);
 		}
 	}
