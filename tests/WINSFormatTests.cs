@@ -139,6 +139,28 @@ namespace DalleRex.Tests
 			}
 		}
 
+		[Fact]
+		public void CustomWINSOptionsShowTheSavedTimeAgain()
+		{
+			CustomWINSFileExport objCustom = new CustomWINSFileExport();
+			CustomWINSSettings objSettings = objCustom.CustomWINSSettings;
+			for (int nOpening = 0; nOpening < 2; nOpening++)
+			{
+				using (AdvancedSetupForm objOptions = new AdvancedSetupForm(objCustom, ref objSettings, false))
+				{
+					objOptions.Show();
+					System.Windows.Forms.DateTimePicker objTime = (System.Windows.Forms.DateTimePicker)objOptions.Controls.Find("timepicker", true)[0];
+					if (nOpening == 0)
+					{
+						objTime.Value = DateTime.Today.Add(new TimeSpan(0, 6, 30, 15, 250));
+					}
+					Assert.Equal(new TimeSpan(0, 6, 30, 15, 250), objTime.Value.TimeOfDay);
+					((System.Windows.Forms.Button)objOptions.Controls.Find("btnClose", true)[0]).PerformClick();
+				}
+			}
+			Assert.Equal("06:30:15.2500000", objSettings.ExportTriggerTime);
+		}
+
 		[Theory]
 		[InlineData("05/01/24,9:30PM,1,'hour',2", "2024-01-05 21:30:00", 3600)]
 		[InlineData("5/1/2024,12:05AM,1,'Days',2", "2024-01-05 00:05:00", 86400)]

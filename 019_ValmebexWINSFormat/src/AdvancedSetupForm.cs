@@ -117,7 +117,10 @@ namespace Valmebex.WINSFormat
             }
 
             // And this line for our time constraint setting
-            timepicker.Text = m_objCustomWINSSettings.ExportTriggerTime;
+            if (m_objCustomWINSSettings.ExportTriggerTime != null)
+            {
+                timepicker.Value = DateTime.Parse(m_objCustomWINSSettings.ExportTriggerTime);
+            }
         }
         #endregion
 
