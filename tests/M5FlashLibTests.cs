@@ -68,7 +68,8 @@ namespace DalleRex.Tests
 					Assert.Equal(3, mot.BoardFromHeaderMot);
 					Assert.Equal(image.Length, mot.vfDataLength);
 					Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
-					Assert.Equal(M5Board.Sum32(image), mot.vfUserBootChecksum);
+					// The checksum covers the whole 16 KB user boot area, erased (0xFF) beyond the image.
+					Assert.Equal(M5Board.Sum32(image) + 0xFFu * (16384 - 4096), mot.vfUserBootChecksum);
 				} else {
 					Assert.Contains(error, mot.vfMOTErrorHandle);
 				}
@@ -93,12 +94,12 @@ namespace DalleRex.Tests
 		public void BootProgram_ProgramsTheUserBootAreaOfTheMatchingBoard(string header, int exitCode)
 		{
 			using ( SimulatedBoard sim = new SimulatedBoard() ) {
-				byte[] image = BootImage(16384);
+				byte[] image = BootImage(600);		// smaller than the 16 KB user boot area
 				string file = Path.Combine(sim.Dir, "boot.mot");
 				File.WriteAllText(file, Mot(image, header, ""));
 				Assert.Equal(exitCode, sim.RunHost("M5BootProgram.exe", file));
 				if ( exitCode == 0 ) {
-					Assert.Equal(image, sim.Board.UserBootArea);
+					Assert.Equal(image.Concat(Enumerable.Repeat((byte)0xFF, 16384 - 600)), sim.Board.UserBootArea);
 				} else {
 					Assert.Equal("M5 USER BOOT LOADER", Encoding.ASCII.GetString(sim.Board.UserBootArea, 0, 19));	// not erased
 				}

@@ -18,6 +18,7 @@ namespace M5FlashLib
 		
 		private const uint ADDR_USER_BOOT_AREA_RX21A = 0xFF7FC000;
 		private const uint ADDR_USER_BOOT_AREA_RX64M = 0xFF7F8000;
+		private const int USER_BOOT_AREA_SIZE_RX21A = 16384;
 		private const uint ADDR_OPTION_SETTING_AREA_RX64M = 0x00120040;
 		
 		/// <summary>
@@ -323,7 +324,7 @@ namespace M5FlashLib
 				vfDataLength = 0;
 				
 				line_count_int = 1;
-				// Pre-fill with 0xFF so that gaps between records read as erased flash, both in
+				// Pre-fill with 0xFF so that bytes no record covers read as erased flash, both in
 				// the checksum and in the bin file.
 				for (uint i = 0; i <= FIRMWARE_DATA_SIZE - 1; i++)
 				{
@@ -424,7 +425,7 @@ namespace M5FlashLib
 								goto ExitHandler;
 							}
 							// vfDataLength ends as one past the highest byte written, which sets
-							// how many bytes the checksum and the bin file cover.
+							// how many bytes are programmed and the bin file covers.
 							vfDataLength = indexMot;
 							
 							// This is the index of the last data byte. Example: len_line 32 hex
@@ -462,7 +463,7 @@ namespace M5FlashLib
 					goto ExitHandler;
 				}
 				
-				vfUserBootChecksum = fUserBootChecksum();
+				vfUserBootChecksum = fUserBootChecksum(USER_BOOT_AREA_SIZE_RX21A);
 				functionReturnValue = true;
 			}
 			catch (Exception err)
@@ -738,7 +739,7 @@ namespace M5FlashLib
 					goto ExitHandler;
 				}
 				
-				vfUserBootChecksum = fUserBootChecksum();
+				vfUserBootChecksum = fUserBootChecksum(FIRMWARE_DATA_SIZE);
 				functionReturnValue = true;
 			}
 			catch (Exception err)
@@ -849,16 +850,16 @@ namespace M5FlashLib
 		}
 		
 		/// <summary>
-		/// This is a plain 32-bit sum of bytes 0 to vfDataLength - 1, including 0xFF gap fill. If
-		/// vfDataLength is 0, the loop does not run and the result is 0.
+		/// This is a plain 32-bit sum of the user boot area, areaSize bytes from its start: the image
+		/// with 0xFF for the erased flash that no record covers, as the device sums the area.
 		/// </summary>
-		private uint fUserBootChecksum()
+		private uint fUserBootChecksum(int areaSize)
 		{
 			uint chkSumU32;
 			try
 			{
 				chkSumU32 = 0;
-				for (uint i = 0; i <= vfDataLength - 1; i++)
+				for (uint i = 0; i <= areaSize - 1; i++)
 				{
 					chkSumU32 = chkSumU32 + vfFirmwareData[(int)i];
 				}
