@@ -76,15 +76,17 @@ namespace DalleRex.Tests
 			}
 		}
 
-		[Fact]
-		public void FlashPanel_FlashesFirmwareIntoTheBoard()
+		[Theory]
+		[InlineData(5000, 0)]	// not a whole number of 2048-byte blocks
+		[InlineData(100, 1)]	// refused by the file check (min 128 bytes): the panel shows the error and unlocks
+		public void FlashPanel_FlashesFirmwareIntoTheBoard(int size, int exitCode)
 		{
 			using ( SimulatedBoard sim = new SimulatedBoard() ) {
-				byte[] firmware = M5fImage("MV110_P2 V2.01  ", 5000);	// not a whole number of 2048-byte blocks
+				byte[] firmware = M5fImage("MV110_P2 V2.01  ", size);
 				string file = Path.Combine(sim.Dir, "app.m5f");
 				File.WriteAllBytes(file, firmware);
-				Assert.Equal(0, sim.RunHost("M5FlashPanel.exe", file, "--close"));
-				Assert.Equal(firmware, sim.Board.Firmware);
+				Assert.Equal(exitCode, sim.RunHost("M5FlashPanel.exe", file, "--close"));
+				Assert.Equal(exitCode == 0 ? firmware : null, sim.Board.Firmware);
 			}
 		}
 

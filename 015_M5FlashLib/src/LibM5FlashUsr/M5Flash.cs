@@ -222,6 +222,12 @@ namespace LibM5FlashUsr
             // update already reaches sGraphManage.
             vfM5Flash.vfGraphManageLib = new M5FlashLib.M5FlashLib.sGraphManageLib(sGraphManage);
             vfM5Flash.M5FlashExe(eFlashModes.cfPROGRAMONLY, EnumMicroType.RX21A, ProgramCaller);
+            // A run refused before it starts (port, path or file check) sets the error status
+            // without the progress callback; show it and unlock the panel the same way.
+            if (vfM5Flash.vfProgressSts == (uint)M5FlashLib.M5FlashLib.eStatus.cfERR)
+            {
+                sGraphManage();
+            }
         }
 
         private void sGraphManage()
