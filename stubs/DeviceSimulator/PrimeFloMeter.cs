@@ -83,7 +83,8 @@ namespace DeviceSimulator
 			Recording objFirst = StartRecording(DateTime.Now.AddTicks(-m_tsInterval.Ticks * iHistory));
 			for (int i = 1; i <= iHistory; i++)
 			{
-				objFirst.m_objValues.Add(Measure(objFirst.m_dtStart.AddTicks(m_tsInterval.Ticks * i)));
+				objFirst.m_objValues.Add(Measure(m_dtNextReading));
+				m_dtNextReading += m_tsInterval;
 			}
 
 			using (m_objPort = new PtyPort(a_sPortPath))
