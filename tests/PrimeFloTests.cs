@@ -70,11 +70,13 @@ namespace DalleRex.Tests
 			PrimeFlo objPrimeFlo = new PrimeFlo(99);
 			List<string> sFailures = new List<string>();
 			objPrimeFlo.ReadbackFailed += (ex, name) => sFailures.Add(name + " " + ex.Message);
-			objPrimeFlo.ReadbackProgress += (type, update) => { };
+			List<object> objTexts = new List<object>();
+			objPrimeFlo.ReadbackProgress += (type, update) => { if (type == PrimeFlo.UpdateType.Text) objTexts.Add(update); };
 
 			List<PrimeFloStorage> objRecordings = ReadDump(objPrimeFlo, a_bFrench ? M_FRENCH : M_ENGLISH);
 
 			Assert.Empty(sFailures);
+			Assert.Equal("Header..", objTexts[0]);
 			Assert.Equal(2, objRecordings.Count);
 			PrimeFloConfig objConfig = objRecordings[0].Config;
 			Assert.Equal("F601", objConfig.Device);

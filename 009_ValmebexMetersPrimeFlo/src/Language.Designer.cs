@@ -213,7 +213,7 @@ namespace Valmebex.Meters.PrimeFlo {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Day,Time{0}Value.
+        ///   Looks up a localized string similar to Header.
         /// </summary>
         internal static string srReadingHeader {
             get {
