@@ -112,6 +112,27 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void RemoteProgramming_CountsEverySMSThatGoesOut()
+		{
+			XiLogProperties objProps = Upload();
+			objProps.PhoneNumber = "07700900123";
+			objProps.HostNumber1 = "07700900999";
+			objProps.AnalogueChannels[0].Events.DailyEvents.HighThreshold = 5.5f;
+			objProps.AnalogueChannels[0].Events.DailyEvents.IsDirty = true;		// as the channel page marks an edited trigger
+			// the count that the remote program form asks the user to confirm
+			int nCount = objProps.TotalDirty;
+
+			XiLogLogger objRemote = new XiLogLogger(CommsType.GSM);
+			System.Collections.Generic.List<string> sSent = new System.Collections.Generic.List<string>();
+			objRemote.OnSendSMS += (msg, phone) => sSent.Add(msg.Trim());
+			Assert.True(objProps.DownloadChanges(objRemote));
+
+			Assert.Equal(2, sSent.Count);
+			Assert.StartsWith("#ETA1=", sSent[1]);
+			Assert.Equal(sSent.Count, nCount);
+		}
+
+		[Fact]
 		public void Readings_CurrentValuesFlowTotalAndDayData()
 		{
 			Assert.True(m_objLogger.Connect(null, cfPort));

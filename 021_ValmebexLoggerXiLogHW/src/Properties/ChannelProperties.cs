@@ -260,9 +260,10 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 		/// <summary>True while something of the channel config is still to be sent (the event triggers count separately).</summary>
 		public bool IsDirty
 		{
-			get { return this.TotalDirty > 0; }
+			get { return this.m_DirtyFlags.ContainsValue(true); }
 		}
 
+		/// <summary>The messages DownloadChanges sends: one for each dirty flag and each changed set of event triggers.</summary>
 		public int TotalDirty
 		{
 			get
@@ -271,6 +272,10 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 				foreach (DictionaryEntry entry in this.m_DirtyFlags)
 					if ((bool)entry.Value)
 						i++;
+				if (this.m_Events.DailyEvents.IsDirty)
+					i++;
+				if (this.m_Events.WindowedEvents.IsDirty)
+					i++;
 				return i;
 			}
 		}
