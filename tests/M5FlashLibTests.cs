@@ -67,22 +67,25 @@ namespace DalleRex.Tests
 					Assert.Equal(3, mot.BoardFromHeaderMot);
 					Assert.Equal(image.Length, mot.vfDataLength);
 					Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
-					Assert.Equal(M5Board.Sum32(image), mot.vfUserBootChecksum);
+					// The checksum covers the whole 16 KB user boot area, erased (0xFF) beyond the image.
+					Assert.Equal(M5Board.Sum32(image) + 0xFFu * (16384 - 4096), mot.vfUserBootChecksum);
 				} else {
 					Assert.Contains(error, mot.vfMOTErrorHandle);
 				}
 			}
 		}
 
-		[Fact]
-		public void FlashPanel_FlashesFirmwareIntoTheBoard()
+		[Theory]
+		[InlineData(5000, 0)]	// not a whole number of 2048-byte blocks
+		[InlineData(100, 1)]	// refused by the file check (min 128 bytes): the panel shows the error and unlocks
+		public void FlashPanel_FlashesFirmwareIntoTheBoard(int size, int exitCode)
 		{
 			using ( SimulatedBoard sim = new SimulatedBoard() ) {
-				byte[] firmware = M5fImage("MV110_P2 V2.01  ", 5000);	// not a whole number of 2048-byte blocks
+				byte[] firmware = M5fImage("MV110_P2 V2.01  ", size);
 				string file = Path.Combine(sim.Dir, "app.m5f");
 				File.WriteAllBytes(file, firmware);
-				Assert.Equal(0, sim.RunHost("M5FlashPanel.exe", file, "--close"));
-				Assert.Equal(firmware, sim.Board.Firmware);
+				Assert.Equal(exitCode, sim.RunHost("M5FlashPanel.exe", file, "--close"));
+				Assert.Equal(exitCode == 0 ? firmware : null, sim.Board.Firmware);
 			}
 		}
 
@@ -92,12 +95,12 @@ namespace DalleRex.Tests
 		public void BootProgram_ProgramsTheUserBootAreaOfTheMatchingBoard(string header, int exitCode)
 		{
 			using ( SimulatedBoard sim = new SimulatedBoard() ) {
-				byte[] image = BootImage(16384);
+				byte[] image = BootImage(600);		// smaller than the 16 KB user boot area
 				string file = Path.Combine(sim.Dir, "boot.mot");
 				File.WriteAllText(file, Mot(image, header, ""));
 				Assert.Equal(exitCode, sim.RunHost("M5BootProgram.exe", file));
 				if ( exitCode == 0 ) {
-					Assert.Equal(image, sim.Board.UserBootArea);
+					Assert.Equal(image.Concat(Enumerable.Repeat((byte)0xFF, 16384 - 600)), sim.Board.UserBootArea);
 				} else {
 					Assert.Equal("M5 USER BOOT LOADER", Encoding.ASCII.GetString(sim.Board.UserBootArea, 0, 19));	// not erased
 				}
