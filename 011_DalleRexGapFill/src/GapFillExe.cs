@@ -36,6 +36,10 @@ namespace DalleRex.GapFill
 
 		private List<RegisteredWaitHandle> m_Waits = new List<RegisteredWaitHandle>();
 
+		// The fill requests of the timers are handed on one at a time: the XiLog plug-in points its one SMS logger at
+		// the site's phone number while it sends.
+		private object m_FillGapsLock = new object();
+
 		#endregion
 
 		#region Properties
@@ -150,7 +154,10 @@ namespace DalleRex.GapFill
 					Thread.Sleep(100);
 				ArrayList objArgs = new ArrayList();
 				objArgs.Add(e);
-				m_objHost.Execute(new PlugCmd(this, "", "fillgaps", objArgs));
+				lock (m_FillGapsLock)
+				{
+					m_objHost.Execute(new PlugCmd(this, "", "fillgaps", objArgs));
+				}
 			}
 		}
 
