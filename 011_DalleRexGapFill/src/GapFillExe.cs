@@ -31,10 +31,8 @@ namespace DalleRex.GapFill
 
 		private GapFillCore m_GapFillCore;
 
-		// One timer per scheduled setting, and the waits that set it again when its sending has completed.
+		// One timer per scheduled setting; its run sets it again for the next run when the sending has completed.
 		private List<Timer> m_Timers = new List<Timer>();
-
-		private List<RegisteredWaitHandle> m_Waits = new List<RegisteredWaitHandle>();
 
 		// The fill requests of the timers are handed on one at a time: the XiLog plug-in points its one SMS logger at
 		// the site's phone number while it sends.
@@ -80,19 +78,20 @@ namespace DalleRex.GapFill
 					continue;
 
 				GapFillCallback objCallback = new GapFillCallback(aGapSetting, new ManualResetEvent(false));
-				Timer objTimer = new Timer(m_GapFillCore.FillGapsRequest, objCallback, GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
+				Timer objTimer = null;
+				objTimer = new Timer(delegate(object a_objState)
+				{
+					m_GapFillCore.FillGapsRequest(a_objState);
+					lock (m_Timers)
+					{
+						if (m_Timers.Contains(objTimer))
+							objTimer.Change(GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
+					}
+				}, objCallback, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
 				lock (m_Timers)
 				{
 					m_Timers.Add(objTimer);
-					m_Waits.Add(ThreadPool.RegisterWaitForSingleObject(objCallback.SendingCompleted, delegate
-					{
-						objCallback.SendingCompleted.Reset();
-						lock (m_Timers)
-						{
-							if (m_Timers.Contains(objTimer))
-								objTimer.Change(GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
-						}
-					}, null, Timeout.Infinite, false));
+					objTimer.Change(GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
 				}
 			}
 		}
@@ -131,9 +130,7 @@ namespace DalleRex.GapFill
 		{
 			lock (m_Timers)
 			{
-				m_Waits.ForEach(p => p.Unregister(null));
 				m_Timers.ForEach(p => p.Dispose());
-				m_Waits.Clear();
 				m_Timers.Clear();
 			}
 		}
