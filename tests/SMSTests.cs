@@ -241,20 +241,24 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
-		public void ADueGapFillOfAXiLogSiteSendsItsReRequestsThroughTheServiceAndRecordsThem()
+		public void DueGapFillsOfXiLogSitesSendTheirReRequestsToTheirOwnNumbersThroughTheServiceAndRecordThem()
 		{
 			using (TempSettings objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config")))
 			{
-				// a XiLog site and a site of a family that fills no gaps, both with gaps and due since yesterday
+				// two XiLog sites with their own numbers and a site of a family that fills no gaps, all with gaps and due together since yesterday
 				string sData = Path.Combine(m_objFolder.Folder, "Data"), sSettings = "";
 				DateTime dtStart = DateTime.Today.AddDays(-2);
 				DataBase objDataBase = new DataBase(sData);
-				foreach (string sSite in new[] { "Reservoir", "Tower" })
+				foreach (string sSite in new[] { "Reservoir", "Tower", "Pump" })
 				{
-					GapFillTests.MakeSite(objDataBase, sSite, sSite == "Tower" ? "PrimeLog" : XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), dtStart);
+					GapFillTests.MakeSite(objDataBase, sSite, sSite == "Pump" ? "PrimeLog" : XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), sSite == "Tower" ? dtStart.AddDays(-1) : dtStart);
 					sSettings += "<Setting Object=\"" + sSite + "\" ObjectType=\"Site\" Frequency=\"1.00:00:00\" StartingTime=\"" + dtStart.ToString("s") + "\" Scope=\"3.00:00:00\" ParentSettings=\"False\"/>";
 				}
 				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Reservoir", PhoneNumber = "07700900123" }, objDataBase);
+				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Tower", PhoneNumber = "07700900456" }, objDataBase);
+				PWObject objPump = objDataBase.FindSite("Pump");
+				objPump.PhoneNumber = "+447700900789";
+				objDataBase.SavePWObject(objPump);
 				File.WriteAllText(objSettings.File, "<Configuration><InternetSMS><EnableSMS>True</EnableSMS><Connection>GSM</Connection><SMSServiceServer>127.0.0.1</SMSServiceServer><SMSServicePort>"
 					+ m_nPort + "</SMSServicePort></InternetSMS><AutoGap>" + sSettings + "</AutoGap></Configuration>");
 				XiLogLoggerPlugIn.m_Database = null;
@@ -262,19 +266,21 @@ namespace DalleRex.Tests
 				using (AppMainForm objHost = new AppMainForm(sData))
 				{
 					objHost.Show();
-					// the pressure re-requests of board 1 for the gap days in the scope, through the XiLog plug-in's SMS logger
+					// the pressure re-requests of board 1 for the gap days in the scope, each site's to its own number, through the XiLog plug-in's SMS logger
 					string[] sSent = null;
-					WaitFor(() => (sSent = ListQueues()).Length == 2);
-					Assert.All(sSent, s => Assert.StartsWith("Send\tSent\t+447700900123\tXiLog\t", s));
-					Assert.Equal(new[] { dtStart, dtStart.AddDays(1) }.Select(d => "#RDRP1=" + d.ToString("dd/MM/yy", CultureInfo.InvariantCulture)), sSent.Select(s => s.Substring(s.LastIndexOf('\t') + 1)));
+					WaitFor(() => (sSent = ListQueues()).Length == 5);
+					Func<string, IEnumerable<string>> objSentTo = sPhone => sSent.Where(s => s.StartsWith("Send\tSent\t" + sPhone + "\tXiLog\t")).Select(s => s.Substring(s.LastIndexOf('\t') + 1));
+					Assert.Equal(new[] { dtStart, dtStart.AddDays(1) }.Select(d => "#RDRP1=" + d.ToString("dd/MM/yy", CultureInfo.InvariantCulture)), objSentTo("+447700900123"));
+					Assert.Equal(new[] { dtStart.AddDays(-1), dtStart, dtStart.AddDays(1) }.Select(d => "#RDRP1=" + d.ToString("dd/MM/yy", CultureInfo.InvariantCulture)), objSentTo("+447700900456"));
 					GapFillCore objCore = objHost.PlugIns.OfType<GapFillExe>().Single().Core;
-					WaitFor(() => objCore.AssignConfigData(objHost.DataBase.FindSite("Reservoir")).GapStatistics.ContainsKey(DateTime.Today));
+					WaitFor(() => objCore.AssignConfigData(objHost.DataBase.FindSite("Tower")).GapStatistics.ContainsKey(DateTime.Today) && objCore.AssignConfigData(objHost.DataBase.FindSite("Reservoir")).GapStatistics.ContainsKey(DateTime.Today));
 					Assert.Equal(2, objCore.AssignConfigData(objHost.DataBase.FindSite("Reservoir")).GapStatistics[DateTime.Today]);
-					Assert.Empty(objCore.AssignConfigData(objHost.DataBase.FindSite("Tower")).GapStatistics);
+					Assert.Equal(3, objCore.AssignConfigData(objHost.DataBase.FindSite("Tower")).GapStatistics[DateTime.Today]);
+					Assert.Empty(objCore.AssignConfigData(objHost.DataBase.FindSite("Pump")).GapStatistics);
 
 					// the logger's report for the first day becomes readings of the site
 					m_objService.StandardInput.WriteLine("sms +447700900123 !R101=" + dtStart.ToString("dd/MM/yy", CultureInfo.InvariantCulture) + " 00:00,Pressure,Metres,1.5,Metres,30.5,29.5,31.5");
-					Func<LoggingFunction> objReport = () => objHost.DataBase.FindSite("Reservoir").Children.Where(c => c.IsLoggingFunction()).Select(c => objHost.DataBase.GetLoggingFunction(c, true))
+					Func<LoggingFunction> objReport = () => objHost.DataBase.FindSite("Reservoir").Children.ToArray().Where(c => c.IsLoggingFunction()).Select(c => objHost.DataBase.GetLoggingFunction(c, true))
 						.FirstOrDefault(f => f.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Pressure);
 					WaitFor(() => objReport() != null);
 					double dReading;
