@@ -246,14 +246,16 @@ namespace DalleRex.Tests
 		{
 			using (TempSettings objSettings = new TempSettings(Path.Combine(m_objFolder.Folder, "DalleRex.config")))
 			{
-				// two XiLog sites with their own numbers and a site of a family that fills no gaps, all with gaps and due together since yesterday
+				// two XiLog sites with their own numbers and a site of a family that fills no gaps, all with gaps and due together; Tower's
+				// one-minute schedule from midnight runs once at start, not once for each minute since then
 				string sData = Path.Combine(m_objFolder.Folder, "Data"), sSettings = "";
 				DateTime dtStart = DateTime.Today.AddDays(-2);
 				DataBase objDataBase = new DataBase(sData);
 				foreach (string sSite in new[] { "Reservoir", "Tower", "Pump" })
 				{
 					GapFillTests.MakeSite(objDataBase, sSite, sSite == "Pump" ? "PrimeLog" : XiLogConfig.XILOG_LOGGER_FAMILY, TimeSpan.FromMinutes(15), sSite == "Tower" ? dtStart.AddDays(-1) : dtStart);
-					sSettings += "<Setting Object=\"" + sSite + "\" ObjectType=\"Site\" Frequency=\"1.00:00:00\" StartingTime=\"" + dtStart.ToString("s") + "\" Scope=\"3.00:00:00\" ParentSettings=\"False\"/>";
+					sSettings += "<Setting Object=\"" + sSite + "\" ObjectType=\"Site\" Frequency=\"" + (sSite == "Tower" ? "00:01:00" : "1.00:00:00") + "\" StartingTime=\""
+						+ (sSite == "Tower" ? DateTime.Today : dtStart).ToString("s") + "\" Scope=\"3.00:00:00\" ParentSettings=\"False\"/>";
 				}
 				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Reservoir", PhoneNumber = "07700900123" }, objDataBase);
 				XiLogConfig.Save(new XiLogProperties("XiLog 4") { Name = "Tower", PhoneNumber = "07700900456" }, objDataBase);
@@ -287,6 +289,7 @@ namespace DalleRex.Tests
 					double dReading;
 					Assert.True(objReport().GetReadingContaining(dtStart.AddMinutes(15), out dReading));
 					Assert.Equal(30.5, dReading);
+					Assert.Equal(5, ListQueues().Count(s => s.StartsWith("Send\t")));
 					objHost.Close();
 				}
 				XmlElement objSetting = (XmlElement)new Valmebex.Utilities.ConfigFile().GetXMLElement("AutoGap").FirstChild;

@@ -54,7 +54,8 @@ namespace DalleRex.GapFill
 		/// <summary>
 		///  Asks the logger plug-ins which families allow gap filling, reads the AutoGap settings and starts a timer for
 		///  each setting with a schedule (its own or its parent's). The timer runs the fill request when it is due and
-		///  is set again for the next run when the sending has completed.
+		///  is set again when the sending has completed: a daily setting for its next time of day, a setting under a
+		///  day for one Frequency later (its StartingTime records the last run, not the runs still due).
 		/// </summary>
 		public void StartFillGaps()
 		{
@@ -85,7 +86,7 @@ namespace DalleRex.GapFill
 					lock (m_Timers)
 					{
 						if (m_Timers.Contains(objTimer))
-							objTimer.Change(GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
+							objTimer.Change(aGapSetting.IsHoursFrequency ? aGapSetting.Frequency : GetDueTime(aGapSetting), Timeout.InfiniteTimeSpan);
 					}
 				}, objCallback, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
 				lock (m_Timers)
