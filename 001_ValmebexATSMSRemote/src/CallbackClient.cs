@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Valmebex.ATSMS.Remote.SMS;
 using Valmebex.ATSMS.Remote.ServerProperties;
 using System.Runtime.Remoting;
+using System.Runtime.Remoting.Messaging;
 
 namespace Valmebex.ATSMS.Remote
 {
@@ -81,7 +82,8 @@ namespace Valmebex.ATSMS.Remote
         public void UpdateSMSStatus(ATSMSMessage.MessageType type, List<ATSMSMessage> msgs, ATSMSMessage.MessageStatus newStatus)
         {
             if (SMSStatusChanged != null)
-                SMSStatusChanged.BeginInvoke(type, msgs, newStatus, EndSMSUpdate, null);
+                foreach (SMSStatusChangedHandler handler in SMSStatusChanged.GetInvocationList())
+                    handler.BeginInvoke(type, msgs, newStatus, EndSMSUpdate, null);
         }
 
         /// <summary>
@@ -90,7 +92,8 @@ namespace Valmebex.ATSMS.Remote
         public void UpdateModemStatus(string status)
         {
             if (ModemStatusChanged != null)
-                ModemStatusChanged.BeginInvoke(status, EndModemStatusUpdate, null);
+                foreach (ModemStatusChangedHandler handler in ModemStatusChanged.GetInvocationList())
+                    handler.BeginInvoke(status, EndModemStatusUpdate, null);
         }
 
         /// <summary>
@@ -99,7 +102,8 @@ namespace Valmebex.ATSMS.Remote
         public void Update(BaseProperties properties)
         {
             if (UpdateProperties != null)
-                UpdateProperties.BeginInvoke(properties, EndUpdate, null);
+                foreach (UpdatePropertiesHandler handler in UpdateProperties.GetInvocationList())
+                    handler.BeginInvoke(properties, EndUpdate, null);
         }
 
         /// <summary>
@@ -116,7 +120,8 @@ namespace Valmebex.ATSMS.Remote
             
             if (SMSMessageReceived != null && SMSMessageReceived != null) 
             {
-                SMSMessageReceived.BeginInvoke(type, msg, EndSMSSend, null);
+                foreach (SMSMessageHandler handler in SMSMessageReceived.GetInvocationList())
+                    handler.BeginInvoke(type, msg, EndSMSSend, null);
                 sent = true;
             }
 
@@ -138,7 +143,8 @@ namespace Valmebex.ATSMS.Remote
             
             if (ArchiveSMSMessageReceived != null) 
             {
-                ArchiveSMSMessageReceived.BeginInvoke(filename, type, msg, EndArchiveSMSMessage, null);
+                foreach (ArchiveSMSMessageHandler handler in ArchiveSMSMessageReceived.GetInvocationList())
+                    handler.BeginInvoke(filename, type, msg, EndArchiveSMSMessage, null);
                 sent = true;
             }
 
@@ -152,7 +158,8 @@ namespace Valmebex.ATSMS.Remote
         public void Send(ServerMessage msg)
         {
             if (MessageReceived != null)
-                MessageReceived.BeginInvoke(msg, EndSend, null);
+                foreach (MessageHandler handler in MessageReceived.GetInvocationList())
+                    handler.BeginInvoke(msg, EndSend, null);
         }
 
         /// <summary>
@@ -162,7 +169,8 @@ namespace Valmebex.ATSMS.Remote
         public void UpdateSignalStrength(float signalStrength)
         {
             if (SignalStrengthChanged != null)
-                SignalStrengthChanged.BeginInvoke(signalStrength, EndSignalStrength, null);
+                foreach (SignalStrengthChangedHandler handler in SignalStrengthChanged.GetInvocationList())
+                    handler.BeginInvoke(signalStrength, EndSignalStrength, null);
         }
 
         /// <summary>
@@ -172,7 +180,8 @@ namespace Valmebex.ATSMS.Remote
         public void UpdateNetworOperator(string operatorName)
         {
             if (NetworkOperatorChanged != null)
-                NetworkOperatorChanged.BeginInvoke(operatorName, EndNetworOperator, null);
+                foreach (NetworOperatorChangedHandler handler in NetworkOperatorChanged.GetInvocationList())
+                    handler.BeginInvoke(operatorName, EndNetworOperator, null);
         }
 
         /// <summary>
@@ -183,7 +192,8 @@ namespace Valmebex.ATSMS.Remote
         public void UpdateRegistrationStatus(string status, bool isRegistered)
         {
             if (RegistrationStatusChanged != null)
-                RegistrationStatusChanged.BeginInvoke(status, isRegistered, EndRegistrationStatus, null);
+                foreach (RegistrationStatusChangedHandler handler in RegistrationStatusChanged.GetInvocationList())
+                    handler.BeginInvoke(status, isRegistered, EndRegistrationStatus, null);
         }
 
         #region AsyncCallBack
@@ -197,7 +207,7 @@ namespace Valmebex.ATSMS.Remote
                 SMSStatusChanged.GetInvocationList().Length == 0)
                 return;
 
-            SMSStatusChanged.EndInvoke(ar);
+            ((SMSStatusChangedHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -208,7 +218,7 @@ namespace Valmebex.ATSMS.Remote
             if (UpdateProperties == null)
                 return;
 
-            UpdateProperties.EndInvoke(ar);
+            ((UpdatePropertiesHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -219,7 +229,7 @@ namespace Valmebex.ATSMS.Remote
             if (ModemStatusChanged == null)
                 return;
 
-            ModemStatusChanged.EndInvoke(ar);
+            ((ModemStatusChangedHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -230,7 +240,7 @@ namespace Valmebex.ATSMS.Remote
             if (MessageReceived == null)
                 return;
 
-            MessageReceived.EndInvoke(ar);
+            ((MessageHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -241,7 +251,7 @@ namespace Valmebex.ATSMS.Remote
             if (SMSMessageReceived == null)
                 return;
 
-            SMSMessageReceived.EndInvoke(ar);
+            ((SMSMessageHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -252,7 +262,7 @@ namespace Valmebex.ATSMS.Remote
             if (ArchiveSMSMessageReceived == null)
                 return;
 
-            ArchiveSMSMessageReceived.EndInvoke(ar);
+            ((ArchiveSMSMessageHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -263,7 +273,7 @@ namespace Valmebex.ATSMS.Remote
             if (SignalStrengthChanged == null)
                 return;
 
-            SignalStrengthChanged.EndInvoke(ar);
+            ((SignalStrengthChangedHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -274,7 +284,7 @@ namespace Valmebex.ATSMS.Remote
             if (NetworkOperatorChanged == null)
                 return;
 
-            NetworkOperatorChanged.EndInvoke(ar);
+            ((NetworOperatorChangedHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         /// <summary>
@@ -285,7 +295,7 @@ namespace Valmebex.ATSMS.Remote
             if (RegistrationStatusChanged == null)
                 return;
 
-            RegistrationStatusChanged.EndInvoke(ar);
+            ((RegistrationStatusChangedHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
         }
 
         #endregion
