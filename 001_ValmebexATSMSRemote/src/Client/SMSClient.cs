@@ -677,7 +677,7 @@ namespace Valmebex.ATSMS.Remote.Client
 
         public bool SaveProperties(Valmebex.ATSMS.Remote.ServerProperties.BaseProperties properties)
         {
-            return (bool)RunReturnDelegate(new InvokeReturnMethodDelegate(SaveProperties), properties); ;
+            return (RunReturnDelegate(new InvokeReturnMethodDelegate(SaveProperties), properties) as bool?) ?? false;
         }
 
         object SaveProperties(params object[] objects)
