@@ -282,7 +282,8 @@ namespace Valmebex.ATSMS.Remote.Common
 
             public void Init(List<PageInfo> sorts)
             {
-                sortItems.Clear();
+                if (!ReferenceEquals(sortItems, sorts))
+                    sortItems.Clear();
                 // The control keeps the caller's list itself, so paging and sorting changes made
                 // here are visible to the host through the same objects.
                 sortItems = sorts;
@@ -601,6 +602,8 @@ namespace Valmebex.ATSMS.Remote.Common
                 // combos rebuild their items from the lists after files are added.
                 cmbIncomingArchive.DataSource = null;
                 cmbOutgoingArchive.DataSource = null;
+                m_IncomingArchive.Clear();
+                m_OutgoingArchive.Clear();
                 foreach (FileInfo fileInfo in fileInfos)
                 {
                     // This is a case-sensitive match on the whole path, directories included.
