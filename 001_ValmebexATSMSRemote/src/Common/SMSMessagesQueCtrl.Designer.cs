@@ -267,7 +267,9 @@ namespace Valmebex.ATSMS.Remote.Common {
                     strData += string.Format("{0}\t{1}\t{2}\r\n", msg.PhoneNumber, msg.DateTime, msg.Message);
                 }
             }
-            Clipboard.SetText(strData);
+            if (!string.IsNullOrEmpty(strData)) {
+                Clipboard.SetText(strData);
+            }
         }
     }
 }
