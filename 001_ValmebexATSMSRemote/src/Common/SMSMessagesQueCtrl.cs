@@ -86,6 +86,7 @@ namespace Valmebex.ATSMS.Remote.Common {
         /// </summary>
         public bool UpdateStatus(List<ATSMSMessage> msgs, ATSMSMessage.MessageStatus newStatus) {
             int intCount = 0;
+            List<KeyValuePair<int, ATSMSMessage>> pending = new List<KeyValuePair<int, ATSMSMessage>>();
 
             lock (m_Messages) {
                 msgs.ForEach((newmsg) => {
@@ -99,16 +100,18 @@ namespace Valmebex.ATSMS.Remote.Common {
                                 if (existingIndex < 0) {
                                     break;
                                 }
-                                UpdateStatusMessageDel dlg = new UpdateStatusMessageDel(UpdateStatusMessage);
                                 intCount++;
-                                // Invoke blocks while m_Messages is locked; the UI-thread delegate
-                                // takes no lock itself, so this does not deadlock as written.
-                                this.Invoke(dlg, existingIndex, newmsg);
+                                // The UI-thread update is made after the lock is released.
+                                pending.Add(new KeyValuePair<int, ATSMSMessage>(existingIndex, newmsg));
                             }
                             break;
                         }
                     }
                 });
+            }
+            UpdateStatusMessageDel dlg = new UpdateStatusMessageDel(UpdateStatusMessage);
+            foreach (KeyValuePair<int, ATSMSMessage> item in pending) {
+                this.Invoke(dlg, item.Key, item.Value);
             }
             return (msgs.Count == intCount);
         }
@@ -117,6 +120,9 @@ namespace Valmebex.ATSMS.Remote.Common {
         private void UpdateStatusMessage(int index, ATSMSMessage newMsg) {
             // Replacing the item by index makes the BindingList raise ItemChanged, so the grid
             // rebinds that row as well as being repainted.
+            if (index >= m_Messages.Count || m_Messages[index].ID != newMsg.ID) {
+                return;
+            }
             m_Messages[index] = newMsg;
             m_dgvMessages.InvalidateRow(index);
         }
@@ -315,10 +321,10 @@ namespace Valmebex.ATSMS.Remote.Common {
                             existingMsg.Note = msg.Note;
                         }
                     }
-                    // Add replaces the whole bound list with only the new messages, so messages
-                    // already shown are not kept in it.
-                    Add(messagesToAdd);
                 }
+                // Add replaces the whole bound list with only the new messages, so messages
+                // already shown are not kept in it.
+                Add(messagesToAdd);
             } catch (Exception ex) {
                 Error(ex);
             }
