@@ -114,6 +114,9 @@ namespace Valmebex.ATSMS.Remote.Common
 
         public void Write(String xPath, String value)
         {
+            if (!m_Loaded)
+                Load();
+
             XmlNode node = m_XMLDocument.SelectSingleNode("settings/" + xPath);
             if (node == null)
             {
@@ -182,7 +185,8 @@ namespace Valmebex.ATSMS.Remote.Common
 
         public float Get(String xPath, float defaultValue)
         {
-            return System.Convert.ToSingle(Get(xPath, System.Convert.ToString(defaultValue)));
+            System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CreateSpecificCulture("en-GB");
+            return System.Convert.ToSingle(Get(xPath, System.Convert.ToString(defaultValue, ci)), ci);
         }
 
         public String Get(String xPath, String defaultValue)
