@@ -21,7 +21,7 @@ namespace TelbeNo
         /// end into a comment. Shape: optional 14-digit prefix, optional dot, site name up to the
         /// first underscore, optional info after it, then the extension.
         /// </summary>
-        private const string FILENAME_PARSE_REGEX = "(?x)(?:(?<datetime>\r\n(?!00)(?:[0-2][0-9]|3[0-1]) #limits to 31 or less\r\n(?!00)(?:0[0-9]|1[0-2]) #limits to 12 or less\r\n\\d{4}\r\n(?:[0-1][0-9]|2[0-3]) #limits to < 24\r\n(?:[0-5][0-9]) #limits to < 60\r\n(?:[0-5][0-9]) #limits to < 60\r\n)?\\.?(?<sitename>.+?)(?:_(?<info>.*?))?)\r\n\\.(?<extension>\\w+)?$";
+        private const string FILENAME_PARSE_REGEX = "(?x)(?:(?<datetime>\r\n\\d{4}\r\n(?!00)(?:0[0-9]|1[0-2]) #limits to 12 or less\r\n(?!00)(?:[0-2][0-9]|3[0-1]) #limits to 31 or less\r\n(?:[0-1][0-9]|2[0-3]) #limits to < 24\r\n(?:[0-5][0-9]) #limits to < 60\r\n(?:[0-5][0-9]) #limits to < 60\r\n)?\\.?(?<sitename>.+?)(?:_(?<info>.*?))?)\r\n\\.(?<extension>\\w+)?$";
 
         public DateTime TimeStamp { get; set; }
 
@@ -206,12 +206,12 @@ namespace TelbeNo
                 //Iterate through each channel and store the timestamp and value associated
                 for (int i = 1; i < values.Length; i++)
                 {
-                    // float.TryParse uses the current culture, and going through float keeps about
+                    // float.TryParse uses the invariant culture, as ToStream writes, and going through float keeps about
                     // 7 significant digits. An empty or non-numeric cell stores nothing and is
                     // written back empty.
                     float flComplete = 0;
                     //Attempt to get the value as a float
-                    if (float.TryParse(values[i], out flComplete))
+                    if (float.TryParse(values[i], NumberStyles.Float, CultureInfo.InvariantCulture, out flComplete))
                     {
                         int index = (i - 1);
                         //Check boundaries before indexing
@@ -286,7 +286,7 @@ namespace TelbeNo
             string finalFormat = requiresSecondPrec ? VALUE_DATETIME_LONGFORMAT : VALUE_DATETIME_FORMAT;
             foreach (var dt in activeChannelValueTimestamps)
             {
-                rows.Append(dt.ToString(finalFormat));
+                rows.Append(dt.ToString(finalFormat, CultureInfo.InvariantCulture.DateTimeFormat));
                 rows.Append(',');
                 foreach (var chan in chans)
                 {
@@ -295,7 +295,7 @@ namespace TelbeNo
                     if (chan.Values.ContainsKey(dt))
                     {
                         //Write the real value
-                        rows.Append(chan.Values[dt].ToString("0.0###")); //append value
+                        rows.Append(chan.Values[dt].ToString("0.0###", CultureInfo.InvariantCulture)); //append value
                     }
                     rows.Append(',');
                 }
