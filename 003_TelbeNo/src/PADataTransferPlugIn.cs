@@ -219,8 +219,8 @@ namespace TelbeNo
 				dateRanges.Add(new DateRange() { Start = dtEnd, End = dtStart });
 
 				// A DayCount of zero or less never moves dtStart back past DataStart, so this loop
-				// needs a positive DayCount to end.
-				while (dtStart >= loggedData.DataStart) {
+				// only runs for a positive DayCount.
+				while (m_Settings.DayCount > 0 && dtStart >= loggedData.DataStart) {
 					dtEnd = dtEnd.AddDays(-m_Settings.DayCount);
 					dtStart = dtStart.AddDays(-m_Settings.DayCount);
 					dateRanges.Add(new DateRange() { Start = dtEnd, End = dtStart });
