@@ -124,6 +124,23 @@ namespace DalleRex.Tests
 			}
 		}
 
+		[Fact]
+		public void CopyFillStopsWhereTheCopiedReadingsEnd()
+		{
+			DerivedSite objSite = NewSite("Zone A net");
+			GapFillMethod objMethod = new GapFillMethod(GapFillMethod.eType.COPY_FROM_DATE);
+			objMethod.m_FillFromDate = m_dtDay1;
+			objMethod.m_ToDate = m_dtDay1.AddDays(2).AddMinutes(-15);
+			objMethod.m_CopiedFromDate = m_dtDay1.AddHours(11);
+
+			objSite.FillGaps(objMethod);
+
+			// the gap (samples 144 to 148) is copied from 11 hours (44 samples) later; the last one would come from
+			// past the end of the flow, so it stays empty
+			double[] dValues = Values(objSite);
+			Assert.Equal(Enumerable.Range(188, 4).Select(k => Expected(k)).Concat(new[] { LoggingFunction.NO_VALUE }), dValues.Skip(144).Take(5), new DoubleComparer());
+		}
+
 		[Theory]
 		[InlineData("Zone A net", true, "")]
 		[InlineData("Inlet", false, "A site of that name already exists.")]

@@ -253,7 +253,7 @@ namespace Valmebex.DerivedSite
                 }
             }
             // Only slots still lacking a value are overwritten, so real readings are kept.
-            for (int i = 0; i < nCount && i < values.Length; i++)
+            for (int i = 0; i < nCount && fromIndex + i < values.Length && copyFromIndex + i < values.Length; i++)
             {
                 if (!DataBlock.HasValue(hasValues, filled, fromIndex + i))
                 {
