@@ -122,7 +122,10 @@ namespace Valmebex.DerivedSite
 				{
 					M_Instance.Close();
 				}
-				M_Instance = new DerivedSiteView(dataBase, pwObject, objHost, bNew);
+				if (M_Instance == null)
+				{
+					M_Instance = new DerivedSiteView(dataBase, pwObject, objHost, bNew);
+				}
 			}
 			M_Instance.Show();
 			M_Instance.Focus();
@@ -655,7 +658,7 @@ namespace Valmebex.DerivedSite
 			{
 				m_DerivedSite.DeleteFlow(flow);
 			}
-			m_SelectedFlow = (object)m_SelectedFlow == (object)flow ? null : flow;
+			m_SelectedFlow = (object)m_SelectedFlow == (object)flow ? null : m_SelectedFlow;
 			RefreshAll();
 		}
 		private void buttonAddGroup_Click(object sender, System.EventArgs e)
