@@ -267,7 +267,7 @@ namespace Valmebex.DerivedSite
 			FlowUnit flowUnit = new FlowUnit( loggingFunction.DataUnits );
 			double total = 0.0;
 			double partial;
-			DateTime blockDateTime, presetBlockDateTime;
+			DateTime blockDateTime = loggingFunction.DataStart.Date, presetBlockDateTime;
 			int presetDay;
 			double[] daysValue = new double[1];
 			int intervalSeconds = (int) loggingFunction.DataInterval.TotalSeconds;
@@ -276,6 +276,13 @@ namespace Valmebex.DerivedSite
 			foreach( LoggedDataBlock ldb in loggingFunction.GetDataBlocks() )
 			{
 				presetBlockDateTime = ldb.DataStart;
+				if ( presetBlockDateTime.Date != blockDateTime )
+				{
+					daysValue[0] = missing || lastLDB < presetBlockDateTime.Date ? LoggingFunction.NO_VALUE : Math.Round( total, 0 );
+					loggingFunctionAnswer.AddLoggedDataBlock( blockDateTime, daysValue, (DataUnitsEnum) loggingFunctionAnswer.DataUnits );
+					missing = false;
+					lastLDB = presetBlockDateTime.Date;
+				}
 				blockDateTime = ldb.DataStart.Date;
 				presetDay = presetBlockDateTime.Day;
 
@@ -311,7 +318,8 @@ namespace Valmebex.DerivedSite
 					// convert the rate to a volume over the interval
 					partial = d * ( flowUnit.BaseValue / flowUnit.ToTimeUnit().BaseValue ) * intervalSeconds;
 
-					total += partial;
+					if ( d != LoggingFunction.NO_VALUE )
+						total += partial;
 					presetBlockDateTime = presetBlockDateTime.AddSeconds( intervalSeconds );
 				}
 			}
