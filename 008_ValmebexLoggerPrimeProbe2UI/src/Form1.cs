@@ -88,6 +88,12 @@ namespace Valmebex.Logger.PrimeProbe2.UI
             {
                 if (blnStop)
                 {
+                    System.Threading.Timer t = timerProfile;
+                    if (t != null)
+                    {
+                        t.Change(-1, -1);
+                        timerProfile = null;
+                    }
                     blnStop = false;
                     blnStopping = true;
                     if (blnReEnableEnergySaving)
