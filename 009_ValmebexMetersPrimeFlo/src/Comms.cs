@@ -133,10 +133,9 @@ namespace Valmebex.Meters.PrimeFlo
                 {
                     // The port can close between the event firing and this handler running, so
                     // ReadLine is attempted only while the port is open.
-                    if (port.IsOpen)
+                    while (port.IsOpen && port.BytesToRead > 0)
                     {
-                        // Reads one whole line. If more than one line is buffered, the rest wait
-                        // for the next Chars event.
+                        // Reads one whole line per pass, repeating while more data is buffered.
                         string newline = port.ReadLine();
                         SendTraffic(newline, Traffic.OUT);
                         if (strings.Count > 99)
