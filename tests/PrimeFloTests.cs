@@ -114,6 +114,20 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void ParsesTheDumpWithNoProgressHandler()
+		{
+			PrimeFlo objPrimeFlo = new PrimeFlo(99);
+			List<string> sFailures = new List<string>();
+			objPrimeFlo.ReadbackFailed += (ex, name) => sFailures.Add(name + " " + ex.Message);
+
+			List<PrimeFloStorage> objRecordings = ReadDump(objPrimeFlo, M_ENGLISH);
+
+			Assert.Empty(sFailures);
+			Assert.Equal(2, objRecordings.Count);
+			Assert.Equal(new double[] { 7.5 }, objRecordings[1].LoggedData);
+		}
+
+		[Fact]
 		public void SavesAndLoadsTheMeterSettings()
 		{
 			CultureInfo objCulture = Thread.CurrentThread.CurrentCulture;

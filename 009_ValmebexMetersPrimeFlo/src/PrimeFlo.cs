@@ -19,7 +19,7 @@ namespace Valmebex.Meters.PrimeFlo
         public event ReadbackFinishedDelegate ReadbackFinished;
         public enum UpdateType { Text, FooterText,Value,Max, Increment };
         public delegate void UpdateReadbackDelegate(UpdateType type, object update);
-        public event UpdateReadbackDelegate ReadbackProgress;
+        public event UpdateReadbackDelegate ReadbackProgress = delegate { };
         public delegate void commstraffic(string strMessage, Comms.Traffic traffic);
         public event commstraffic CommsTrafficReceived;
 
