@@ -74,9 +74,9 @@ namespace DalleRex.Tests
 		}
 
 		[Theory]
-		// Totals are kept for INST data: each reading (mm, taken as m) times the 900 s interval, in mm.
-		[InlineData(LoggingFunctionEnum.INST, ReadingsTypeEnum.Normal, 0.0, 1.0, 1.0, 5.0, 8100000.0)]
-		[InlineData(LoggingFunctionEnum.INST, ReadingsTypeEnum.Normal, 0.0, 1.0 / 96, 1.0, 3.0, 3600000.0)]
+		// Totals are kept for INST data: each reading (mm) times the 900 s interval, in mm.
+		[InlineData(LoggingFunctionEnum.INST, ReadingsTypeEnum.Normal, 0.0, 1.0, 1.0, 5.0, 8100.0)]
+		[InlineData(LoggingFunctionEnum.INST, ReadingsTypeEnum.Normal, 0.0, 1.0 / 96, 1.0, 3.0, 3600.0)]
 		[InlineData(LoggingFunctionEnum.INST, ReadingsTypeEnum.Cumulative, 0.0, 1.0, 1.0, 5.0, double.NaN)]
 		[InlineData(LoggingFunctionEnum.Rainfall, ReadingsTypeEnum.Normal, 1.0 / 96, 1.0, 3.0, 5.0, double.NaN)]
 		public void MetricsFollowTheViewAndTotalOnlyInstData(LoggingFunctionEnum a_eType, ReadingsTypeEnum a_eReadings, double a_dViewStart, double a_dViewEnd, double a_dMin, double a_dMax, double a_dTotal)

@@ -257,6 +257,8 @@ namespace Valmebex.GraphPlugin
                 int DP = 3; // set accuracy of reading to 3dp
 
                 DateTimeAxisCalculator dtAxis = m_Trace.XAxis.AxisCalculator as DateTimeAxisCalculator;
+                if (dtAxis == null)
+                    return;
                 Range axisRange = m_Trace.XAxis.GetCurrentRange();
                 DateTime start = dtAxis.DoubleToDateTime(axisRange.Start);
                 DateTime end = dtAxis.DoubleToDateTime(axisRange.End);
@@ -310,7 +312,7 @@ namespace Valmebex.GraphPlugin
                                 // Each reading adds its rate multiplied by the logging interval in
                                 // seconds. With a 900-second interval, a converted reading of 2
                                 // adds 1800 before conversion to TotalUnits.
-                                total += DataUnitsType.ConvertUnits(value * LoggedData.DataInterval.TotalSeconds, DataUnitsEnum.Metres, TotalUnits);
+                                total += DataUnitsType.ConvertUnits(value * LoggedData.DataInterval.TotalSeconds, DataUnitsEnum.Millimetres, TotalUnits);
                             }
                         }
                     } while (m_LoggedData.GetNextReading(out value, out readingDate, end));
