@@ -584,7 +584,7 @@ namespace Valmebex.GraphPlugin
         #region Other Functions
         private void UpdateDataRange()
         {
-            if (IsLoaded == true)
+            if (IsLoaded == true && m_DateTimeAxis != null)
             {
                 bool useAnimation = true;
                 Range range = null;
@@ -633,10 +633,10 @@ namespace Valmebex.GraphPlugin
                         // Calendar ranges ignore the reference end and use the current date.
                         referenceDateTime = DateTime.Now;
                         referenceDateTime = referenceDateTime.Date;
-                        // Subtracting DayOfWeek (Sunday is 0) gives Sunday, and adding 1 gives
-                        // Monday. On Wednesday the 10th this is Monday the 8th; on a Sunday it is
-                        // the following day.
-                        referenceDateTime = referenceDateTime.AddDays(-(int)referenceDateTime.DayOfWeek);
+                        // This goes back to the Sunday before this week's Monday, and adding 1 gives
+                        // that Monday. On Wednesday the 10th this is Monday the 8th; on Sunday the
+                        // 14th it is also Monday the 8th.
+                        referenceDateTime = referenceDateTime.AddDays(-(((int)referenceDateTime.DayOfWeek + 6) % 7) - 1);
                         DateTime thisWeekStart = referenceDateTime.AddDays(1);
                         // This spans from the Monday a week earlier to this Monday.
                         range = new Range(DateTimeAxisCalculator.DateTimeToDouble(thisWeekStart.AddDays(-7)), DateTimeAxisCalculator.DateTimeToDouble(thisWeekStart));
@@ -644,7 +644,7 @@ namespace Valmebex.GraphPlugin
                     case DataRange.ThisWeek:
                         referenceDateTime = DateTime.Now;
                         referenceDateTime = referenceDateTime.Date;
-                        referenceDateTime = referenceDateTime.AddDays(-(int)referenceDateTime.DayOfWeek);
+                        referenceDateTime = referenceDateTime.AddDays(-(((int)referenceDateTime.DayOfWeek + 6) % 7) - 1);
                         DateTime LastWeekStart = referenceDateTime.AddDays(1);
                         // This spans seven days from this week's Monday.
                         range = new Range(DateTimeAxisCalculator.DateTimeToDouble(LastWeekStart), DateTimeAxisCalculator.DateTimeToDouble(LastWeekStart) + 7);
@@ -694,9 +694,8 @@ namespace Valmebex.GraphPlugin
                         range = new Range(DateTimeAxisCalculator.DateTimeToDouble(thisYearStart), DateTimeAxisCalculator.DateTimeToDouble(thisYearEnd));
                         break;
                 }
-                if (SelectedTrace != null)
+                if (SelectedTrace != null && range != null)
                 {
-                    if(range == null) range = new Range();
                     // The range is in date-axis days. Passing it through the selected trace's X
                     // transform expresses it on that trace's own axis, which differs for an
                     // overlay trace.
@@ -1017,7 +1016,7 @@ namespace Valmebex.GraphPlugin
         }
         private void ConvertUnits(DataUnitsType a_NewUnits, TraceData a_TraceData)
         {
-            if (a_NewUnits != a_TraceData.LoggedData.DataUnits)
+            if (a_NewUnits != m_CurrentUnitsDict[a_TraceData.DataTypeKey])
             {
                 // All traces of this data type share one Y axis, so all are reparsed and the axis
                 // is relabelled together. The new units also become the units for later traces of
@@ -1114,16 +1113,16 @@ namespace Valmebex.GraphPlugin
                                 {
                                     case DrawMode.Line:
                                         // this is the derived average trace
-                                        SelectedTrace.ParseLoggingFunction(derivedLog, DateTimeAxisCalculator, derivedLog.DataUnits);
+                                        SelectedTrace.ParseLoggingFunction(derivedLog, DateTimeAxisCalculator, m_CurrentUnitsDict[SelectedTrace.DataTypeKey]);
                                         break;
                                     case DrawMode.Step:
                                         // this is the cumulative total trace
-                                        SelectedTrace.ParseLoggingFunction(derivedLog2, DateTimeAxisCalculator, derivedLog2.DataUnits);
+                                        SelectedTrace.ParseLoggingFunction(derivedLog2, DateTimeAxisCalculator, m_CurrentUnitsDict[SelectedTrace.DataTypeKey]);
                                         break;
                                 }
                                 break;
                             case EventDataBlockTypes.BinaryStatus:
-                                SelectedTrace.ParseLoggingFunction(derivedLog, DateTimeAxisCalculator, derivedLog.DataUnits);
+                                SelectedTrace.ParseLoggingFunction(derivedLog, DateTimeAxisCalculator, m_CurrentUnitsDict[SelectedTrace.DataTypeKey]);
                                 break;
                         }
                     }
@@ -1499,7 +1498,7 @@ namespace Valmebex.GraphPlugin
                     ConvertUnits(newUnits, m_RootOverlayTrace);
                     if (m_Button_Compare.IsChecked == true)
                     {
-                        ConvertUnits(newUnits, m_CompareTrace);
+                        CreateCompareTrace(m_OverlayTrace, m_RootOverlayTrace);
                     }
                 }
                 else
@@ -1636,6 +1635,7 @@ namespace Valmebex.GraphPlugin
                 if (trace.Trace.Labels.Contains(clickedLabel))
                 {
                     trace.LoggedData.DataLabels.Remove(clickedLabel.Tag as DataLabel);
+                    trace.NeedsSaving = true;
                 }
             }
             clickedLabel.ParentTrace.Labels.Remove(clickedLabel);
