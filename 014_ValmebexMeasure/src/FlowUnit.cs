@@ -398,8 +398,7 @@ namespace Valmebex.Measure
 
         /// <summary>
         /// Returns the time part of the flow unit. Only the litre, m3, US gallon and cubic foot
-        /// families are mapped; US megagallons per day and the others give none, even though the
-        /// unit is per day.
+        /// families and US megagallons per day are mapped; the others give none.
         /// </summary>
         public TimeUnit ToTimeUnit()
         {
@@ -410,6 +409,7 @@ namespace Valmebex.Measure
                 case Units.m3perday:
                 case Units.usgalperday:
                 case Units.feet3perday:
+                case Units.usmegagalperday:
                     timeType = TimeUnit.eType.days;
                     break;
                 case Units.lperhour:
