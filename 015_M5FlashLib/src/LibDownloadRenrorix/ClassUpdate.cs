@@ -144,7 +144,7 @@ namespace LibDownloadRenrorix
                 }
                 else
                 {
-                    GetServerName = serverAddress;
+                    GetServerName = tmp;
                     return GetServerName;
                 }
 
@@ -440,8 +440,7 @@ namespace LibDownloadRenrorix
 
                 n = listDataManifest.Count;
 
-                pbar.Maximum = 100;
-                pbar.Minimum = 0;
+                Safe.Control.Run(pbar, () => { pbar.Maximum = 100; pbar.Minimum = 0; });
 
                 Safe.Control.Text(Strings.Format(0, "0.0") + " %", lblPerc);
                 Safe.Control.Visible(true, pbarDownload);
@@ -489,7 +488,8 @@ namespace LibDownloadRenrorix
                     }
 
                     Safe.Control.Text(Strings.Format(perc, "0.0") + " %", lblPerc);
-                    pbar.Value = (int)Math.Round(perc);
+                    int valPerc = (int)Math.Round(perc);
+                    Safe.Control.Run(pbar, () => pbar.Value = valPerc);
 
                     if (_exitCiclo)
                         break;
@@ -497,7 +497,7 @@ namespace LibDownloadRenrorix
                 }
 
                 Safe.Control.Text(Strings.Format(100, "0.0") + " %", lblPerc);
-                pbar.Value = 100;
+                Safe.Control.Run(pbar, () => pbar.Value = 100);
                 Safe.Control.Text("Downloaded " + cnt + " of " + n + " files.", lblDesc);
 
                 if (statuslog != null)
