@@ -331,9 +331,8 @@ namespace LibM5Display
 
                 // da l (lista dei numeri ricevuti ele scrive in ordine)
                 var importedIndexes = new List<int>();
-                // Empty cells are written until the lowest slot that has a frame. Then every frame
-                // cell is written in arrival order and the loop stops. Frames with higher slots
-                // therefore do not land in their own column.
+                // Each slot 0..17 gets the cell of the first frame with that slot, or an empty
+                // cell if no frame has it, so every frame lands in its own column.
                 int j = 0;
                 do
                 {
@@ -342,15 +341,8 @@ namespace LibM5Display
                     int posidx = ExistIndex(l, j);
                     if (posidx >= 0)
                     {
-                        int kk = 0;
-                        while (kk <= lf.Count - 1)
-                        {
-                            ts.Append(lf[kk]);
-                            importedIndexes.Add(j);
-
-                            kk += 1;
-                        }
-                        break;
+                        ts.Append(lf[posidx]);
+                        importedIndexes.Add(j);
                     }
                     else
                     {
