@@ -600,7 +600,7 @@ namespace M5FlashLib {
 						byte retU = FTDI_Open_Com_Direct(true, 0, (int)FTDI_LocID);
 						if ( retU != cf_OK ) {
 							// No card found or other error
-							return retU != cf_WAIT_LIST;
+							return false;
 						}
 					} else {
 						byte retU = sFTDIGetDevices(0, "sFTDIConnection[COMHAndle]");
@@ -872,7 +872,7 @@ namespace M5FlashLib {
 						byte retU = FTDI_Open_Com_Direct(false, 0, (int)FTDI_LocID);
 						if ( retU != cf_OK ) {
 							// No card found or other error
-							return retU != cf_WAIT_LIST;
+							return false;
 						}
 					} else {
 						byte retU = sFTDIGetDevices(0, "sFTDICardDetect[ComHAdle]");
@@ -960,7 +960,7 @@ namespace M5FlashLib {
 						if ( retU == cf_OK ) {
 							// Ok, card found
 						} else {
-							return retU != cf_WAIT_LIST;//Card not found or other error
+							return false;//Card not found or other error
 						}
 					} else {
 						retU = sFTDIGetDevices(0, "sFTDIEEPROMConn[COMHandle]");
@@ -1351,7 +1351,7 @@ namespace M5FlashLib {
 						byte retU = FTDI_Open_Com_Direct(false, 0, (int)FTDI_LocID);
 						if ( retU != cf_OK ) {
 							// No card found or other error
-							return retU != cf_WAIT_LIST;
+							return false;
 						}
 					} else {
 						byte retU = sFTDIGetDevices(0, "sFTDICBusCtrl[COMHandle]");
