@@ -555,8 +555,12 @@ namespace M5FlashLib
             {
                 this.vfCOMHandle.vfComPort = this.vfComPort;
                 // The board number is preset to 15 before detection. sFTDIConnState later replaces
-                // it with the value read from the bridge, masked to the range 0 to 15.
-                Board.BoardConnected = 15;
+                // it with the value read from the bridge, masked to the range 0 to 15. While a link
+                // is still open, the number read when it was opened is kept.
+                if (!this.vfCOMHandle.vfBolConnOpen)
+                {
+                    Board.BoardConnected = 15;
+                }
                 // With compare mode false, CompareString treats null and an empty string as equal.
                 // So an empty port name is rejected here just like an unset one.
                 if (Operators.CompareString(this.vfCOMHandle.vfComPort, null, false) == 0)
@@ -882,14 +886,28 @@ namespace M5FlashLib
             bool result;
             try
             {
-                // A link that is already open is reused. The board number is not read again, and
-                // the board match below is skipped.
+                // A link that is already open is reused. The board number is not read again; the
+                // one kept from when the link was opened is matched against the file.
                 if (this.vfCOMHandle.vfBolConnOpen)
                 {
                     this.vfFSMProgressHandle.ProgressStr = this.vfCOMHandle.vfCOMProgressHandle + " ONLINE  -> OK";
                     this.vfFSMProgressHandle.ProgressBar = 200;
                     this.vfFSMProgressHandle.Verbose = false;
-                    result = true;
+                    if ((int)Board.BoardConnected != (int)this.vfMOTHandle.BoardFromHeaderMot && this.vfBootModeActive != FSMBoot.eBootModes.cfERASE_ONLY && this.vfBootModeActive != FSMBoot.eBootModes.cfCONFIGURE)
+                    {
+                        this.vfFSMErrorHandle = string.Concat(new string[]
+                        {
+                            "File Boot Error\r\nBoard is: ",
+                            Board.board_connect[(int)Board.BoardConnected].Product,
+                            "\r\nBoot for: ",
+                            Board.board_connect[(int)this.vfMOTHandle.BoardFromHeaderMot].Product
+                        });
+                        result = false;
+                    }
+                    else
+                    {
+                        result = true;
+                    }
                 }
                 else if (this.vfCOMHandle.sFTDIConnection(true))
                 {
