@@ -36,9 +36,8 @@ namespace M5FlashLib
 						RX64M_TX_Buf[4] = unchecked((byte) ((bitsPerSecond & (int) (-16777216)) >> 24));
 						RX64M_TX_Buf[5] = unchecked((byte) ((bitsPerSecond & 16711680) >> 16));
 						RX64M_TX_Buf[6] = unchecked((byte) ((bitsPerSecond & 65280) >> 8));
-						// The low byte is always sent as zero, so only multiples of 256 bit/s
-						// reach the device unchanged.
-						RX64M_TX_Buf[7] = 0x0;
+						// The low byte carries bits 0..7 of the bit rate.
+						RX64M_TX_Buf[7] = unchecked((byte) (bitsPerSecond & 255));
 						// 57 is the sum of bytes 1..3 (0x00 + 0x05 + 0x34), so the checksum covers
 						// bytes 1..7. For 115200 this is -(57 + 0 + 1 + 194 + 0) = -252, which
 						// gives 0x04.
@@ -778,20 +777,24 @@ namespace M5FlashLib
 							}
 
 							break;
-						// Any result other than 1 from Rx64M_Programming_Boot ends programming
-						// with success here, including its error result of 128. When all blocks
-						// are done it returns 16.
+						// A result of 16 from Rx64M_Programming_Boot ends programming with
+						// success here, and its error result of 128 ends it with an error.
 						case 4:
-							if (Rx64M_Programming_Boot() == 1)
+							byte bootResult = Rx64M_Programming_Boot();
+							if (bootResult == 1)
 							{
 								status = 5;
 								RX64M_comand_change_status(ref status);
 							}
-							else
+							else if (bootResult == 16)
 							{
 								vfFSMProgressHandle.ProgressStr = "Programming             --> OK";
 								vfFSMProgressHandle.Verbose = true;
 								result = unchecked((ushort) 1);
+							}
+							else
+							{
+								result = unchecked((ushort) 128);
 							}
 
 							break;
@@ -889,6 +892,7 @@ namespace M5FlashLib
 				ProjectData.SetProjectError(ex);
 				vfStrErrorString = "Class name: FSMBoot" + '\r' + '\n' + '\r' + '\n' + "Error source: " + ex.Source + '\r' + '\n' + '\r' + '\n' + "Error StackTrace: " + ex.StackTrace + '\r' + '\n' + '\r' + '\n' + "Error Message: " + ex.Message;
 				Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+				result = unchecked((ushort) 128);
 				ProjectData.ClearProjectError();
 			}
 
