@@ -52,7 +52,7 @@ namespace M5FlashLib {
         const ushort cfFSM_CLOSESERIAL = 0x65;
         const ushort cfFSM_RESETAFTERPROGRAMMING = 0x70;
         const ushort cfFSM_USERBOOTAFTERRESET = 0x80;
-        const ushort cfFSM_ABORT = 0x10;
+        const ushort cfFSM_ABORT = 0x90;
         const ushort cfFSM_END = 0x11;
         // ----------  finite state machine state
         const byte cf_OK = 0b_0000_0001;
@@ -121,7 +121,7 @@ namespace M5FlashLib {
         const ushort cfINQ_NEWBITRATESEL = 0x0170;
         const ushort cfINQ_NEWBITRATESELWAIT = 0x0171;
         const ushort cfINQ_NEWBITRATESELCONF = 0x0172;
-        const ushort cfINQ_NEWBITRATESELOK = 0x0171;
+        const ushort cfINQ_NEWBITRATESELOK = 0x0173;
         const ushort cfINQ_USERBOOTAREAINFO = 0x0180;
         const ushort cfINQ_USERAREAINFO = 0x0190;
         const ushort cfINQ_ERASUREBLOCKINFO = 0x01A0;
