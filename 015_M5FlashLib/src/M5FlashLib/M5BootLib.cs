@@ -148,7 +148,7 @@ namespace M5FlashLib
 
                 // Operators.CompareString treats null as an empty string, so both null and ""
                 // count as missing.
-                if (Operators.CompareString(vfPathNameFileName, null, false) == 0)
+                if (Operators.CompareString(vfPathNameFileName, null, false) == 0 && aBootModeActive == FSMBoot.eBootModes.cfCOMPLETE)
                 {
                     // Error, Path empty
                     vfErrorDesc = "Path Empty";
@@ -178,6 +178,11 @@ namespace M5FlashLib
                     {
                         vfProgressSts = (uint)eStatus.cfERR;
                     }
+                }
+
+                if (vfProgressSts == (uint)eStatus.cfERR)
+                {
+                    return;
                 }
 
                 // Thread for Programming code
@@ -329,6 +334,7 @@ namespace M5FlashLib
             catch (Exception exception1)
             {
                 ProjectData.SetProjectError(exception1);
+                vfProgressSts = (uint)eStatus.cfERR;
                 Exception exception = exception1;
                 vfStrErrorString = "Class name: FSMBoot\r\n\r\nError source: " + exception.Source + "\r\n\r\nError StackTrace: " + exception.StackTrace + "\r\n\r\nError Message: " + exception.Message;
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
