@@ -222,7 +222,7 @@ namespace M5FlashLib
 				vfStrErrorString = "Error source: " + ex.Source + "\r\n\r\n" + "Error StackTrace: " + ex.StackTrace + "\r\n\r\n" + "Error Message: " + ex.Message;
 				Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly);
 				vfProgressSts = (uint)eStatus.cfERR;
-				return cfOKFILE;
+				return cfFILEERROR;
 			}
 		}
 
