@@ -80,8 +80,8 @@ namespace SelreRel
                     swWait.Start();
 
                     bool promptFound = false;
-                    // This loop has no time limit. It returns only once the five characters
-                    // "MCPI>" have arrived.
+                    // This loop returns once the five characters "MCPI>" have arrived, and gives up
+                    // when the connection closes or no data comes for 5 s.
                     while (!promptFound)
                     {
                         while (client.Available > 0)
@@ -90,6 +90,7 @@ namespace SelreRel
                             if (b == -1)
                                 break;
                             sb.Append(Strings.ChrW(b));
+                            swWait.Restart();
                             // Checks the last five characters after every byte, so a prompt split
                             // across several packets is still detected.
                             if (sb.Length >= 5)
@@ -107,7 +108,15 @@ namespace SelreRel
                         }
 
                         if (!promptFound)
+                        {
+                            if ((client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0) ||
+                                swWait.Elapsed.TotalMilliseconds >= 5000.0d)
+                            {
+                                Close();
+                                return false;
+                            }
                             System.Threading.Thread.Sleep(16);
+                        }
                     }
 
                     swWait.Stop();
@@ -166,8 +175,9 @@ namespace SelreRel
                     // чтение по ReadByte до "MCPI>" (история/префикс НЕ включаются)
                     var sb = new StringBuilder();
                     bool promptFound = false;
-                    // Polls client.Available with no sleep or timeout. If no prompt comes, it
-                    // spins here.
+                    // Polls client.Available and gives up when the connection closes or no data
+                    // comes for 5 s.
+                    var swIdle = Stopwatch.StartNew();
                     while (!promptFound)
                     {
                         while (client.Available > 0)
@@ -176,6 +186,7 @@ namespace SelreRel
                             if (b == -1)
                                 break;
                             sb.Append(Strings.ChrW(b));
+                            swIdle.Restart();
                             if (sb.Length >= 5)
                             {
                                 if (sb[sb.Length - 5] == 'M' &&
@@ -191,6 +202,17 @@ namespace SelreRel
                                     break;
                                 }
                             }
+                        }
+
+                        if (!promptFound)
+                        {
+                            if ((client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0) ||
+                                swIdle.Elapsed.TotalMilliseconds >= 5000.0d)
+                            {
+                                Close();
+                                return false;
+                            }
+                            System.Threading.Thread.Sleep(16);
                         }
                     }
 
