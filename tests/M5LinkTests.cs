@@ -145,5 +145,21 @@ namespace DalleRex.Tests
 				ClassLingua.Language = language;
 			}
 		}
+
+		[Fact]
+		public void ConverterWindow_ClosesWhenNoLinkWasStarted()
+		{
+			using ( Form form = new Form() ) {
+				RenrorixConverter conv = new RenrorixConverter(null, null, null, null, null, null, null, null, null, null, form, new ClassConnection());
+				form.FormClosing += conv.FormClosing;
+				form.Show();
+				form.Close();
+				for ( int i = 0 ; i < 400 && !form.IsDisposed ; i++ ) {
+					Application.DoEvents();
+					Thread.Sleep(25);
+				}
+				Assert.True(form.IsDisposed);
+			}
+		}
 	}
 }

@@ -309,17 +309,23 @@ namespace SelreRel
                 if (f != null)
                     Safe.Form.Hide(f);
 
-                // With no RasDut the method returns before _isRenrorixQuitStarted is set, so the hidden
-                // form is not closed here.
+                // With no RasDut there is nothing to disconnect, so the form is closed at once.
                 if (M5Dut == null || M5Dut.RasDut == null)
+                {
+                    _isRenrorixQuitStarted = true;
+                    if (f != null)
+                        Safe.Form.Close(f);
                     return;
+                }
 
                 LibM5.ClassDebug dbg = new ClassDebug(true);
                 QuitRenrorixConn();
-                // An Ip connection returns before _isRenrorixQuitStarted is set and before the form is
-                // closed, so the form stays hidden and open.
+                // An Ip connection skips the RAS disconnect and closes the form at once.
                 if (connType.TipoCon == LibConnectionType.ClassConnection.enumTipoConn.Ip)
                 {
+                    _isRenrorixQuitStarted = true;
+                    if (f != null)
+                        Safe.Form.Close(f);
                     return;
                 }
                 M5Dut.RasDut["exitRenrorixTh"] = false;
