@@ -115,17 +115,17 @@ namespace DalleRex.PrimeLogComms
 
 				int j = 0;
 
-				// The loop bound is fixed at 53, not taken from the position reached, so it only
-				// fills Scaled if the earlier fields end exactly at offset 49.
-				while (i < 49 + m_chrScaled.Length)
+				// The loop bound is taken from the count filled, so Scaled follows the multipoint
+				// byte wherever the earlier fields end.
+				while (j < m_chrScaled.Length)
 				{
 					m_chrScaled[j++] = Convert.ToChar(data[i++]);
 				}
 
 				j = 0;
 
-				// Spare is expected to follow Scaled and end at 56.
-				while (i < 53 + m_chrSpare.Length)
+				// Spare is expected to follow Scaled.
+				while (j < m_chrSpare.Length)
 				{
 					m_chrSpare[j++] = Convert.ToChar(data[i++]);
 				}
