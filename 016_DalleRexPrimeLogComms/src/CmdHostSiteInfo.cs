@@ -107,8 +107,9 @@ namespace DalleRex.PrimeLogComms
 		private bool Update(byte[] data)
 		{
 
-			// The setter can replace these arrays with longer ones, and then this copy reads past
-			// the name into the version and phone bytes.
+			// The setter can replace these arrays with other lengths, so the 33-byte name field
+			// is restored before the copy.
+			m_chrSiteName = new char[33];
 			for (Int32 i = 0; i < m_chrSiteName.Length; i++)
 				m_chrSiteName[i] = Convert.ToChar(data[i]);
 
@@ -119,8 +120,8 @@ namespace DalleRex.PrimeLogComms
 
             Int32 intLoop = 0;
 
-            // Copies exactly 17 bytes into the 18-character array, so a longer phone array set
-            // through the property keeps its trailing characters.
+            // Copies exactly 17 bytes into a fresh 18-character array.
+            m_chrPhoneNumber = new char[18];
             for (Int32 i = 42; i < 59; i++)
             {
                 m_chrPhoneNumber[intLoop++] = Convert.ToChar(data[i]);
@@ -131,7 +132,8 @@ namespace DalleRex.PrimeLogComms
 
 		public void CopyToByteArray(ref byte[] a_bytDest)
 		{
-			Array.Copy(m_chrSiteName, 0, a_bytDest, 0, m_chrSiteName.Length);
+			for (Int32 i = 0; i < m_chrSiteName.Length; i++)
+				a_bytDest[i] = Convert.ToByte(m_chrSiteName[i]);
 			a_bytDest[m_chrSiteName.Length + 1] = Convert.ToByte(m_chrSevenHalfMinLogD1);
             a_bytDest[m_chrSiteName.Length + 2] = Convert.ToByte(m_chrSevenHalfMinLogA1);
             a_bytDest[m_chrSiteName.Length + 3] = Convert.ToByte(m_chrSevenHalfMinLogD2);
@@ -140,7 +142,8 @@ namespace DalleRex.PrimeLogComms
 			a_bytDest[m_chrSiteName.Length + 6] = Convert.ToByte(m_chrSevenHalfMinLogA3);
 			a_bytDest[m_chrSiteName.Length + 7] = Convert.ToByte(m_chrSevenHalfMinLogD4);
 			a_bytDest[m_chrSiteName.Length + 8] = Convert.ToByte(m_Version);
-			Array.Copy(m_chrSiteName, 0, a_bytDest, m_chrSiteName.Length + 9, m_chrSiteName.Length);
+			for (Int32 i = 0; i < m_chrPhoneNumber.Length; i++)
+				a_bytDest[m_chrSiteName.Length + 9 + i] = Convert.ToByte(m_chrPhoneNumber[i]);
 		}
 	}
 }
