@@ -61,6 +61,22 @@ namespace DalleRex.Tests
 			Assert.Equal(arExpected, lstRequests[1]);
 		}
 
+		[Fact]
+		public void Set_OutputTrigger_SendsTheVolumeThresholdAsFourBytes()
+		{
+			// 70000 = 0x00011170 does not fit in 16 bits; the 20-byte payload ends with the 4 reserved bytes
+			byte[] arExpected = { 0x81, 0x00, 0x00, 0x51, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
+				0x00, 0x02, 0x70, 0x11, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x2A, 0x83 };
+			List<byte[]> lstRequests = new List<byte[]>();
+			StartLogger(lstRequests, new byte[] { 0x81, 0x00, 0x00, 0x51, 0xAF, 0x83 });
+			CmdOutputTrigger objTrigger = new CmdOutputTrigger();
+			objTrigger.Init(2, 1);
+			objTrigger.VolumeThreshold = 70000;
+
+			Assert.Equal(RxTx.LoggerResponse.SER_GOOD_REPLY, Run(() => m_objRxTx.Set(objTrigger)));
+			Assert.Equal(arExpected, lstRequests[0]);
+		}
+
 		[Theory]
 		// logger time 0x10838105, stuffed
 		[InlineData(new byte[] { 0x81, 0x00, 0x00, 0x06, 0x05, 0x10, 0xA1, 0x10, 0xA3, 0x10, 0x30, 0xE1, 0x83 }, RxTx.LoggerResponse.SER_GOOD_REPLY)]

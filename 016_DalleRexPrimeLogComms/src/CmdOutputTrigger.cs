@@ -111,8 +111,7 @@ namespace DalleRex.PrimeLogComms
                 inx += 2;
                 this.m_bytAlarm = receivebuffer[inx++];
                 this.m_bytCVR = receivebuffer[inx++];
-                // The volume threshold is read as four bytes, but SetCommand sends only two of
-                // them.
+                // The volume threshold is read as four bytes, matching what SetCommand sends.
                 this.m_untVolumeThreshold = BitConverter.ToUInt32(receivebuffer, inx);
                 inx += 4;
                 Array.Copy(receivebuffer, inx, m_bytReserved, 0, m_bytReserved.Length);
@@ -144,8 +143,8 @@ namespace DalleRex.PrimeLogComms
             SetByte(inx++, this.m_bytAlarm);
             SetByte(inx++, this.m_bytCVR);
 
-            // Convert.ToUInt16 throws OverflowException if the volume threshold is above 65535.
-            UIntToByte(ref inx, Convert.ToUInt16(m_untVolumeThreshold));
+            // The volume threshold is sent as four bytes, low half first.
+            ULongToByte(ref inx, m_untVolumeThreshold);
 
             for(int i = 0; i < 4; ++i)
             {
