@@ -354,8 +354,7 @@ namespace DalleRex.PrimeLogComms
                 }
                 else
                 {
-                    // Code 0 maps to 0 seconds, and the modulo below then throws
-                    // DivideByZeroException.
+                    // Code 0 maps to 0 seconds, and the rounding below is then skipped.
                     lmeasurementInt = m_ulMesIntSeconds[0];
                 }
                 lend = ConvertDtToJul(m_untStopDateTime);
@@ -369,7 +368,7 @@ namespace DalleRex.PrimeLogComms
 
                 // Rounds the time down to an interval boundary. For example, 3725 s with a 60 s
                 // interval becomes 3720 s.
-                ltime = ldate % lmeasurementInt;
+                ltime = (lmeasurementInt == 0) ? 0 : ldate % lmeasurementInt;
                 ldate -= ltime;
 
                 // When pos equals CurPos, lnum is 0, and (lnum - 1) wraps around in unsigned
