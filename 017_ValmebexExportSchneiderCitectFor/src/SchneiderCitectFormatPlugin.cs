@@ -95,9 +95,12 @@ namespace Valmebex.Export.SchneiderCitectFormat
                 {
                     if (((BasePWObject)obj).DataObjectType == ObjectType.LoggingFunction)
                     {
-                        // Null is checked only after ReadingsType has been read from lf, so the
-                        // check never guards that access.
+                        // A node without logged data is skipped before ReadingsType is read.
                         var lf = db.GetLoggedData(obj);
+                        if (lf == null)
+                        {
+                            return null;
+                        }
                         switch (lf.ReadingsType.ReadingsTypeEnum)
                         {
                             case ReadingsTypeEnum.StateActualMeasureLogging:
