@@ -134,8 +134,8 @@ namespace Valmebex.WINSFormat
             // is OK.
             if (DialogResult == DialogResult.OK)
             {
-                m_objCustomWINSSettings.DateFormat = cboDate.SelectedItem as
-                    string;
+                m_objCustomWINSSettings.DateFormat = (cboDate.SelectedItem as
+                    string) ?? m_objCustomWINSSettings.DateFormat;
                 m_objCustomWINSSettings.DefaultExtension = cboExtension.Text;
 
                 // Flags are cleared and rebuilt, so unchecked parts are removed rather than kept
@@ -168,7 +168,10 @@ namespace Valmebex.WINSFormat
                     cbpSeparator.Text.Replace(
                         resourceManager.GetString("sr[Space]"), " ");
                 m_objCustomWINSSettings.NoDataValue = cboNoData.Text;
-                m_objCustomWINSSettings.NumberOfDays = (int)spnNoOfDays.Value;
+                if (spnNoOfDays.Enabled)
+                {
+                    m_objCustomWINSSettings.NumberOfDays = (int)spnNoOfDays.Value;
+                }
                 m_objCustomWINSSettings.SiteIDLength = (int)spnNumCharacters.Value;
                 m_objCustomWINSSettings.AlterChannel = chkAlterChannel.Checked;
                 // Now mapping in the additions we have made to our settings
@@ -404,7 +407,10 @@ namespace Valmebex.WINSFormat
 
         private void timepicker_ValueChanged(object sender, EventArgs e)
         {
-            m_objCustomWINSSettings.ExportTriggerTime = timepicker.Value.ToString();
+            if (DialogResult == DialogResult.OK)
+            {
+                m_objCustomWINSSettings.ExportTriggerTime = timepicker.Value.TimeOfDay.ToString();
+            }
         }
     }
 }
