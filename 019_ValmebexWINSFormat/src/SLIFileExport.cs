@@ -300,9 +300,12 @@ namespace Valmebex.WINSFormat
             if (objExportInfo.Database != null)
             {
                 PWObject objSitePWObject = DataBase.GetAssociatedSite(a_objPWObject);
-                // Assumes CheckConfig already found a config for this site; if GetConfigData
-                // returns null here the cast yields null and reading SiteID throws.
-                strSiteID = (objExportInfo.Database.GetConfigData(objSitePWObject, typeof(SLILoggerConfig)) as SLILoggerConfig).SiteID;
+                // A logger with no site, or a site with no stored config, keeps an empty site ID.
+                SLILoggerConfig objLoggerConfig = objExportInfo.Database.GetConfigData(objSitePWObject, typeof(SLILoggerConfig)) as SLILoggerConfig;
+                if (objLoggerConfig != null)
+                {
+                    strSiteID = objLoggerConfig.SiteID;
+                }
             }
             else if (OnGetSiteID != null)
             {
