@@ -139,9 +139,9 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					// This parses with the current culture, while the setter writes with the
-					// language number format. The two agree only when those formats match.
-					return float.Parse(m_BaseValue);
+					// This parses with the language number format, the same format the
+					// setter writes with.
+					return float.Parse(m_BaseValue, language.NumberFormat);
 				}
 			}
 			set
@@ -159,7 +159,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					return float.Parse(m_ZeroOffset);
+					return float.Parse(m_ZeroOffset, language.NumberFormat);
 				}
 			}
 			set
@@ -177,7 +177,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					return float.Parse(m_Span);
+					return float.Parse(m_Span, language.NumberFormat);
 				}
 			}
 			set
@@ -195,7 +195,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					return float.Parse(m_Sensitivity);
+					return float.Parse(m_Sensitivity, language.NumberFormat);
 				}
 			}
 			set
