@@ -243,7 +243,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					return float.Parse(m_FCALA);
+					return float.Parse(m_FCALA, language.NumberFormat);
 				}
 			}
 			set
@@ -262,7 +262,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 				}
 				else
 				{
-					return float.Parse(m_FCALB);
+					return float.Parse(m_FCALB, language.NumberFormat);
 				}
 			}
 			set
