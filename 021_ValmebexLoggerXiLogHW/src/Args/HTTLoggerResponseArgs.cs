@@ -541,7 +541,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 			{
 				string strValue = GetValueString(id);
 				if (strValue.Length > 0)
-					return double.Parse(strValue);
+					return double.Parse(strValue, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch
 			{
@@ -654,7 +654,7 @@ namespace Valmebex.Logger.XiLog.HW.Args
 
 		public string EndAsString
 		{
-			get{ return m_End.ToShortDateString(); }
+			get{ return m_End.ToString("HH:mm"); }
 		}
 
 		public void Reset()
