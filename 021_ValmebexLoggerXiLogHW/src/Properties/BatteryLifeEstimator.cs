@@ -131,12 +131,12 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 
             long transmissionModeDurationInSeconds = 0;
 
-            // The window length is taken without regard to order, so 22:00 to 02:00 counts as 20
-            // hours and never as the 4 hours across midnight.
+            // The window runs from start to end, so 22:00 to 02:00 counts as the 4 hours across
+            // midnight.
             if (start < end)
                 transmissionModeDurationInSeconds = (long)end.Subtract(start).TotalSeconds;
-            else // end < start
-                transmissionModeDurationInSeconds = (long)start.Subtract(end).TotalSeconds;
+            else if (end < start)
+                transmissionModeDurationInSeconds = (long)TimeSpan.FromDays(1).Subtract(start.Subtract(end)).TotalSeconds;
 
             // Days per week as a fraction, for example 5 days gives 5 / 7, about 0.714.
             numberOfWeeks = standbyModeDaysCount / 7f;
