@@ -284,7 +284,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 					{
 						string			strBoard	= string.Format("{0}", command[pos - 1]);
 						object			o			= Enum.Parse(typeof(BoardType), strBoard);
-						if (o != null)
+						if (o != null && (BoardType)o == BoardType.Slave)
 							return (BoardType)o;
 					}
 				}
