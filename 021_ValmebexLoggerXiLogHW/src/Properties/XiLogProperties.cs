@@ -82,6 +82,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
         //flag to chack that downloadchanges is complete and connection closed
         private bool m_blnDownloadPassed = true;
         private bool m_blnLoadChannels = true;
+        private bool m_blnDownloadThreaded = false;
 
         XiLogLogger m_objLogger;
 
@@ -906,6 +907,7 @@ namespace Valmebex.Logger.XiLog.HW.Properties
             a_intSteps++;
 
             m_objLogger = a_objLogger;
+            m_blnDownloadThreaded = a_blnUseSeperateThread;
 
             //  start the loader thread
             if (a_blnUseSeperateThread)
@@ -1026,11 +1028,11 @@ namespace Valmebex.Logger.XiLog.HW.Properties
             {
                 m_blnDownloadPassed = false;
 
-                // When nobody listens to evtFailed the exception is rethrown; on a separate thread
-                // that escapes the thread entirely.
+                // When nobody listens to evtFailed the exception is rethrown on the synchronous
+                // path; on a separate thread DownloadPassed reports the failure instead.
                 if (evtFailed != null)
                     this.evtFailed(ex);
-                else
+                else if (!m_blnDownloadThreaded)
                     throw ex;
             }
             finally
@@ -1886,6 +1888,8 @@ namespace Valmebex.Logger.XiLog.HW.Properties
 
             m_bMRT = rhs.m_bMRT;
             m_bMTT = rhs.m_bMTT;
+            m_dtMRT = rhs.m_dtMRT;
+            m_dtMTT = rhs.m_dtMTT;
 
             m_EventWindow = rhs.EventWindow;
 
