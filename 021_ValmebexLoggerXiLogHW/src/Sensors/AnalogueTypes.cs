@@ -76,7 +76,7 @@ namespace Valmebex.Logger.XiLog.HW.Sensors
 		{
 			get { return GetFCALS(); }
 			// The array is stored by reference and its length is not checked. Copy afterwards
-			// loops over this array's length, so a longer array than the source's throws and a
+			// loops over this array's length, so slots past the source's length are zeroed and a
 			// shorter one copies only part of it.
 			set	{ m_fltFCAL = value; }
 		}
@@ -172,9 +172,9 @@ namespace Valmebex.Logger.XiLog.HW.Sensors
 				this.m_blnAuxPower = objSensor.m_blnAuxPower;
 				this.m_blnVoltageDoubler = objSensor.m_blnVoltageDoubler;
 				// Copies element by element into the existing array rather than sharing the source
-				// array; both arrays are taken to be the same length.
+				// array; slots past the end of the source array are set to zero (unused).
 				for (int i = 0; i < this.m_fltFCAL.Length; i++)
-					this.m_fltFCAL[i] = objSensor.m_fltFCAL[i];
+					this.m_fltFCAL[i] = i < objSensor.m_fltFCAL.Length ? objSensor.m_fltFCAL[i] : 0f;
 				this.m_fltDefaultFCal = objSensor.m_fltDefaultFCal;
 			}
 		}
