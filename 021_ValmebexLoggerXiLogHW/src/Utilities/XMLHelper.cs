@@ -48,13 +48,10 @@ namespace Valmebex.Logger.XiLog.HW.Utilities
 
 		public void SaveItem(XmlElement e, string name, string _value)
 		{
-			// needed as the & confuse the XML text.
-			_value = _value.Replace("&", "&amp;");
             XmlNode el;
             el = m_Doc.CreateNode(XmlNodeType.Element, name, null);
-			// The value is set as markup, not plain text: "<" in the value is parsed as a tag, and
-			// an existing "&amp;" becomes "&amp;amp;" and reads back changed.
-			el.InnerXml = _value;
+			// The value is set as plain text; the document escapes "&" and "<" when written.
+			el.InnerText = _value;
             e.AppendChild(el);
 		}
 
@@ -143,9 +140,8 @@ namespace Valmebex.Logger.XiLog.HW.Utilities
 			XmlElement Child = GetElement(e, name);
 			if (Child != null)
 			{
-				// InnerXml returns markup, so an "&" saved earlier comes back as "&amp;" and is
-				// not unescaped here.
-				_value = Child.InnerXml;
+				// InnerText returns the unescaped text, so an "&" saved earlier comes back as "&".
+				_value = Child.InnerText;
 			}
 		}
 
