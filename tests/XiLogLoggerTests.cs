@@ -274,6 +274,14 @@ namespace DalleRex.Tests
 			Assert.Throws<TextLoggerException>(() => Parse(a_sReply, a_objArgsType));
 		}
 
+		[Fact]
+		public void FlashFiringTable_ReadsBackWhatWasSet()
+		{
+			Assert.True(m_objLogger.Connect(null, cfPort));
+			m_objLogger.SetFlashFiringTable(2, 15);
+			Assert.Equal("0,0,15,0,0,0,0,0", m_objLogger.GetFlashFiringTable());
+		}
+
 		private static string Reading(DateTime a_dtTime, double a_dValue)
 		{
 			return a_dtTime.ToString("yyyy-MM-dd HH:mm ") + a_dValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture);

@@ -1336,7 +1336,7 @@ namespace Valmebex.Logger.XiLog.HW
                 object obj = GetResponse(XiLogLoggerCmdFlags.FlashFiringTable);
                 if (obj != null)
                 {
-                    return obj as string;
+                    return GetStringResponse(XiLogLoggerCmdFlags.FlashFiringTable);
                 }
             }
             return null;
