@@ -14,8 +14,7 @@ namespace DalleRex.Logger.XiLog.UI.Custom
             InitializeComponent();
         }
         /// <summary>
-        /// Stores the control and takes its caption, but never adds it to the page's Controls, so
-        /// it is not shown.
+        /// Stores the control, takes its caption and adds it to the page's Controls.
         /// </summary>
         public TabPageEx(UserControl ctrl)
         {
@@ -25,6 +24,7 @@ namespace DalleRex.Logger.XiLog.UI.Custom
             m_Ctrl.Location = new Point(17, 17);
             m_Ctrl.Size = new System.Drawing.Size(384, 360);
             m_Ctrl.TabIndex = 0;
+            this.Controls.Add(m_Ctrl);
 
         }
 
