@@ -162,8 +162,7 @@ namespace DalleRex.Logger.XiLog.UI.Status
 		{
 			try
 			{
-				m_cbOn.Checked = false;
-				m_cbOff.Checked = false;
+				Invoke(new MethodInvoker(delegate { m_cbOn.Checked = false; m_cbOff.Checked = false; }));
 
 				bool OnOff = Logger.GetCommissioningMode();
                 if (ConnectionMode == XiLogLoggerPlugIn.ConnectionMode.Serial)
