@@ -120,6 +120,35 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void ProgramLocal_DownloadAll_WithNothingEdited_SendsTheWholeConfiguration()
+		{
+			XiLogProperties objSite = new XiLogProperties("XiLog 4");
+			objSite.Name = "XILOG SITE";
+			objSite.PhoneNumber = "07700900123";
+			XiLogConfig.Save(objSite, XiLogLoggerPlugIn.Database);
+			XiLogLoggerSiteProgram objForm = new XiLogLoggerSiteProgram(m_objPlugIn, ConnectionMode.Local, XiLogLoggerPlugIn.CreateLogger(ConnectionMode.Local), new XiLogProperties("XiLog 4"));
+			m_objHost.CreatePlugInForm(m_objPlugIn, 0, objForm);
+			UploadClosingProgress(objForm.Upload);
+			PropertiesControl objPages = Find<PropertiesControl>(objForm);
+			WaitFor(() => objPages.GetCategoryNode("XILOG SITE (XiLog 4)") != null, "the pages", 10000);
+			Assert.False(objForm.Properties.IsDirty);
+			// the logger's name changed since it was read; Download All puts the whole configuration back
+			m_objSim.Settings["NAME"] = "CHANGED";
+
+			// the message boxes on the way (saved, or no changes) are answered by closing them
+			using (System.Windows.Forms.Timer objCloser = new System.Windows.Forms.Timer { Interval = 500 })
+			{
+				objCloser.Tick += delegate
+				{
+					foreach (Form objBox in Application.OpenForms.Cast<Form>().Where(f => !(f is AppMainForm || f is XiLogLoggerSiteProgram || f is ProgressForm)).ToArray()) objBox.Close();
+				};
+				objCloser.Start();
+				Find<Button>(objForm, "m_btnDownloadAll").PerformClick();
+			}
+			Assert.Equal("XILOG SITE", m_objSim.Settings["NAME"]);
+		}
+
+		[Fact]
 		public void StatusLocal_OfASite_ReadsTheLoggerKeepsTheSiteAndRunsItsPages()
 		{
 			// the logger's site as Program > New saved it, with the logger's host number; its Status > Local starts from it

@@ -362,6 +362,7 @@ namespace DalleRex.Logger.XiLog.UI
       catch (Exception ex)
       {
         XiLogLoggerPlugIn.LogError(this, ex);
+        m_blnUploadComplete = true;
       }
 
       // Upload always disconnects on the way out, including after a failed connect or an
@@ -415,6 +416,11 @@ namespace DalleRex.Logger.XiLog.UI
     private void XiLogLoggerSiteProgram_Closed(object sender, EventArgs e)
     {
       XiLogLoggerPlugIn.m_mnuStatus.Enabled = true;
+
+      if (m_enConnectionMode == XiLogLoggerPlugIn.ConnectionMode.Remote)
+      {
+        m_objSourcePlugIn.ProcessRemoteSMS = true;
+      }
 
       if (m_propertiesControl.SelectedPage != null)
       {
@@ -735,6 +741,7 @@ namespace DalleRex.Logger.XiLog.UI
       catch (Exception ex)
       {
         XiLogLoggerPlugIn.LogError(this, ex);
+        return;
       }
       finally
       {
@@ -743,9 +750,9 @@ namespace DalleRex.Logger.XiLog.UI
         Logger.Disconnect();
       }
 
-      // With no dirty settings nothing is sent; this check also stops Download All when nothing
-      // has changed.
-      if (!Properties.IsDirty)
+      // With no dirty settings nothing is sent by Download Changes; Download All always sends
+      // the full configuration.
+      if (!a_blnProgramAll && !Properties.IsDirty)
       {
         MessageBox.Show(XiLogRes.GetResourceString("srNoChangesDownload"), 
           XiLogRes.GetErrorTitle());
