@@ -174,7 +174,8 @@ namespace DalleRex.Tests
 			objValues.Run();
 			objValues.ShowResult();
 			BoardProperties objBoard = (BoardProperties)objForm.Properties.Boards[1];
-			Assert.InRange(objBoard.Flow, 20, 30);
+			double dFlow = DeviceSimulator.XiLog.FlowAt(2, m_objSim.Now);
+			Assert.InRange(objBoard.Flow, dFlow - 0.1, dFlow + 0.1);
 			Assert.InRange(objBoard.FlowTotal, 2000, m_objSim.FlowTotal(m_objSim.Boards[2]));
 			ChannelLoggerInfo objInfo = Application.OpenForms.OfType<CurrentValuesFrm>().Single().Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<ChannelLoggerInfo>().ElementAt(1);
 			Assert.Equal(objBoard.Flow.ToString("F2"), Find<Label>(objInfo, "m_lblFlowValue").Text);
