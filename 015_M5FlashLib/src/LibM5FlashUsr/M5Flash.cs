@@ -233,7 +233,7 @@ namespace LibM5FlashUsr
         private void sGraphManage()
         {
             bool IsrThreadOn = true;
-            ProgressBar1.Value = vfM5Flash.vfProgressBarValue;
+            Safe.Control.Run(ProgressBar1, () => ProgressBar1.Value = vfM5Flash.vfProgressBarValue);
 
             // vfProgressSts 1 means finished OK and 2 means finished with error; both unlock the
             // panel through btnFinish. Values 0 and 3 leave the label as it is. Any other value
