@@ -541,7 +541,7 @@ namespace DalleRex.Logger.XiLog.UI
 				// *** Has name changed ***
 				if (string.Compare(Properties.Name, loggerName, true) != 0) 
 				{
-                    if (MessageBox.Show(string.Format(XiLogLoggerUIResources.GetResourceString("srErrDatabaseNameLoggerName"), Properties.Name, loggerName), XiLogLoggerUIResources.GetErrorTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                    if ((DialogResult)Invoke(new Func<DialogResult>(delegate { return MessageBox.Show(this, string.Format(XiLogLoggerUIResources.GetResourceString("srErrDatabaseNameLoggerName"), Properties.Name, loggerName), XiLogLoggerUIResources.GetErrorTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1); })) == DialogResult.Yes)
 					{	//'change logger
                         Logger.SetLoggerName(Properties.Name);
                     }

@@ -224,8 +224,8 @@ namespace DalleRex.Logger.XiLog.UI.Status
 
 		private void Logger_CommissioningModeResponseReceived(object sender, BooleanResponseEventArgs e)
 		{
-			// This sets the buttons directly and assumes the event is raised on the UI thread.
-			SetCommisioningMode(e.Value);
+			// The logger raises its replies on a pool thread, so the buttons are set on the UI thread.
+			BeginInvoke(new delSetCM(SetCommisioningMode), new object[] { e.Value });
 		}
 
 		private void m_btnSet_Click(object sender, System.EventArgs e)

@@ -45,6 +45,11 @@ namespace DalleRex.Logger.XiLog.UI.Status
         {
             set
             {
+                if (InvokeRequired)
+                {
+                    Invoke(new MethodInvoker(delegate { Logger = value; }));
+                    return;
+                }
                 m_objLogger = value;
                 m_btnRead.Enabled = (value != null);
             }
