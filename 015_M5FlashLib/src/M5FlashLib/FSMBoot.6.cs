@@ -609,6 +609,7 @@ namespace M5FlashLib
                                    "Error Message: " + exVb6CatchVariable.Message;
 
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly);
+                RX64M_Device_Type_Acquisition_Cmd = 128;
             }
 
             return RX64M_Device_Type_Acquisition_Cmd;
@@ -757,6 +758,7 @@ namespace M5FlashLib
                                    "Error Message: " + exVb6CatchVariable.Message;
 
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly);
+                RX64M_Endian_Notification_Cmd = 128;
             }
 
             return RX64M_Endian_Notification_Cmd;
@@ -1002,6 +1004,7 @@ namespace M5FlashLib
                                    "Error Message: " + exVb6CatchVariable.Message;
 
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly);
+                RX64M_Frequency_Setting_Cmd = 128;
             }
 
             return RX64M_Frequency_Setting_Cmd;

@@ -161,6 +161,7 @@ namespace M5FlashLib
 				ProjectData.SetProjectError(ex);
 				vfStrErrorString = "Class name: FSMBoot" + '\r' + '\n' + '\r' + '\n' + "Error source: " + ex.Source + '\r' + '\n' + '\r' + '\n' + "Error StackTrace: " + ex.StackTrace + '\r' + '\n' + '\r' + '\n' + "Error Message: " + ex.Message;
 				Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+				result = unchecked((ushort) 128);
 				ProjectData.ClearProjectError();
 			}
 
@@ -291,6 +292,7 @@ namespace M5FlashLib
 				ProjectData.SetProjectError(ex);
 				vfStrErrorString = "Class name: FSMBoot" + '\r' + '\n' + '\r' + '\n' + "Error source: " + ex.Source + '\r' + '\n' + '\r' + '\n' + "Error StackTrace: " + ex.StackTrace + '\r' + '\n' + '\r' + '\n' + "Error Message: " + ex.Message;
 				Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+				result = unchecked((ushort) 128);
 				ProjectData.ClearProjectError();
 			}
 
@@ -513,6 +515,7 @@ namespace M5FlashLib
 				ProjectData.SetProjectError(ex);
 				vfStrErrorString = "Class name: FSMBoot" + '\r' + '\n' + '\r' + '\n' + "Error source: " + ex.Source + '\r' + '\n' + '\r' + '\n' + "Error StackTrace: " + ex.StackTrace + '\r' + '\n' + '\r' + '\n' + "Error Message: " + ex.Message;
 				Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+				result = unchecked((ushort) 128);
 				ProjectData.ClearProjectError();
 			}
 

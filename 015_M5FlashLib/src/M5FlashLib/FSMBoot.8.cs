@@ -320,10 +320,9 @@ namespace M5FlashLib
             }
             catch (Exception ex)
             {
-                // Exceptions are shown to the user and are not rethrown. In that case cmd_result
-                // stays 0, so the caller sees "in progress" rather than a failure.
                 vfStrErrorString = "Class name: FSMBoot" + vbCrLf + vbCrLf + "Error source: " + ex.Source + vbCrLf + vbCrLf + "Error StackTrace: " + ex.StackTrace + vbCrLf + vbCrLf + "Error Message: " + ex.Message;
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+                cmd_result = 0x80;
             }
             return cmd_result;
         }
@@ -465,6 +464,7 @@ namespace M5FlashLib
             {
                 vfStrErrorString = "Class name: FSMBoot" + vbCrLf + vbCrLf + "Error source: " + ex.Source + vbCrLf + vbCrLf + "Error StackTrace: " + ex.StackTrace + vbCrLf + vbCrLf + "Error Message: " + ex.Message;
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+                cmd_result = 0x80;
             }
             return cmd_result;
         }
@@ -597,6 +597,7 @@ namespace M5FlashLib
             {
                 vfStrErrorString = "Class name: FSMBoot" + vbCrLf + vbCrLf + "Error source: " + ex.Source + vbCrLf + vbCrLf + "Error StackTrace: " + ex.StackTrace + vbCrLf + vbCrLf + "Error Message: " + ex.Message;
                 Interaction.MsgBox(vfStrErrorString, MsgBoxStyle.OkOnly, null);
+                cmd_result = 0x80;
             }
             return cmd_result;
         }
