@@ -351,6 +351,7 @@ namespace DalleRex.Logger.XiLog.UI
         {
             // The site program menu item is re-enabled when this window closes.
             XiLogLoggerPlugIn.m_mnuSiteProgram.Enabled = true;
+            m_SourcePlugIn.ProcessRemoteSMS = true;
             if (m_propControl.SelectedPage!=null)
             {
                 // The selected page's Text is stored so LoadPages can look the same page up by
