@@ -19,6 +19,7 @@ using DalleRex.Logger.XiLog.UI;
 using DalleRex.PlugIn;
 using Valmebex.ATSMS.Remote;
 using Valmebex.ATSMS.Remote.Client;
+using Valmebex.ATSMS.Remote.ServerProperties;
 using Valmebex.ATSMS.Remote.SMS;
 using Valmebex.ATSMSServicePlugIn;
 using Valmebex.Logger.XiLog.HW.Properties;
@@ -192,6 +193,15 @@ namespace DalleRex.Tests
 				m_objService.Kill();
 				WaitFor(() => bDisconnected);
 				Assert.False(objClient.Connected);
+			}
+		}
+
+		[Fact]
+		public void ClientWithoutTheServiceSavesNoProperties()
+		{
+			using (SMSClient objClient = new SMSClient("127.0.0.1", 1, "test"))
+			{
+				Assert.False(objClient.SaveProperties(new ModemProperties()));
 			}
 		}
 
