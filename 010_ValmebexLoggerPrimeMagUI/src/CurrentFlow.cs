@@ -840,6 +840,11 @@ namespace Valmebex.Logger.PrimeMag.UI
             {
                 if (this.blnStop)
                 {
+                    if (this.timerProfile != null)
+                    {
+                        this.timerProfile.Change(Timeout.Infinite, Timeout.Infinite);
+                        this.timerProfile = null;
+                    }
                     this.blnStop = false;
                     // blnStopping blocks reads and UI updates while the probe settings are written
                     // back.
