@@ -351,6 +351,7 @@ namespace DalleRex.Logger.XiLog.UI
         {
             // The site program menu item is re-enabled when this window closes.
             XiLogLoggerPlugIn.m_mnuSiteProgram.Enabled = true;
+            m_SourcePlugIn.ProcessRemoteSMS = true;
             if (m_propControl.SelectedPage!=null)
             {
                 // The selected page's Text is stored so LoadPages can look the same page up by
@@ -541,7 +542,7 @@ namespace DalleRex.Logger.XiLog.UI
 				// *** Has name changed ***
 				if (string.Compare(Properties.Name, loggerName, true) != 0) 
 				{
-                    if (MessageBox.Show(string.Format(XiLogLoggerUIResources.GetResourceString("srErrDatabaseNameLoggerName"), Properties.Name, loggerName), XiLogLoggerUIResources.GetErrorTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                    if ((DialogResult)Invoke(new Func<DialogResult>(delegate { return MessageBox.Show(this, string.Format(XiLogLoggerUIResources.GetResourceString("srErrDatabaseNameLoggerName"), Properties.Name, loggerName), XiLogLoggerUIResources.GetErrorTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1); })) == DialogResult.Yes)
 					{	//'change logger
                         Logger.SetLoggerName(Properties.Name);
                     }
