@@ -143,7 +143,7 @@ namespace DalleRex.PrimeLogComms
             SetByte(inx++, this.m_bytAlarm);
             SetByte(inx++, this.m_bytCVR);
 
-            // The volume threshold is sent as four bytes, low half first.
+            // The volume threshold is sent as four bytes, low byte first.
             ULongToByte(ref inx, m_untVolumeThreshold);
 
             for(int i = 0; i < 4; ++i)

@@ -488,8 +488,7 @@ namespace LibDownloadRenrorix
                     }
 
                     Safe.Control.Text(Strings.Format(perc, "0.0") + " %", lblPerc);
-                    int valPerc = (int)Math.Round(perc);
-                    Safe.Control.Run(pbar, () => pbar.Value = valPerc);
+                    Safe.Control.Run(pbar, () => pbar.Value = (int)Math.Round(perc));
 
                     if (_exitCiclo)
                         break;
