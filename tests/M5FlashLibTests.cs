@@ -75,6 +75,23 @@ namespace DalleRex.Tests
 			}
 		}
 
+		[Fact]
+		public void MotParser_RX64MImage_KeepsItsOptionSettingsOutOfTheUserBootArea()
+		{
+			using ( TempFolder dir = new TempFolder("m5test-", true) ) {
+				byte[] image = BootImage(64);
+				List<string> lines = new List<string> { Record(0, "0000", Encoding.ASCII.GetBytes("M5LDR_C3")) };
+				for ( int off = 0 ; off < image.Length ; off += 16 ) lines.Add(Record(3, (0xFF7F8000u + (uint)off).ToString("X8"), image.Skip(off).Take(16).ToArray()));
+				lines.Add(Record(2, "120040", Enumerable.Repeat((byte)0x5A, 16).ToArray()));
+				lines.Add(Record(7, "FF7F8000", new byte[0]));
+				string file = Path.Combine(dir.Folder, "boot.mot");
+				File.WriteAllText(file, string.Join("\r\n", lines) + "\r\n");
+				MOTHandle mot = new MOTHandle { vfPathNameFileName = file, micro = 1 };
+				Assert.True(mot.MotHandleMain(), mot.vfMOTErrorHandle);
+				Assert.Equal(image, mot.vfFirmwareData.Take(image.Length).ToArray());
+			}
+		}
+
 		[Theory]
 		[InlineData(5000, 0)]	// not a whole number of 2048-byte blocks
 		[InlineData(100, 1)]	// refused by the file check (min 128 bytes): the panel shows the error and unlocks

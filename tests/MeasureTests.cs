@@ -38,6 +38,13 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void SmallestUnitIsTheShortestTimeAndTheLeastVolume()
+		{
+			Assert.Equal(VolumeUnit.Units.ml, ((VolumeUnit)Unit.GetSmallest(new VolumeUnit(VolumeUnit.Units.l).GetType())).GetUnit());
+			Assert.Equal((int)TimeUnit.eType.seconds, Unit.GetSmallest(new TimeUnit(TimeUnit.eType.hours).GetType()).Index);
+		}
+
+		[Fact]
 		public void FlowTableIsInEnumOrderForComboIndexes()
 		{
 			FlowUnit[] units = FlowUnit.GetUnits();

@@ -158,7 +158,12 @@ namespace DalleRex.Tests
 			Assert.Equal(150, m_objSim.PipeDiameter);
 			Assert.False(m_objSim.EnergySaving);
 			Assert.False(Field<PrimeProbe2Logger>(objForm, "m_Probe").SerialPort.IsConnected);
+
+			// closed during a velocity run, the window gives the diameter back too
+			Field<Button>(objForm, "btnVelocity").PerformClick();
+			WaitFor(() => m_objSim.PipeDiameter == 0, "the velocity run");
 			objForm.Close();
+			Assert.Equal(150, m_objSim.PipeDiameter);
 		}
 
 		/// <summary>A probe of another software version is not sampled: the window lets it go and offers Run again.</summary>

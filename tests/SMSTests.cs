@@ -60,6 +60,7 @@ namespace DalleRex.Tests
 		[Theory]
 		[InlineData("Flow {12} ~ [a|b] ^ \\ 5€")]
 		[InlineData("seven7!")]
+		[InlineData("a»b »")]
 		public void TextWithExtensionCharactersRoundTripsThroughThe7BitPacking(string a_sText)
 		{
 			string sPDU = new ATSMSMessage("+1234567", a_sText, ATSMSMessage.MessageStatus.Send).ConvertToPDU();
@@ -228,10 +229,13 @@ namespace DalleRex.Tests
 					objConfig.SetBoolean("InternetSMS", "EnableSMS", true);
 					objHost.ApplyProperties();
 					WaitFor(() => objHost.Execute(objIsConnected) && (bool)objIsConnected.ArgOut);
+					// applied again, the logger is still one handler of the plug-in
+					objHost.ApplyProperties();
+					WaitFor(() => objHost.Execute(objIsConnected) && (bool)objIsConnected.ArgOut);
 					Thread.Sleep(500);
 
 					Assert.True(objLogger.Send("07700 900123", "Reset"));
-					Assert.Contains(ListQueues(), s => s.StartsWith("Send\tSent\t+447700900123\tXiLogTest\t") && s.EndsWith("\tReset"));
+					Assert.Single(ListQueues(), s => s.StartsWith("Send\tSent\t+447700900123\tXiLogTest\t") && s.EndsWith("\tReset"));
 
 					m_objService.StandardInput.WriteLine("sms +447700900999 XL01,123");
 					m_objService.StandardInput.WriteLine("sms +447700900888 hello");

@@ -123,6 +123,26 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void Connect_LineSettingsThePortCannotTake_FailsAndLetsThePortGo()
+		{
+			m_objA.Disconnect();
+			SerialPort objPort = new SerialPort();
+			try
+			{
+				bool bConnectEvent = false;
+				objPort.ConnectEvent += (s, e) => bConnectEvent = true;
+				// the pty has no 14400 baud
+				Assert.False(objPort.Connect(null, 41, new SerialPortSettings(41, BaudRate.BAUDRATE_14400, Parity.None, 8, StopBits.OneStopBit, FlowControl.None)));
+				Assert.False(bConnectEvent);
+				Assert.True(m_objA.Connect(null, 41));
+			}
+			finally
+			{
+				objPort.Dispose();
+			}
+		}
+
+		[Fact]
 		public void CtrlAltF8_OnAChildOfTheOwner_ShowsDiagnostics()
 		{
 			Form objOwner = new Form();

@@ -107,11 +107,11 @@ namespace DalleRex.Tests
 				Assert.Contains(a_sLine, sLines);
 				if (a_sFormatID == "SLI")
 				{
-					// the site's second series, starting the same day, has a file of its own; exported again, nothing
-					// is written or counted
+					// the site's second series, starting the same day, has a file of its own
 					Assert.Contains("-0.50", File.ReadAllLines(Path.Combine(sOut, "12345050_2.124")));
-					Assert.Equal(0, objForm.Export(objFormat, objSite, sOut));
 				}
+				// exported again, an existing file is neither written nor counted; Custom WINS replaces it
+				Assert.Equal(a_sFormatID == "CustomWINS" ? nCount : 0, objForm.Export(objFormat, objSite, sOut));
 				// Summary series are not exported, and no temporary file is left.
 				Assert.DoesNotContain(Directory.GetFiles(sOut), f => f.Contains("Daily") || f.EndsWith(".tmp"));
 				if (a_sFormatID == "WINS")
@@ -225,8 +225,20 @@ namespace DalleRex.Tests
 			Assert.Equal(DataUnitsEnum.Bar, ((ChannelData)objBack.Channels[0]).MinUnits.DataUnitsEnum);
 
 			File.WriteAllText(sOut, "kept");
-			Assert.True(objFile.WriteFile(sOut));
+			Assert.False(objFile.WriteFile(sOut));
 			Assert.Equal("kept", File.ReadAllText(sOut));
+		}
+
+		[Fact]
+		public void ReaderReadsAFileWithoutAByteOrderMarkInTheEncodingItIsGiven()
+		{
+			System.Text.Encoding objAnsi = System.Text.Encoding.GetEncoding(1252);
+			string sFile = Path.Combine(m_objFolder.Folder, "ansi.prn");
+			File.WriteAllLines(sFile, new[] { "'text','Site: Café'", "'ch',1,'flow','l/s'", "'time',05/01/2024,09:30,15,'minutes',1", "0.5" }, objAnsi);
+			WINSFile objFile = new WINSFile(objAnsi);
+			Assert.True(objFile.ReadFile(sFile));
+			Assert.Equal("Café", objFile.SiteName);
+			Assert.Equal(objAnsi, objFile.TextEncoding);
 		}
 	}
 }

@@ -151,6 +151,14 @@ namespace DalleRex.Tests
 			Assert.Equal("07700900123", new AlarmData("07700900123", "!Alarm: low battery", null).SiteName);
 		}
 
+		[Theory]
+		[InlineData("!ALARM HIGH:\"Res\" 05/03/2024 9:00:00PM High Level", "Alarm: High Level ")]
+		[InlineData("!Alarm cleared:\"Res\" 05/03/2024 9:00:00PM High Level", "Alarm cleared: High Level ")]
+		public void AlarmSMS_IsLabelledByTheKeywordItStartsWith(string a_sMessage, string a_sText)
+		{
+			Assert.Equal(a_sText, ((SystemEventEntry)new AlarmData("07700900123", a_sMessage, null).Get().Events[0]).Text);
+		}
+
 		[Fact]
 		public void PSSHostFile_IsImported()
 		{

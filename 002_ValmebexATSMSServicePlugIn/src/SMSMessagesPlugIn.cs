@@ -508,10 +508,16 @@ namespace Valmebex.ATSMSServicePlugIn
                     m_Host.ExecuteReturn(cmd, out Out);
                     m_XPathLoggerQuery = "";
                     // Builds a filter such as LoggerType = "A" or LoggerType = "B" from each
-                    // plug-in that answered the broadcast. The "or" separator is placed by
-                    // position in Out, so a null ArgOut in the last slot leaves a trailing "or".
-                    // Nothing clears m_SMSLoggerClients here, so every call to Start subscribes
-                    // and adds the same loggers again.
+                    // plug-in that answered the broadcast. The loggers of an earlier pass are
+                    // let go first, so a second Start does not subscribe them twice.
+                    lock (m_SMSLoggerClients)
+                    {
+                        foreach (IATSMSClient oldSMSLoggerClient in m_SMSLoggerClients)
+                        {
+                            oldSMSLoggerClient.SendMessage -= new EventHandler<SendMessageEventArgs>(newSMSLoggerClient_SendMessage);
+                        }
+                        m_SMSLoggerClients.Clear();
+                    }
                     foreach (PlugCmd outCmd in Out)
                     {
                         if (outCmd.ArgOut != null)
@@ -519,11 +525,11 @@ namespace Valmebex.ATSMSServicePlugIn
                             IATSMSClient newSMSLoggerClient = (IATSMSClient)outCmd.ArgOut;
                             // The query is rebuilt from empty on every connect, so it only names
                             // the loggers found in this pass.
-                            m_XPathLoggerQuery += string.Format("{0} \"{1}\"", m_XPathLoggerType, newSMSLoggerClient.GetSMSType());
-                            if (Out.IndexOf(outCmd) < Out.Count - 1)
+                            if (m_XPathLoggerQuery.Length > 0)
                             {
                                 m_XPathLoggerQuery += string.Format("{0} ", m_XPathOR);
                             }
+                            m_XPathLoggerQuery += string.Format("{0} \"{1}\"", m_XPathLoggerType, newSMSLoggerClient.GetSMSType());
                             newSMSLoggerClient.SendMessage += new EventHandler<SendMessageEventArgs>(newSMSLoggerClient_SendMessage);
                             m_SMSLoggerClients.Add(newSMSLoggerClient);
                         }
@@ -688,8 +694,8 @@ namespace Valmebex.ATSMSServicePlugIn
             // registered logger, an all-whitespace value or an empty value, and replays each
             // through SaveMessage. The page spans 1 to Int32.MaxValue so the whole backlog comes
             // back in one call, sorted by ID. If no loggers were found, m_XPathLoggerQuery is
-            // empty and the filter opens with "( or".
-            List<ATSMSMessage> messages = m_Client.GetMessagesSync(sentItemPageInfo, "(" + m_XPathLoggerQuery + string.Format(" or {0}\"{1}\" or {0}\"{2}\") and Status = \"{3}\"", m_XPathLoggerType, "\r\n    ", "", ATSMSMessage.MessageStatus.Received.ToString()));
+            // empty and the filter names the two blank values only.
+            List<ATSMSMessage> messages = m_Client.GetMessagesSync(sentItemPageInfo, "(" + m_XPathLoggerQuery + (m_XPathLoggerQuery.Length > 0 ? " or " : "") + string.Format("{0}\"{1}\" or {0}\"{2}\") and Status = \"{3}\"", m_XPathLoggerType, "\r\n    ", "", ATSMSMessage.MessageStatus.Received.ToString()));
             int msgCount = 0;
             if (m_Client.Connected)
             {

@@ -61,11 +61,11 @@ namespace DalleRex.Logger.XiLog.DB
                 string strMsg = astrAlarm[0].Replace("!", "");
                 // its possible for there to be multiple alarm messages 
                 // so do not use '=='.
-                if (String.Compare(strMsg, m_strAlarmCleared, true) != -1)
+                if (strMsg.StartsWith(m_strAlarmCleared, true, null))
                 {
                     ProcessAlarmCleared();
                 }
-                else if (String.Compare(strMsg, m_strAlarm, true) != -1)
+                else if (strMsg.StartsWith(m_strAlarm, true, null))
                 {
                     ProcessAlarm();
                 }

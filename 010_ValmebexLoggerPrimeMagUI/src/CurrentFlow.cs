@@ -955,6 +955,15 @@ namespace Valmebex.Logger.PrimeMag.UI
                     }
                 }
 
+                // A velocity run still going gets its pipe diameter back, as the stop path does.
+                if (this.blnVelocity && this.timerProfile != null)
+                {
+                    lock (this.m_Probe)
+                    {
+                        this.m_Probe.SetPipeDiameter(OriginalPipeDiameter);
+                    }
+                }
+
                 lock (this.m_Probe)
                 {
                     this.m_Probe.Disconnect();

@@ -118,7 +118,7 @@ namespace Valmebex.Measure
 
         /// <summary>
         /// Compares by base value; for flow and volume the largest base value is the smallest unit,
-        /// as more of it fits the reference.
+        /// as more of it fits the reference, while a time unit's base value is its length in seconds.
         /// </summary>
         public static Unit GetSmallest( Type type )
         {
@@ -126,7 +126,7 @@ namespace Valmebex.Measure
             Unit theSmallestUnit = ( units.Length == 0 ) ? null : units[0];
             foreach( Unit unit in GetInstancesOf(type) )
             {
-                if( unit < theSmallestUnit )
+                if( ( type == typeof( TimeUnit ) ) ? unit < theSmallestUnit : unit > theSmallestUnit )
                 {
                     theSmallestUnit = unit;
                 }

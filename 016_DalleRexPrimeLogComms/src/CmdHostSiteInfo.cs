@@ -134,13 +134,14 @@ namespace DalleRex.PrimeLogComms
 		{
 			for (Int32 i = 0; i < m_chrSiteName.Length; i++)
 				a_bytDest[i] = Convert.ToByte(m_chrSiteName[i]);
-			a_bytDest[m_chrSiteName.Length + 1] = Convert.ToByte(m_chrSevenHalfMinLogD1);
-            a_bytDest[m_chrSiteName.Length + 2] = Convert.ToByte(m_chrSevenHalfMinLogA1);
-            a_bytDest[m_chrSiteName.Length + 3] = Convert.ToByte(m_chrSevenHalfMinLogD2);
-            a_bytDest[m_chrSiteName.Length + 4] = Convert.ToByte(m_chrSevenHalfMinLogA2);
-			a_bytDest[m_chrSiteName.Length + 5] = Convert.ToByte(m_chrSevenHalfMinLogD3);
-			a_bytDest[m_chrSiteName.Length + 6] = Convert.ToByte(m_chrSevenHalfMinLogA3);
-			a_bytDest[m_chrSiteName.Length + 7] = Convert.ToByte(m_chrSevenHalfMinLogD4);
+			a_bytDest[m_chrSiteName.Length + 0] = Convert.ToByte(m_chrSevenHalfMinLogD1);
+            a_bytDest[m_chrSiteName.Length + 1] = Convert.ToByte(m_chrSevenHalfMinLogA1);
+            a_bytDest[m_chrSiteName.Length + 2] = Convert.ToByte(m_chrSevenHalfMinLogD2);
+            a_bytDest[m_chrSiteName.Length + 3] = Convert.ToByte(m_chrSevenHalfMinLogA2);
+			a_bytDest[m_chrSiteName.Length + 4] = Convert.ToByte(m_chrSevenHalfMinLogD3);
+			a_bytDest[m_chrSiteName.Length + 5] = Convert.ToByte(m_chrSevenHalfMinLogA3);
+			a_bytDest[m_chrSiteName.Length + 6] = Convert.ToByte(m_chrSevenHalfMinLogD4);
+			a_bytDest[m_chrSiteName.Length + 7] = Convert.ToByte(m_chrSevenHalfMinLogA4);
 			a_bytDest[m_chrSiteName.Length + 8] = Convert.ToByte(m_Version);
 			for (Int32 i = 0; i < m_chrPhoneNumber.Length; i++)
 				a_bytDest[m_chrSiteName.Length + 9 + i] = Convert.ToByte(m_chrPhoneNumber[i]);

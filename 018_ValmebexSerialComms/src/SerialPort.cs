@@ -872,10 +872,13 @@ namespace Valmebex.SerialComms{
 						}
 						else
 						{
+							Win32API.CloseHandle(m_hCommDev);
 							m_hCommDev = IntPtr.Zero;
 						}
-						FireCommEvent(ConnectEvent,new SerialCommsEventArgs(this));
-						blnSuccess = true;
+						if(blnSuccess)
+						{
+							FireCommEvent(ConnectEvent,new SerialCommsEventArgs(this));
+						}
 					}
 					else
 					{
@@ -1387,7 +1390,8 @@ namespace Valmebex.SerialComms{
 					{
 					// A failed or empty read throws only if the port reports an error. Otherwise
 					// the loop retries until the timeout.
-					HandleCommError(Win32API.GetLastError());
+					SerialAPI.ClearCommError(GetHandle(), ref iErrorFlags);
+					HandleCommError(iErrorFlags);
 
 					// The receive delay is repeated only while nothing has arrived yet. Once data
 					// starts, retries run without waiting.
@@ -1444,7 +1448,9 @@ namespace Valmebex.SerialComms{
 				}
 			else
 				{
-				HandleCommError(Win32API.GetLastError());
+				int iErrorFlags=0;
+				SerialAPI.ClearCommError(GetHandle(), ref iErrorFlags);
+				HandleCommError(iErrorFlags);
 				}
 
 

@@ -339,7 +339,7 @@ namespace Valmebex.WINSFormat
                 strOutputFileName = strOutputFileName.Insert(strOutputFileName.Length - 4, "_" + (iSameName + 1));
             }
 
-            // An existing file is kept and not counted (the writer reports it written).
+            // An existing file is kept and not counted.
             if (!File.Exists(strOutputFileName) && objWINSFile.WriteFile(strOutputFileName, "#0.00;-0.00", false, true))
             {
                 objExportInfo.SuccessfulExportCount++;

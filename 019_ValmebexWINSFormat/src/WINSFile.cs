@@ -301,10 +301,8 @@ namespace Valmebex.WINSFormat
 			{
 				// Force the data to be read in culture invariant
 				Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
-				sr = new StreamReader(strFilename);
-				// The detected encoding is kept so a later write uses the same encoding as the
-				// file read.
-				this.TextEncoding = sr.CurrentEncoding;
+				// The file is read in TextEncoding unless it starts with a byte order mark.
+				sr = new StreamReader(strFilename, this.TextEncoding, true);
 				m_strFileName = strFilename;
 
 				// Loop through the file and pull out the relevant information
@@ -377,6 +375,9 @@ namespace Valmebex.WINSFormat
 						}
 					}
 				}
+				// The encoding found once reading began is kept so a later write uses the same
+				// encoding as the file read.
+				this.TextEncoding = sr.CurrentEncoding;
 
 				AddHeaderItemsToChannels(arFlowTotals, arMinPressures, arMaxPressures, arCalibrations);
 				CheckMinimumRequirements(iNumDataReadings, ref bValidFile);
@@ -435,11 +436,10 @@ namespace Valmebex.WINSFormat
 					break;
 				}
 			}
-			// An existing file is never overwritten; the call reports success without writing
-			// anything.
+			// An existing file is never overwritten; the call reports that nothing was written.
 			if(File.Exists(a_strFilename))
 			{                
-				return true;
+				return false;
 			}
 			/* Otherwise write the file and return true */
 			if(bValidFile)

@@ -44,9 +44,9 @@ namespace Valmebex.ATSMS.Remote.SMS
             this.m_Ascii7Bit.Add('Σ', 0x18);
             this.m_Ascii7Bit.Add('Θ', 0x19);
             this.m_Ascii7Bit.Add('Ξ', 0x1a);
-            // This entry has the same value as m_Extension, so DecodeBytes reads a 0x1B byte as
-            // the start of a two-byte pair, not as this character.
-            this.m_Ascii7Bit.Add('»', 0x1b);
+            // DecodeBytes reads a 0x1B byte as the start of a two-byte pair, so this character
+            // goes out as the escape twice.
+            this.m_Ascii7Bit.Add('»', 0x1b1b);
             // The entries from here use two-byte values with the escape in the high byte; 0x1B65
             // below is sent as 0x1B then 0x65. Keys must be unique, because Dictionary.Add throws
             // on a repeated key and would fail the constructor.
@@ -201,9 +201,7 @@ namespace Valmebex.ATSMS.Remote.SMS
             // Returned when no entry matches.
             char c = '©';
             short b = (a_bytes.Length == 1) ? ((short)a_bytes[0]) : ((short)((a_bytes[0] << 8) | a_bytes[1]));
-            // Only the first byte is checked here. For a pair that byte is the escape, which is in
-            // the table, so the search below still runs on the full two-byte value.
-            if (this.m_Ascii7Bit.ContainsValue((short)a_bytes[0]))
+            if (this.m_Ascii7Bit.ContainsValue(b))
             {
                 foreach (char ch2 in this.m_Ascii7Bit.Keys)
                 {

@@ -84,6 +84,7 @@ namespace M5FlashLib
 		public byte micro;
 
 		public int vfDataLength_REC_S2;
+		public byte[] vfOptionSettingData = new byte[FIRMWARE_DATA_SIZE];
 		
 		public MOTHandle()
 		{
@@ -490,7 +491,7 @@ namespace M5FlashLib
 		
 		/// <summary>
 		/// This works like the RX21A reader but also accepts S2 records. S3 data is placed relative
-		/// to ADDR_USER_BOOT_AREA_RX64M. S2 data is placed in the same buffer relative to
+		/// to ADDR_USER_BOOT_AREA_RX64M. S2 data is placed in vfOptionSettingData relative to
 		/// ADDR_OPTION_SETTING_AREA_RX64M, with its own cursor vfDataLength_REC_S2.
 		/// </summary>
 		private bool fMotReadDataRX64M(string vPathNameFileMot)
@@ -697,8 +698,8 @@ namespace M5FlashLib
 								for (uint i = 0; i <= Gbl_j_u32; i++)
 								{
 									string tempHexa = Strings.Mid(line_temp_str, (int)i * 2 + 1, 2);
-									vfFirmwareData[vfDataLength_REC_S2] = Convert.ToByte(tempHexa, 16);
-									fSumCalc(vfFirmwareData[vfDataLength_REC_S2]);
+									vfOptionSettingData[vfDataLength_REC_S2] = Convert.ToByte(tempHexa, 16);
+									fSumCalc(vfOptionSettingData[vfDataLength_REC_S2]);
 									vfDataLength_REC_S2 = vfDataLength_REC_S2 + 1;
 								}
 							}

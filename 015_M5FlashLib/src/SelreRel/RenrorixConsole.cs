@@ -272,9 +272,9 @@ namespace SelreRel
 				}
 				else
 				{
-					// An empty result is turned into a readable message, which is also what is
-					// stored and returned.
-					entryName = "USB not plugged!";
+					// An empty result is turned into a readable message, which is returned; the
+					// stored entry stays as it was.
+					return "USB not plugged!";
 				}
 				this.entryName = entryName;
 				return entryName;

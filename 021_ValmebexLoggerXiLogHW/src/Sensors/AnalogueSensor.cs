@@ -113,8 +113,8 @@ namespace Valmebex.Logger.XiLog.HW.Sensors
 				switch (type)
 				{
                     case AnalogueSensorType.AnalogueType.VOLTAGE:
-                    case AnalogueSensorType.AnalogueType.CURRENT:
 						return DataUnits.LookUp(DataUnitsEnum.Volts);
+                    case AnalogueSensorType.AnalogueType.CURRENT:
                     case AnalogueSensorType.AnalogueType.CHLORINE:
 						return DataUnits.LookUp(DataUnitsEnum.mA);
 				}

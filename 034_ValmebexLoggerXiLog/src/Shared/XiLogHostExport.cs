@@ -84,7 +84,8 @@ namespace Valmebex.Logger.XiLog.Shared
 					{
 						sFileName = sFileName.Replace(c, '_');
 					}
-					bAllWritten &= objFile.WriteFile(Path.Combine(a_sPath, sFileName));
+					string sFile = Path.Combine(a_sPath, sFileName);
+					bAllWritten &= File.Exists(sFile) || objFile.WriteFile(sFile);
 				}
 				catch (Exception)
 				{
