@@ -375,8 +375,8 @@ namespace Valmebex.WINSFormat
 						}
 					}
 				}
-				// The encoding found once reading began is kept so a later write uses the same
-				// encoding as the file read.
+				// The detected encoding is kept so a later write uses the same encoding as the
+				// file read.
 				this.TextEncoding = sr.CurrentEncoding;
 
 				AddHeaderItemsToChannels(arFlowTotals, arMinPressures, arMaxPressures, arCalibrations);
