@@ -69,9 +69,12 @@ namespace DalleRex.Tests
 		public void ReadString_NoReply_TimesOutAfterTimeoutPeriod()
 		{
 			m_objA.TimeoutPeriod = 1;
+			m_objA.BinaryData = true;
 			Stopwatch objWatch = Stopwatch.StartNew();
 			Assert.Throws<SCTimeoutException>(() => m_objA.ReadString());
 			Assert.InRange(objWatch.ElapsedMilliseconds, 900, 3000);
+			// the text read that timed out leaves binary mode as it found it
+			Assert.True(m_objA.BinaryData);
 		}
 
 		[Theory]
@@ -167,6 +170,7 @@ namespace DalleRex.Tests
 		[Theory]
 		[InlineData("COM3:19200,e,7,2,r")]
 		[InlineData("COM1:9600,n,8,1")]
+		[InlineData("COM12:9600,n,8,1")]
 		public void ConnectionString_RoundTrips(string sConnection)
 		{
 			SerialPortSettings objSettings = new SerialPortSettings();

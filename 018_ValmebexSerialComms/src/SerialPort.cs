@@ -1200,10 +1200,9 @@ namespace Valmebex.SerialComms{
 			try
 			{
 				string[] strRemainder=strConnectionDescription.Split(':');
-				// Only the single character at index 3 is taken as the port. "COM1:" gives 1,
-				// while "COM12:" also gives 1. A name shorter than 4 characters throws and is
-				// reported as an invalid connection string.
-				objSerialPortSettings.Port=Convert.ToByte(strRemainder[0].Substring(3,1));
+				// Everything after "COM" is the port: "COM1:" gives 1 and "COM12:" gives 12. A name
+				// shorter than 4 characters throws and is reported as an invalid connection string.
+				objSerialPortSettings.Port=Convert.ToByte(strRemainder[0].Substring(3));
 
 				// The last ':'-separated part is used, so a string with no port part still parses
 				// its line settings.
@@ -1604,21 +1603,29 @@ namespace Valmebex.SerialComms{
 
 			byte[] rgch=null;
 
-			if (a_blnAllBytes)
+			try
 			{
-				// A true value for a_blnAllBytes reads whatever is queued instead of waiting for
-				// IncomingStringTerminator, unless ReadUntilTermination is set.
-				rgch=Read(null,iMaxLength);
-			}
-			else
-			{
-				char[] terminationChars=new char[this.IncomingStringTerminator.Length];
-				for (int i=0; i<this.IncomingStringTerminator.Length;i++)
+				if (a_blnAllBytes)
 				{
-					terminationChars[i]=this.IncomingStringTerminator[i];
+					// A true value for a_blnAllBytes reads whatever is queued instead of waiting for
+					// IncomingStringTerminator, unless ReadUntilTermination is set.
+					rgch=Read(null,iMaxLength);
 				}
+				else
+				{
+					char[] terminationChars=new char[this.IncomingStringTerminator.Length];
+					for (int i=0; i<this.IncomingStringTerminator.Length;i++)
+					{
+						terminationChars[i]=this.IncomingStringTerminator[i];
+					}
 
-				rgch=Read(terminationChars,iMaxLength);
+					rgch=Read(terminationChars,iMaxLength);
+				}
+			}
+			finally
+			{
+				// A read that times out or is cancelled leaves binary mode as it found it too.
+				this.BinaryData=blnRestoreBinaryVal;
 			}
 
 			string strRetVal = "";
@@ -1630,7 +1637,6 @@ namespace Valmebex.SerialComms{
 				}
 			}
 
-			this.BinaryData=blnRestoreBinaryVal;
 			if(strRetVal.StartsWith("\n")) {
 				ModelessMessageBox.Show("\n found at start on : "+strRetVal);
 			}
