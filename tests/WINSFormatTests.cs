@@ -240,5 +240,18 @@ namespace DalleRex.Tests
 			Assert.Equal("Café", objFile.SiteName);
 			Assert.Equal(objAnsi, objFile.TextEncoding);
 		}
+
+		[Fact]
+		public void AccumulatorPulsesPerMinuteGoOutAsLitresPerMinute()
+		{
+			LoggingFunction objFunction = new LoggingFunction("Meter", "Riverside", LoggingFunctionEnum.Flow, ReadingsTypeEnum.Accumulator, DataUnitsEnum.PulsesPerMinute, TimeSpan.FromMinutes(15));
+			objFunction.AddLoggedDataBlock(new DateTime(2024, 1, 5, 9, 45, 0), new[] { 300.0, 600.0 }, DataUnitsEnum.PulsesPerMinute);
+			WINSFile objFile = new WINSFile(null);
+			Assert.True(objFile.FromLoggingFunction(objFunction));
+			ChannelData objChannel = (ChannelData)objFile.Channels[0];
+			// 300 pulses in 15 minutes are 20 a minute
+			Assert.Equal(DataUnitsEnum.LitresPerMinute, objChannel.Units);
+			Assert.Equal(new[] { 20.0, 40.0 }, objChannel.DataReadings.Cast<double>().ToArray());
+		}
 	}
 }

@@ -196,7 +196,7 @@ namespace Valmebex.WINSFormat
 					{
 						// Accumulator readings are pulse counts per interval; pulses per second or
 						// minute are relabelled as litres, and each reading is later divided by
-						// the interval in seconds.
+						// the interval in seconds, or in minutes for litres per minute.
 						bPulses = true;
 						switch((DataUnitsEnum)objChannelData.Units)
 						{
@@ -261,9 +261,9 @@ namespace Valmebex.WINSFormat
 					{
 						if(bPulses)
 						{
-							// Pulse counts are turned into a per-second rate, e.g. 300 pulses over
-							// a 900 second interval gives 0.333.
-							objChannelData.DataReadings.Add((double)fReading / objLoggingFunction.DataInterval.TotalSeconds);
+							// Pulse counts are turned into a rate in the units of the channel, e.g.
+							// 300 pulses over a 900 second interval give 0.333 a second, or 20 a minute.
+							objChannelData.DataReadings.Add((double)fReading / (objChannelData.Units == DataUnitsEnum.LitresPerMinute ? objLoggingFunction.DataInterval.TotalMinutes : objLoggingFunction.DataInterval.TotalSeconds));
 						}
 						else
 						{
