@@ -643,25 +643,30 @@ namespace Valmebex.ATSMSServicePlugIn
 
         private void Disconnect()
         {
+            // m_Client is cleared before the client is let go, also when releasing or disposing
+            // throws, so a backlog pass on a pool thread never finds the plug-in's own client
+            // released and takes that for a missing service.
+            SMSClient client = m_Client;
+            m_Client = null;
             try
             {
-                if (m_Client != null)
+                if (client != null)
                 {
                     // The remote objects are released before the handlers are removed. The Dispose
                     // call comes last.
-                    m_Client.ReleaseRemoteObjects();
+                    client.ReleaseRemoteObjects();
 
-                    m_Client.SignalStrengthChanged -= new SignalStrengthChangedHandler(m_Client_SignalStrength);
-                    m_Client.SMSMessage -= new SMSMessageHandler(m_Client_SMSMessage);
-                    m_Client.SMSMessages -= new SMSClient.SMSMessagesHandler(m_Client_SMSMessages);
-                    m_Client.Disconnected -= new SMSClient.DisconnectedHandler(m_Client_Disconnected);
-                    m_Client.SMSStatusChanged -= new SMSStatusChangedHandler(m_Client_SMSStatusChanged);
-                    m_Client.ModemStatusChanged -= new ModemStatusChangedHandler(m_Client_ModemStatusChanged);
-                    m_Client.NetworkOperatorChanged -= new NetworOperatorChangedHandler(m_Client_NetworkOperatorChanged);
-                    m_Client.RegistrationStatusChanged -= new RegistrationStatusChangedHandler(m_Client_RegistrationStatusChanged);
-                    m_Client.ArchivedSMSMessage -= new ArchiveSMSMessageHandler(m_Client_ArchivedSMSMessage);
+                    client.SignalStrengthChanged -= new SignalStrengthChangedHandler(m_Client_SignalStrength);
+                    client.SMSMessage -= new SMSMessageHandler(m_Client_SMSMessage);
+                    client.SMSMessages -= new SMSClient.SMSMessagesHandler(m_Client_SMSMessages);
+                    client.Disconnected -= new SMSClient.DisconnectedHandler(m_Client_Disconnected);
+                    client.SMSStatusChanged -= new SMSStatusChangedHandler(m_Client_SMSStatusChanged);
+                    client.ModemStatusChanged -= new ModemStatusChangedHandler(m_Client_ModemStatusChanged);
+                    client.NetworkOperatorChanged -= new NetworOperatorChangedHandler(m_Client_NetworkOperatorChanged);
+                    client.RegistrationStatusChanged -= new RegistrationStatusChangedHandler(m_Client_RegistrationStatusChanged);
+                    client.ArchivedSMSMessage -= new ArchiveSMSMessageHandler(m_Client_ArchivedSMSMessage);
 
-                    m_Client.Dispose();
+                    client.Dispose();
                 }
                 SetToolBarButtonImage(Images.MessageDisconnected, string.Format("{0}\r\n{1}", "Valmebex Data Manager", Language.srDisconnected));
             }
@@ -669,9 +674,6 @@ namespace Valmebex.ATSMSServicePlugIn
             {
                 Error(exc);
             }
-            // This is set to null outside the try, so m_Client is cleared even when releasing or
-            // disposing throws.
-            m_Client = null;
         }
 
         private void GetLoggerMessages(List<PageInfo> pages)
@@ -687,17 +689,22 @@ namespace Valmebex.ATSMSServicePlugIn
 
         private void GetMessages(object state)
         {
-            // Runs on a pool thread that Connect queues. It reads m_Client directly, so a
-            // Disconnect or Start on another thread can set it to null partway through.
+            // Runs on a pool thread that Connect queues. It keeps the client it starts with, as a
+            // Disconnect or Start on another thread can set m_Client to null partway through.
+            SMSClient client = m_Client;
+            if (client == null)
+            {
+                return;
+            }
             PageInfo sentItemPageInfo = new PageInfo(ATSMSMessage.MessageType.SMSMessage, 1, Int32.MaxValue, PageInfo.SortBy.ID, true);
             // Loads every stored SMS-type message in Received status whose LoggerType matches a
             // registered logger, an all-whitespace value or an empty value, and replays each
             // through SaveMessage. The page spans 1 to Int32.MaxValue so the whole backlog comes
             // back in one call, sorted by ID. If no loggers were found, m_XPathLoggerQuery is
             // empty and the filter names the two blank values only.
-            List<ATSMSMessage> messages = m_Client.GetMessagesSync(sentItemPageInfo, "(" + m_XPathLoggerQuery + (m_XPathLoggerQuery.Length > 0 ? " or " : "") + string.Format("{0}\"{1}\" or {0}\"{2}\") and Status = \"{3}\"", m_XPathLoggerType, "\r\n    ", "", ATSMSMessage.MessageStatus.Received.ToString()));
+            List<ATSMSMessage> messages = client.GetMessagesSync(sentItemPageInfo, "(" + m_XPathLoggerQuery + (m_XPathLoggerQuery.Length > 0 ? " or " : "") + string.Format("{0}\"{1}\" or {0}\"{2}\") and Status = \"{3}\"", m_XPathLoggerType, "\r\n    ", "", ATSMSMessage.MessageStatus.Received.ToString()));
             int msgCount = 0;
-            if (m_Client.Connected)
+            if (client.Connected)
             {
                 messages.ForEach(delegate(ATSMSMessage msg)
                                      {
@@ -707,8 +714,10 @@ namespace Valmebex.ATSMSServicePlugIn
                                          }
                                      });
             }
-            else
+            else if (client == m_Client)
             {
+                // A client let go meanwhile (Disconnect, or Start again) is no missing service:
+                // the next connection loads the backlog itself.
                 ShowServiceNotFoundDialog();
             }
         }
@@ -780,14 +789,15 @@ namespace Valmebex.ATSMSServicePlugIn
                         }
                         finally
                         {
-                            //update the status of the SMS message in the database.
+                            //update the status of the SMS message in the database. Once the client is let go,
+                            //the message keeps its status for the next connection.
                             if (IsArchive)
                             {
-                                m_Client.UpdateArchiveSMSMessageStatus(archivefilename, new List<ATSMSMessage>() { msg }, ATSMSMessage.MessageType.SMSMessage, newStatus);
+                                m_Client?.UpdateArchiveSMSMessageStatus(archivefilename, new List<ATSMSMessage>() { msg }, ATSMSMessage.MessageType.SMSMessage, newStatus);
                             }
                             else
                             {
-                                m_Client.UpdateSMSMessageStatus(new List<ATSMSMessage>() { msg }, ATSMSMessage.MessageType.SMSMessage, newStatus);
+                                m_Client?.UpdateSMSMessageStatus(new List<ATSMSMessage>() { msg }, ATSMSMessage.MessageType.SMSMessage, newStatus);
                             }
                         }
                         break;
